@@ -1,0 +1,10 @@
+namespace Markers.Communication.Infrastructure.Messages
+{    
+    /// <summary>
+    /// Uses the grouped request pattern from its base class unchanged.
+    /// </summary>
+    class SummaryMessage:GroupedBusinessRequest
+    {
+        public override string PageUri { get { return "bettable.php"; } }
+    }
+}
