@@ -119,8 +119,8 @@ namespace Markers.Communication
         {
             Status = AuthorizationStatus.NotAuthorized;
             encoding = System.Text.Encoding.UTF8;
-            HttpServerUri = LegacyConstants.DefaultServerUri;
-            StreamerServerUri = LegacyConstants.DefaultStreamServerHttpUri;
+            HttpServerUri = System.Configuration.ConfigurationManager.AppSettings["DefaultServerUri"] ?? LegacyConstants.DefaultServerUri;
+            StreamerServerUri = System.Configuration.ConfigurationManager.AppSettings["DefaultStreamServerHttpUri"] ?? LegacyConstants.DefaultStreamServerHttpUri;
             // The default port goes through the validating setter, so it must be one of the
             // supported values or construction throws NotSupportedException.
             StreamerPort = int.Parse(LegacyConstants.DefaultStreamerPort);
@@ -134,7 +134,7 @@ namespace Markers.Communication
 
         private void ConnectivityChanged(object sender, EventArgs e)
         {
-            this.NetworkStatus = this.connectivityChecker.IsConnected ? ConnectivityStatus.Connected : ConnectivityStatus.NoNetworkAccess;
+            this.NetworkStatus = this.connectivityChecker.IsConnected ? ConnectivityStatus.Connected : ConnectivityStatus.Disconnected;
         }
 
         #endregion Helpers
@@ -424,7 +424,7 @@ namespace Markers.Communication
             {
                 this.CheckQueuedMessages();
             } 
-            else if (this.NetworkStatus == ConnectivityStatus.NoNetworkAccess)
+            else if (this.NetworkStatus == ConnectivityStatus.Disconnected)
             {
                 // Losing the network suspends streaming, which queues a StreamMessage so streaming
                 // restarts when the queue is replayed.
@@ -700,7 +700,7 @@ namespace Markers.Communication
         /// </summary>
         private void HeartBeat_Tick(object sender, EventArgs e)
         {
-            if (this.NetworkStatus != ConnectivityStatus.NoNetworkAccess)
+            if (this.NetworkStatus != ConnectivityStatus.Disconnected)
             {
                 // Optimize garbage collector
                 if (this.counter == 9)
@@ -1569,7 +1569,7 @@ namespace Markers.Communication
             // While NotConnected, each tick reloads intraday data, and that response then reopens
             // the stream. The timer stops only at Connected, so a Connecting state keeps it
             // ticking.
-            if (this.connectivityStatus != ConnectivityStatus.NoNetworkAccess)
+            if (this.connectivityStatus != ConnectivityStatus.Disconnected)
             {
                 if (this.StreamingStatus == StreamingState.NotConnected)
                 {

@@ -194,7 +194,7 @@ namespace Markers.ViewModel
 
             // Statuses other than these two leave every property unchanged. Logging out hides the
             // demo notice but keeps the last BackDay text.
-            if (status == AuthorizationStatus.Unauthenticated)
+            if (status == AuthorizationStatus.NotAuthorized)
             {
                 AccountName = UIMessages.UnauthenticatedName;
                 IsAuthenticated = false;

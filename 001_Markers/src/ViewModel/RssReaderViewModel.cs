@@ -51,7 +51,7 @@ namespace Markers.ViewModel
             var rssReader = new RssReader();
             // Items is replaced by the posts from the callback. Any thread handling is left to
             // RssReader.
-            rssReader.GetFeed(LegacyConstants.RSS_URL, posts => {
+            rssReader.GetFeed(System.Configuration.ConfigurationManager.AppSettings["RSS_URL"] ?? LegacyConstants.RSS_URL, posts => {
                 Items = posts;
             });
         }

@@ -25,7 +25,7 @@ namespace Markers.Communication.Infrastructure
         public ConnectivityChecker()
         {
             NetworkChange.NetworkAddressChanged += NetworkChange_NetworkAddressChanged;
-            TestUri = new Uri(DEFAULT_TEST_PATH, UriKind.Absolute);
+            TestUri = new Uri(System.Configuration.ConfigurationManager.AppSettings["ConnectivityChecker.DEFAULT_TEST_PATH"] ?? DEFAULT_TEST_PATH, UriKind.Absolute);
             CheckConnectivity();
         }
 

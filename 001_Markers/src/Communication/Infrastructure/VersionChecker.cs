@@ -22,7 +22,7 @@ namespace Markers.Communication.Infrastructure
 
         public VersionChecker()
         {
-            TestUri = new Uri(DEFAULT_TEST_PATH, UriKind.Absolute);
+            TestUri = new Uri(System.Configuration.ConfigurationManager.AppSettings["VersionChecker.DEFAULT_TEST_PATH"] ?? DEFAULT_TEST_PATH, UriKind.Absolute);
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Markers.View.Windows
             verText.Text = Version;
             fileName = "MarkersSetup" + DownloadVersion + ".msi";
             path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), fileName);
-            url = "http://downloads.example/program/" + fileName;
+            url = (System.Configuration.ConfigurationManager.AppSettings["NewVersionWindow.DownloadPath"] ?? "http://downloads.example/program/") + fileName;
         }
 
         private void FreshButton_Click(object sender, RoutedEventArgs e)

@@ -1,4 +1,3 @@
-using Markers.Communication.Utility;
 
 namespace Markers.Communication.Infrastructure.Messages
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Markers.Communication.Utility;
 using Markers.Communication.Infrastructure.Resources;
 
 namespace Markers.Communication.Infrastructure.Messages

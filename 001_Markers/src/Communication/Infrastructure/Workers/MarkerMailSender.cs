@@ -30,7 +30,7 @@ namespace Markers.Communication.Infrastructure.Workers
             // formed; it is sent as a GET, so the length of body is limited by URL limits.
             string markerMailParameters = "?address=" + Uri.EscapeDataString(address ?? String.Empty) + "&subject=" + Uri.EscapeDataString(subject ?? String.Empty) + "&body=" + Uri.EscapeDataString(body ?? String.Empty);
             // TargetUri is overwritten on every send, so it holds only the latest request.
-            TargetUri = new Uri(DEFAULT_PATH + markerMailParameters, UriKind.Absolute);
+            TargetUri = new Uri((System.Configuration.ConfigurationManager.AppSettings["MarkerMailSender.DEFAULT_PATH"] ?? DEFAULT_PATH) + markerMailParameters, UriKind.Absolute);
 
             WebClient client = new WebClient();
             client.DownloadStringCompleted += new DownloadStringCompletedEventHandler(client_DownloadStringCompleted);

@@ -1,0 +1,9 @@
+namespace Markers.Communication.Infrastructure.Messages
+{
+    /// <summary>
+    /// Reply to a login or logout.
+    /// </summary>
+    public abstract class StatusChangeResponse : BaseResponse
+    {
+    }
+}
