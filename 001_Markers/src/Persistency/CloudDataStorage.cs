@@ -167,7 +167,7 @@ namespace Markers.Persistency
             {
                 // Only an ERROR status yields an error message; any other status counts as
                 // success.
-                res = new DataStorageActionState(obj.Value == CloudDataStatus.ERROR ? String.Format(PersistencyStrings.CloudDataStorageUpdateError, obj.Key) : String.Empty, null);
+                res = new DataStorageActionState(obj.Value == CloudDataStatus.Error ? String.Format(PersistencyStrings.CloudDataStorageUpdateError, obj.Key) : String.Empty, null);
                 primaryActionResult.Add(obj.Key, res);
                 if (!res.ErrorOccured)
                 {
@@ -270,7 +270,7 @@ namespace Markers.Persistency
             else if (cntElements == 0)
             {
                 // No data in the cloud yields an empty object marked EMPTY and no ErrorState.
-                dataObject.State = PersistencyState.EMPTY;
+                dataObject.State = PersistencyState.NoPersistedData;
                 if (restoreCallback != null)
                     restoreCallback(new AsyncRestoreResult<T> { DataObject = dataObject });
             }
@@ -302,7 +302,7 @@ namespace Markers.Persistency
                     {
                         ret = (DataStorageActionState)secondaryStorage.Restore(token, out dataObject);
                     }
-                    dataObject.State = PersistencyState.READ;
+                    dataObject.State = PersistencyState.SavedFromCurrentVersion;
                 }
                 catch (Exception e)
                 {
@@ -331,7 +331,7 @@ namespace Markers.Persistency
             {
                 string prepKVPObjValue = serializableRawObjects[token];
                 dataObject.CustomDeserialize(prepKVPObjValue);
-                dataObject.State = PersistencyState.READ;
+                dataObject.State = PersistencyState.SavedFromCurrentVersion;
                 primaryActionResult.Add(token, new DataStorageActionState("", null));
             }
             else
@@ -342,7 +342,7 @@ namespace Markers.Persistency
                     // model is not read.
                     if (DeserializeVersion())
                     {
-                        dataObject.State = PersistencyState.VERSION;
+                        dataObject.State = PersistencyState.SavedFromNewerVersion;
                         return;
                     }
                     DeserializeViewModel(ref dataObject);
@@ -365,7 +365,7 @@ namespace Markers.Persistency
                     // Failures are recorded per key and not thrown, unlike the view model and view
                     // paths.
                     dataObject = (T)deser.Deserialize(graphs);
-                    dataObject.State = PersistencyState.READ;
+                    dataObject.State = PersistencyState.SavedFromCurrentVersion;
                     primaryActionResult.Add(token, new DataStorageActionState("", null));
                     return;
                 }
@@ -397,7 +397,7 @@ namespace Markers.Persistency
                 deser.PropertyProvider = this.PropertyProvider;
                 // Replaces the passed instance with the deserialized one.
                 dataObject = (T)deser.Deserialize(mem);
-                dataObject.State = PersistencyState.READ;
+                dataObject.State = PersistencyState.SavedFromCurrentVersion;
                 primaryActionResult.Add(viewModelToken, new DataStorageActionState("", null));
                 return;
             }
@@ -425,7 +425,7 @@ namespace Markers.Persistency
                 // The view is stored as custom XML and read by LayoutWrapper, not by
                 // SharpSerializer.
                 wrapper.CustomDeserialize(viewRawData);
-                wrapper.State = PersistencyState.READ;
+                wrapper.State = PersistencyState.SavedFromCurrentVersion;
                 Logger.Instance.Log(ModelResources.Logger_Group_Cloud + " Deszerializálás kész...", Logger.LogType.Information);
                 primaryActionResult.Add(viewToken, new DataStorageActionState("", null));
                 return;

@@ -2,7 +2,7 @@ namespace Markers.View.Charting.Indicators
 {
     using System.Collections.Generic;
     using Base;
-    using Compatibility.Charting;
+    using Markers.Compatibility.Charting;
     using Panels;
     using System.Windows.Media;
     using Series;

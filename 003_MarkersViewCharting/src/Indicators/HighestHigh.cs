@@ -3,7 +3,7 @@ namespace Markers.View.Charting.Indicators
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Compatibility.Charting;
+    using Markers.Compatibility.Charting;
     using Extensions;
     using Panels;
     using Series;

@@ -1,7 +1,7 @@
 namespace Markers.View.Charting.Indicators
 {
     using Base;
-    using Compatibility.Charting;
+    using Markers.Compatibility.Charting;
     using Extensions;
     using Panels;
     using Persistency;

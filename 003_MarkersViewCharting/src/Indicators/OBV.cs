@@ -39,7 +39,7 @@ namespace Markers.View.Charting.Indicators
             // OBV always recalculates from the first bar, whatever isHistoricalUpdate says,
             // because each value depends on the running total of all earlier bars.
             values.Clear();
-            Compatibility.Charting.OrderedStockDataCollection osd = ItemsSource;
+            Markers.Compatibility.Charting.OrderedStockDataCollection osd = ItemsSource;
             if (osd == null || osd.Count == 0)
                 return;
 

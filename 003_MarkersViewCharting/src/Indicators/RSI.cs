@@ -8,7 +8,7 @@ namespace Markers.View.Charting.Indicators
 	using System.Windows;
     using System.Windows.Media;
     using System.Xml.Serialization;
-	using Compatibility.Charting;
+	using Markers.Compatibility.Charting;
 	using Persistency;
 	using Persistency.Adapters;
     using Charting.Series;
