@@ -826,7 +826,7 @@ namespace Markers.Communication
 
             if (Status == AuthorizationStatus.Authorized)
             {
-                IssueReportMessage message = new IssueReportMessage { UserId = this.Credentials.UserId, Cookies = this.Credentials.Cookies, Data = content };
+                IssueReportMessage message = new IssueReportMessage { UserId = this.Credentials.UserId, Cookies = this.Credentials.Cookies, Data = content, Subject = subject };
 
                 if (NetworkStatus == ConnectivityStatus.Connected)
                 {

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using Markers.Communication;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+namespace Markers.Tests
+{
+    [CollectionDefinition("Server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture> { }
+
+    /// <summary>
+    /// Starts the server stand-in on a free loopback port with its own accounts and settings, points the
+    /// client's appSettings at it, and runs a Dispatcher thread on which every CommunicationManager call
+    /// is made (Mono's Dispatcher installs no SynchronizationContext, so one that posts to it is set).
+    /// </summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        public const string User = "teszt", Password = "titok1", OtherUser = "masik", OtherPassword = "titok2", Version = "9.8.7.6";
+        public readonly string Uri, DataFolder;
+        public readonly ConcurrentQueue<Exception> Errors = new ConcurrentQueue<Exception>();
+        readonly AutoResetEvent handled = new AutoResetEvent(false);
+        readonly Process server;
+        Dispatcher dispatcher;
+
+        public ServerFixture()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Uri = "http://127.0.0.1:" + port + "/";
+            DataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "markers-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(DataFolder, "accounts.txt"), $"{User};{Password};no;2099-12-31\n{OtherUser};{OtherPassword};no;2099-12-31\n");
+            File.WriteAllText(Path.Combine(DataFolder, "server.txt"), $"clock=12:00:00\nspeed=60\nrates=2;3;4\nversion={Version}\nheartbeat=2\nsession=600\n");
+
+            string exe = typeof(ServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "MarkersServer").Value;
+            var listening = new ManualResetEventSlim();
+            server = new Process { StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" {port} \"{DataFolder}\"") { UseShellExecute = false, RedirectStandardOutput = true } };
+            server.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("listening")) listening.Set(); };
+            server.Start();
+            server.BeginOutputReadLine();
+            try
+            {
+                if (!listening.Wait(60000))
+                    throw new TimeoutException("MarkersServer did not start");
+                PointClientAtServer();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        /// <summary>The addresses in appSettings, the dispatcher thread, and the first CommunicationManager.Instance.</summary>
+        void PointClientAtServer()
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            var settings = new Dictionary<string, string>
+            {
+                ["DefaultServerUri"] = Uri, ["DefaultStreamServerHttpUri"] = Uri + "s{0}/", ["ConnectivityChecker.DEFAULT_TEST_PATH"] = Uri,
+                ["VersionChecker.DEFAULT_TEST_PATH"] = Uri + "program/verzio5.php", ["MarkerMailSender.DEFAULT_PATH"] = Uri + "program/SendMarkerMail.php",
+                ["RSS_URL"] = Uri + "rss.xml"
+            };
+            foreach (var kv in settings)
+            {
+                config.AppSettings.Settings.Remove(kv.Key);
+                config.AppSettings.Settings.Add(kv.Key, kv.Value);
+            }
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+            // Mono's RefreshSection does nothing: its cached configuration is dropped so the next read loads the saved file.
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null);
+            system?.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(system, null);
+
+            var started = new ManualResetEventSlim();
+            new Thread(() =>
+            {
+                dispatcher = Dispatcher.CurrentDispatcher;
+                SynchronizationContext.SetSynchronizationContext(new DispatcherContext(this));
+                started.Set();
+                Dispatcher.Run();
+            }) { IsBackground = true }.Start();
+            started.Wait();
+
+            // The first Instance is made on the dispatcher thread; nothing is sent before its connectivity check succeeds.
+            using (var network = new Events<EventArgs>(h => CommunicationManager.Instance.NetworkStatusChanged += h, h => CommunicationManager.Instance.NetworkStatusChanged -= h, this))
+                while (CommunicationManager.Instance.NetworkStatus != ConnectivityStatus.Connected)
+                    network.Next();
+        }
+
+        /// <summary>Runs the action on the dispatcher thread and waits for it.</summary>
+        public void Run(Action action)
+        {
+            var done = new TaskCompletionSource<bool>();
+            dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+            {
+                try { action(); done.SetResult(true); }
+                catch (Exception e) { done.SetException(e); }
+            }));
+            Wait(done.Task);
+        }
+
+        public T Get<T>(Func<T> read)
+        {
+            T value = default(T);
+            Run(() => value = read());
+            return value;
+        }
+
+        /// <summary>Waits until the condition holds, checking it after each reply handled on the dispatcher.</summary>
+        public void WaitUntil(Func<bool> condition, int seconds)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!Get(condition))
+                Assert.True(handled.WaitOne(TimeSpan.FromTicks(Math.Max(0, (end - DateTime.UtcNow).Ticks))), "condition not met within " + seconds + " s");
+        }
+
+        public T Wait<T>(Task<T> task, int seconds = 30)
+        {
+            Wait((Task)task, seconds);
+            return task.Result;
+        }
+
+        public void Wait(Task task, int seconds = 30)
+        {
+            Assert.True(task.Wait(seconds * 1000), "no reply within " + seconds + " s");
+        }
+
+        /// <summary>Ends the session of the cookie as if it expired on the server.</summary>
+        public void EndSession(CookieContainer cookies)
+        {
+            using (var client = new WebClient())
+            {
+                client.Headers[HttpRequestHeader.Cookie] = cookies.GetCookieHeader(new System.Uri(Uri));
+                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                Assert.Equal("LOGGEDOUT", client.UploadString(Uri + "logout.php", ""));
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!server.HasExited)
+                server.Kill();
+            server.WaitForExit(10000);
+            Directory.Delete(DataFolder, true);
+        }
+
+        sealed class DispatcherContext : SynchronizationContext
+        {
+            readonly ServerFixture fixture;
+            public DispatcherContext(ServerFixture fixture) { this.fixture = fixture; }
+            public override SynchronizationContext CreateCopy() => this;
+            public override void Send(SendOrPostCallback d, object state) => fixture.Run(() => d(state));
+            public override void Post(SendOrPostCallback d, object state) =>
+                fixture.dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                {
+                    try { d(state); }
+                    catch (Exception e) { fixture.Errors.Enqueue(e); }
+                    finally { fixture.handled.Set(); }
+                }));
+        }
+    }
+
+    /// <summary>Collects the raisings of one event while subscribed.</summary>
+    public sealed class Events<T> : IDisposable where T : EventArgs
+    {
+        readonly BlockingCollection<T> raised = new BlockingCollection<T>();
+        readonly Action<EventHandler<T>> remove;
+        readonly EventHandler<T> handler;
+
+        public Events(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, ServerFixture fixture)
+        {
+            handler = (s, e) => raised.Add(e);
+            this.remove = remove;
+            fixture.Run(() => add(handler));
+        }
+
+        public T Next(int seconds = 30)
+        {
+            Assert.True(raised.TryTake(out T e, seconds * 1000), typeof(T).Name + " not raised within " + seconds + " s");
+            return e;
+        }
+
+        public void Dispose() => remove(handler);
+    }
+
+    /// <summary>Runs the tests of a class in the order they are written (the collection's state carries over).</summary>
+    public class DeclarationOrderer : ITestCaseOrderer
+    {
+        public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase =>
+            testCases.OrderBy(t => (t.TestMethod.Method as IReflectionMethodInfo)?.MethodInfo.MetadataToken ?? 0);
+    }
+}
