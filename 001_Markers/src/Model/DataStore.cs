@@ -8,7 +8,7 @@ using Markers.Base;
 using Markers.Communication.Infrastructure;
 using Markers.Communication.Infrastructure.Messages;
 using Markers.Model.Infrastructure;
-using Offers;
+using static Markers.Model.Offers;
 using Markers.View.Charting.UserControls;
 using Markers.Communication;
 
@@ -363,7 +363,7 @@ namespace Markers.Model
                 ComputeIntra1(item, invalidatedFrom);
 
                 // build up depending candle types
-                for (ushort index = (ushort)Interval.Min5; index <= (ushort)Interval.Daily; index++)
+                for (ushort index = (ushort)Interval.Intra5; index <= (ushort)Interval.Daily; index++)
                 {
                     // offset for fixed times - 9:29:59.9999, which is still gets to be Min5
                     if (invalidatedFrom.Minute % 5 == 0 && invalidatedFrom.Second == 0)
@@ -426,7 +426,7 @@ namespace Markers.Model
 
                 // Incoming one-minute rows replace any stored ones before the larger candles are
                 // built from them; rows whose ticker is unknown were dropped above.
-                item.Stocks.UpdateRange(Interval.Min1, stockdatas, true, false);
+                item.Stocks.UpdateRange(Interval.Intra1, stockdatas, true, false);
 
                 
                 // date that needs to be cleared out if existing
@@ -437,7 +437,7 @@ namespace Markers.Model
                     invalidatedFrom -= new TimeSpan(0, 0, 0, 1);
 
                 // build up depending candle types
-                for (ushort index = (ushort)Interval.Min5; index <= (ushort)Interval.Daily; index++)
+                for (ushort index = (ushort)Interval.Intra5; index <= (ushort)Interval.Daily; index++)
                 {
                     ComputeCompositeData((Interval)index, item, invalidatedFrom);
                 }
@@ -461,7 +461,7 @@ namespace Markers.Model
             var tradeCollection = marketItem.Trades;
 
             // target interval for shortcut use
-            Interval target = Interval.Min1;
+            Interval target = Interval.Intra1;
 
             // ceiling or not for grouped date, equals for composite type calculation,
             // no difference between uptoLast and invalidatedFrom here
@@ -515,7 +515,7 @@ namespace Markers.Model
         private void ComputeCompositeData(Interval target, IStockMarketItem item, DateTime invalidatedFrom)
         {
             // invalid target interval
-            if (target < Interval.Min1)
+            if (target < Interval.Intra1)
             {
                 return;
             }
@@ -528,10 +528,10 @@ namespace Markers.Model
 
             switch (target)
             {
-                case Interval.Min15: source = Interval.Min5; break;
-                case Interval.H6: source = Interval.H2; break;
-                case Interval.H8: source = Interval.H4; break;
-                case Interval.Daily: source = Interval.Hourly; break;
+                case Interval.Intra15: source = Interval.Intra5; break;
+                case Interval.Intra6H: source = Interval.Intra2H; break;
+                case Interval.Intra8H: source = Interval.Intra4H; break;
+                case Interval.Daily: source = Interval.Intra60; break;
                 // Each interval is built from the one just below it in the enum, except for the
                 // ones listed above, which skip to a source whose length divides theirs evenly (15
                 // minutes from 5, 6 hours from 2, 8 hours from 4, daily from hourly). This depends
@@ -551,7 +551,7 @@ namespace Markers.Model
                             // 5 min candles aren't sliced on strict point of time (for record 8:50 most of the cases)
                             // new candle is created with a modulus normalized date so for a breakpoint date (8:55:00.000)
                             // the right position is in the provded interval (8:50:00.001 - 8:55:00.000) and not beyond 8:55:00.000
-                            group entry by new WrappedValue<DateTime>(target == Interval.Min5 ? FloorDateTimeToInterval_Upper(entry.Date, target) : CeilDateTimeToInterval(entry.Date, target)) into g
+                            group entry by new WrappedValue<DateTime>(target == Interval.Intra5 ? FloorDateTimeToInterval_Upper(entry.Date, target) : CeilDateTimeToInterval(entry.Date, target)) into g
                             select new { g.Key, Collection = g };
 
             foreach (var entry in queryData)
@@ -767,7 +767,7 @@ namespace Markers.Model
             lock (syncHistoricalComputing)
             {
 
-                if (item.Stocks.GetDataCollection(Interval.Hourly).Count == 0)
+                if (item.Stocks.GetDataCollection(Interval.Intra60).Count == 0)
                     return;
 
                 List<StockData> H2Results = new List<StockData>();
@@ -778,15 +778,15 @@ namespace Markers.Model
 
                 List<StockData> H8Results = new List<StockData>();
 
-                DateTime firstAvailableHourlyDate = item.Stocks.DataAvailableFrom(Interval.Hourly);
+                DateTime firstAvailableHourlyDate = item.Stocks.DataAvailableFrom(Interval.Intra60);
 
-                DateTime lastAvailableH2Date = item.Stocks.DataAvailableFrom(Interval.H2);
+                DateTime lastAvailableH2Date = item.Stocks.DataAvailableFrom(Interval.Intra2H);
 
-                DateTime lastAvailableH4Date = item.Stocks.DataAvailableFrom(Interval.H4);
+                DateTime lastAvailableH4Date = item.Stocks.DataAvailableFrom(Interval.Intra4H);
 
-                DateTime lastAvailableH6Date = item.Stocks.DataAvailableFrom(Interval.H6);
+                DateTime lastAvailableH6Date = item.Stocks.DataAvailableFrom(Interval.Intra6H);
 
-                DateTime lastAvailableH8Date = item.Stocks.DataAvailableFrom(Interval.H8);
+                DateTime lastAvailableH8Date = item.Stocks.DataAvailableFrom(Interval.Intra8H);
 
                 DateTime endOfFirstFetchedtH2Day = firstAvailableHourlyDate.EndOf2Hourly(DefaultSettings.Instance.StartHour);
 
@@ -803,7 +803,7 @@ namespace Markers.Model
                             endOfFirstFetchedtH2Day <= startDate.EndOf2Hourly(DefaultSettings.Instance.StartHour);
                             startDate = startDate.AddHours(-1.0).StartOf2Hourly(DefaultSettings.Instance.StartHour))
                     {
-                        StockData data = TryUpdateCompositeHistoricalDataHourly(Interval.H2, item, startDate);
+                        StockData data = TryUpdateCompositeHistoricalDataHourly(Interval.Intra2H, item, startDate);
                             
                         if (data != null)
                             H2Results.Add(data);
@@ -817,7 +817,7 @@ namespace Markers.Model
                             endOfFirstFetchedH4Day <= startDate.EndOf4Hourly(DefaultSettings.Instance.StartHour);
                             startDate = startDate.AddHours(-1.0).StartOf4Hourly(DefaultSettings.Instance.StartHour))
                     {
-                        StockData data = TryUpdateCompositeHistoricalDataHourly(Interval.H4, item, startDate);
+                        StockData data = TryUpdateCompositeHistoricalDataHourly(Interval.Intra4H, item, startDate);
                             
                         if (data != null)
                             H4Results.Add(data);
@@ -831,7 +831,7 @@ namespace Markers.Model
                             endOfFirstFetchedH6Day <= startDate.EndOf6Hourly(DefaultSettings.Instance.StartHour);
                             startDate = startDate.AddHours(-1.0).StartOf6Hourly(DefaultSettings.Instance.StartHour))
                     {
-                        StockData data = TryUpdateCompositeHistoricalDataHourly(Interval.H6, item, startDate);
+                        StockData data = TryUpdateCompositeHistoricalDataHourly(Interval.Intra6H, item, startDate);
                             
                         if (data != null)
                             H6Results.Add(data);
@@ -845,7 +845,7 @@ namespace Markers.Model
                             endOfFirstFetchedH8Day <= startDate.EndOf8Hourly(DefaultSettings.Instance.StartHour);
                             startDate = startDate.AddHours(-1.0).StartOf8Hourly(DefaultSettings.Instance.StartHour))
                     {
-                        StockData data = TryUpdateCompositeHistoricalDataHourly(Interval.H8, item, startDate);
+                        StockData data = TryUpdateCompositeHistoricalDataHourly(Interval.Intra8H, item, startDate);
                             
                         if (data != null)
                             H8Results.Add(data);
@@ -854,16 +854,16 @@ namespace Markers.Model
                 }
 
                 // H2
-                item.Stocks.UpdateRange(Interval.H2, H2Results, true, false);
+                item.Stocks.UpdateRange(Interval.Intra2H, H2Results, true, false);
 
                 // H4
-                item.Stocks.UpdateRange(Interval.H4, H4Results, true, false);
+                item.Stocks.UpdateRange(Interval.Intra4H, H4Results, true, false);
 
                 // H6
-                item.Stocks.UpdateRange(Interval.H6, H6Results, true, false);
+                item.Stocks.UpdateRange(Interval.Intra6H, H6Results, true, false);
 
                 // H8
-                item.Stocks.UpdateRange(Interval.H8, H8Results, true, false);
+                item.Stocks.UpdateRange(Interval.Intra8H, H8Results, true, false);
             } // end of lock
 
         }
@@ -882,21 +882,21 @@ namespace Markers.Model
             DateTime date)
         {
             // unhandled interval
-            if (target <= Interval.Hourly || target >= Interval.Daily)
+            if (target <= Interval.Intra60 || target >= Interval.Daily)
             {
                 return null;
             }
 
-            KeyedStockDataCollection stockHourly = item.Stocks.GetDataCollection(Interval.Hourly);
+            KeyedStockDataCollection stockHourly = item.Stocks.GetDataCollection(Interval.Intra60);
 
             DateTime endDate;
 
             switch (target)
             {
 
-                case Interval.H4: endDate = date.EndOf4Hourly(DefaultSettings.Instance.StartHour); break;
-                case Interval.H6: endDate = date.EndOf6Hourly(DefaultSettings.Instance.StartHour); break;
-                case Interval.H8: endDate = date.EndOf8Hourly(DefaultSettings.Instance.StartHour); break;
+                case Interval.Intra4H: endDate = date.EndOf4Hourly(DefaultSettings.Instance.StartHour); break;
+                case Interval.Intra6H: endDate = date.EndOf6Hourly(DefaultSettings.Instance.StartHour); break;
+                case Interval.Intra8H: endDate = date.EndOf8Hourly(DefaultSettings.Instance.StartHour); break;
                 // Any other value inside the allowed range falls back to a two-hour slot; the
                 // early return above already rejects Hourly and below, and Daily and above.
                 default: endDate = date.EndOf2Hourly(DefaultSettings.Instance.StartHour); break;
@@ -939,15 +939,15 @@ namespace Markers.Model
 
             switch (interval)
             {
-                case Interval.Min5: normalizedInterval = new TimeSpan(0, 5, 0); break;
-                case Interval.Min10: normalizedInterval = new TimeSpan(0, 10, 0); break;
-                case Interval.Min15: normalizedInterval = new TimeSpan(0, 15, 0); break;
-                case Interval.Min30: normalizedInterval = new TimeSpan(0, 30, 0); break;
-                case Interval.Hourly: normalizedInterval = new TimeSpan(1, 0, 0); break;
-                case Interval.H2: normalizedInterval = new TimeSpan(2, 0, 0); break;
-                case Interval.H4: normalizedInterval = new TimeSpan(4, 0, 0); break;
-                case Interval.H6: normalizedInterval = new TimeSpan(6, 0, 0); break;
-                case Interval.H8: normalizedInterval = new TimeSpan(8, 0, 0); break;
+                case Interval.Intra5: normalizedInterval = new TimeSpan(0, 5, 0); break;
+                case Interval.Intra10: normalizedInterval = new TimeSpan(0, 10, 0); break;
+                case Interval.Intra15: normalizedInterval = new TimeSpan(0, 15, 0); break;
+                case Interval.Intra30: normalizedInterval = new TimeSpan(0, 30, 0); break;
+                case Interval.Intra60: normalizedInterval = new TimeSpan(1, 0, 0); break;
+                case Interval.Intra2H: normalizedInterval = new TimeSpan(2, 0, 0); break;
+                case Interval.Intra4H: normalizedInterval = new TimeSpan(4, 0, 0); break;
+                case Interval.Intra6H: normalizedInterval = new TimeSpan(6, 0, 0); break;
+                case Interval.Intra8H: normalizedInterval = new TimeSpan(8, 0, 0); break;
                 case Interval.Daily: normalizedInterval = new TimeSpan(1, 0, 0, 0); break;
                 case Interval.Weekly: normalizedInterval = new TimeSpan(7, 0, 0, 0); break;
                 // A month is taken as a fixed 30 days, so flooring or ceiling to Monthly does not
@@ -1071,7 +1071,7 @@ namespace Markers.Model
             {
                 // The list handed out follows the order set in DefaultSettings; it is the live
                 // list, not a copy.
-                if (TradesOrder != ListingOrder.NewestLast)
+                if (TradesOrder != ListingOrder.Normal)
                     return trades_ReversedOrder;
                 else
                     return trades;
@@ -1821,7 +1821,7 @@ namespace Markers.Model
                     {
                         SummaryItem target = summaryItems[item.Id];
 
-                        var dailyCollection = item.Stocks.GetDataCollectionSafe(Interval.Min1);
+                        var dailyCollection = item.Stocks.GetDataCollectionSafe(Interval.Intra1);
                         // coming in, adding values to it improves computing amount
                         if (dailyCollection != null && dailyCollection.Count > 0)
                         {
@@ -1928,8 +1928,8 @@ namespace Markers.Model
                         }
 
                         // trend can be handled for all with difference for daily datas.
-                        target.Trend = (target.ChangePrice > 0M ? Trend.Up :
-                            (target.ChangePrice < 0M ? Trend.Down : Trend.Unchanged));
+                        target.Trend = (target.ChangePrice > 0M ? Trend.Increasing :
+                            (target.ChangePrice < 0M ? Trend.Decreasing : Trend.Stagnating));
 
                         // add
                         result.Add(target);
@@ -2048,12 +2048,12 @@ namespace Markers.Model
             typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_Currency, InstrumentType.Currency);
             typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_Energy, InstrumentType.Energy);
             typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_Index, InstrumentType.Index);
-            typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_IndexFutures, InstrumentType.IndexFuture);
+            typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_IndexFutures, InstrumentType.IndexFutures);
             typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_LogicalGroup, InstrumentType.LogicalGroup);
             typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_Minerals, InstrumentType.Minerals);
             typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_Share, InstrumentType.Share);
-            typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_ShareFutures, InstrumentType.ShareFuture);
-            typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_BETArv, InstrumentType.BETArv);
+            typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_ShareFutures, InstrumentType.ShareFutures);
+            typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_BETArv, InstrumentType.BeTaMarket);
             typeMap.Add(Markers.Communication.Infrastructure.Resources.LegacyConstants.InstrumentType_Investment, InstrumentType.Investment);
 
             foreach (TickerRow row in rows)
@@ -2072,10 +2072,10 @@ namespace Markers.Model
                     case InstrumentType.Share:
                     case InstrumentType.Currency:
                     case InstrumentType.Certification:
-                    case InstrumentType.ShareFuture:
+                    case InstrumentType.ShareFutures:
                     case InstrumentType.Minerals:
                     case InstrumentType.Energy:
-                    case InstrumentType.BETArv:
+                    case InstrumentType.BeTaMarket:
                     case InstrumentType.Investment:
                         ticker = new Instrument()
                         {
@@ -2098,7 +2098,7 @@ namespace Markers.Model
                         break;
 
                     case InstrumentType.Index:
-                    case InstrumentType.IndexFuture:
+                    case InstrumentType.IndexFutures:
 
                         ticker = new Index()
                         {
@@ -2236,7 +2236,7 @@ namespace Markers.Model
                             switch (ticker.Type)
                             {
                                 case InstrumentType.Index:
-                                case InstrumentType.IndexFuture:
+                                case InstrumentType.IndexFutures:
 
                                     // root level index data in overview
                                     market.AddIndex(ticker as Index);

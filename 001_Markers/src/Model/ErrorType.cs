@@ -8,5 +8,7 @@ namespace Markers.Model
         Communication = 0,
 
         BusinessLogic = 1,
+
+        AccountRelated = 2,
     }
 }

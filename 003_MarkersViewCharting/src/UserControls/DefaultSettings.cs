@@ -284,7 +284,7 @@ namespace Markers.View.Charting.UserControls
             TradeListIsVisibleGrid = true;
             TradeListFontFamily = new System.Windows.Media.FontFamily("Segoe UI");
             TradeListFontSize = 12;
-            TradesOrder = ListingOrder.DESC;
+            TradesOrder = ListingOrder.Reversed;
 
 
             SummaryUpColor = new SolidColorBrush(new Color { A = 255, R = 144, G = 238, B = 144 });
@@ -309,62 +309,63 @@ namespace Markers.View.Charting.UserControls
             // This set of indicator types decides which saved indicator settings
             // RestoreFromAdapter can apply. A type left out here is never restored into
             // IndicatorsDefaultSettings.
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.MA));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.MVA));
             IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.EMA));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.BollingerSavings));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Envelope));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.IC));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.WMA));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Bollinger));
             IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.SAR));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Volume));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.PSY));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.BBI));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.MTM));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.SMI));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.ROC));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.RSI14));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.RSI9));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.RSI5));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Williams));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.HighestHigh));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Pivot));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.ZigZag));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.LowestLow));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.RSI));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Stochastic));
             IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.MACD));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.KDJ));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.DMI));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Volume));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.TRIX));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.PPO));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Momentum));
             IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.OBV));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.AccumlationDistribution));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.CMF));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.PVO));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.ATR));
             IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.CCI));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Dema));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Donchian));
-            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.Emv));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.ADX));
+            IndicatorsDefaultSettings.Add(new IndicatorDefaultSettings(IndicatorType.ROC));
 
             // This set of drawing types decides which saved drawing settings can be restored.
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Ellipse));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.VerticalLine));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciArcs));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciFans));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciRetracement));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciTime));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FreehandEraser));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FreehandPencil));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.GanLines));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Grid));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Label));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.PitchFork));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Square));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.TrendLine));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Parallelogram));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Ray));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.HorizonlLine));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Arrow));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.TimeCycles));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.SpeedResistanceArcs));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.SpeedResistanceLines));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Triangle));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.AndrewsPitchfork));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Cyclelines));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Andrewsline));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.ExtendedLine));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.GuannLines));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciExtension));
             ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Line));
-            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Arc));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.VerticalLine));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.HorizontalLine));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.HorizontalLines));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.HorizontalParallel));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.VerticalParallel));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Fibonacci));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciVertical));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.BaseLine));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Channel));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciFan));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciArcs));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciTimes));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FibonacciExtension));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.APitchfork));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.RectangleM));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Ellipse));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.SemiEllipse));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Text));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Triangle));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.GannSquare));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.GannFan));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.GannForecaster));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.GannTimer));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.GannCenter));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.Cycles));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.TrueTrendline));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.FastTrendlines));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.TargetPrice));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.HVEA));
+            ChartDrawingsDefaultSettings.Add(new ChartDrawingDefaultSettings(DrawingType.HVTA));
 
             // The header texts act as keys for the saved column settings. Changing one loses that
             // column's saved visibility.
