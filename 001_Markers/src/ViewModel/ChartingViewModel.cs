@@ -4,7 +4,6 @@ using System.Windows;
 using Markers.Base;
 using Markers.Model;
 using Markers.Base.Extensions;
-using Markers.Base.Infrastructure;
 using Markers.Compatibility.Charting;
 using Markers.Extensions;
 using Markers.ViewModel.Infrastructure.Resources;
@@ -22,7 +21,7 @@ namespace Markers.ViewModel
     public class ChartingViewModel : PerItemViewModel, IListenerViewModel, IPersistencyAdapterProvider<ChartingViewModel.PersistencyAdapter>
     {
         protected OrderedStockDataCollection stockDataCollection = new OrderedStockDataCollection();
-        protected Interval interval = Interval.DAILY;
+        protected Interval interval = Interval.Daily;
         private Trade lastTrade = null;
         protected string intervalName = null;
         protected string warningMessage;
@@ -314,31 +313,31 @@ namespace Markers.ViewModel
         {
             switch (interval)
             {
-                case Interval.ONE_MINUTE:
+                case Interval.Intra1:
                     return TimeSpan.FromMinutes(1).Ticks;
-                case Interval.FIVE_MINUTES:
+                case Interval.Intra5:
                     return TimeSpan.FromMinutes(5).Ticks;
-                case Interval.TEN_MINUTES:
+                case Interval.Intra10:
                     return TimeSpan.FromMinutes(10).Ticks;
-                case Interval.FIFTEEN_MINUTES:
+                case Interval.Intra15:
                     return TimeSpan.FromMinutes(15).Ticks;
-                case Interval.THIRTY_MINUTES:
+                case Interval.Intra30:
                     return TimeSpan.FromMinutes(30).Ticks;
-                case Interval.ONE_HOUR:
+                case Interval.Intra60:
                     return TimeSpan.FromHours(1).Ticks;
-                case Interval.TWO_HOURS:
+                case Interval.Intra2H:
                     return TimeSpan.FromHours(2).Ticks;
-                case Interval.FOUR_HOURS:
+                case Interval.Intra4H:
                     return TimeSpan.FromHours(4).Ticks;
-                case Interval.SIX_HOURS:
+                case Interval.Intra6H:
                     return TimeSpan.FromHours(6).Ticks;
-                case Interval.EIGHT_HOURS:
+                case Interval.Intra8H:
                     return TimeSpan.FromHours(8).Ticks;
-                case Interval.DAILY:
+                case Interval.Daily:
                     return TimeSpan.FromDays(1).Ticks;
-                case Interval.WEEKLY:
+                case Interval.Weekly:
                     return TimeSpan.FromDays(7).Ticks;
-                case Interval.MONTHLY:
+                case Interval.Monthly:
                     return TimeSpan.FromDays(30).Ticks;
             }
             return TimeSpan.FromMinutes(1).Ticks;
@@ -452,12 +451,12 @@ namespace Markers.ViewModel
                     {
                         // For these intervals the empty result is still passed on before
                         // finalization, so the collection sees an update even without data.
-                        if (interval == Interval.WEEKLY ||
-                            interval == Interval.MONTHLY ||
-                            interval == Interval.FOUR_HOURS ||
-                            interval == Interval.EIGHT_HOURS ||
-                            interval == Interval.SIX_HOURS ||
-                            interval == Interval.TWO_HOURS)
+                        if (interval == Interval.Weekly ||
+                            interval == Interval.Monthly ||
+                            interval == Interval.Intra4H ||
+                            interval == Interval.Intra8H ||
+                            interval == Interval.Intra6H ||
+                            interval == Interval.Intra2H)
                         {
                             StockDataCollection.ForceAddRange(values.ToViewModelItem());
                         }

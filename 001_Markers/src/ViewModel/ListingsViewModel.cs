@@ -93,7 +93,7 @@ namespace Markers.ViewModel
             var itemList = new List<TickerItem>();
             // Only top-level market-index nodes are searched. A missing id, or a node that is not
             // a LogicalGroup, yields an empty list.
-            var lg = store.MarketStockTree.Children.FirstOrDefault(c => c.Type == InstrumentType.MarketIndex && c.Id == id) as LogicalGroup;
+            var lg = store.MarketStockTree.Children.FirstOrDefault(c => c.Type == InstrumentType.LogicalGroup && c.Id == id) as LogicalGroup;
 
             if (lg != null)
             {
@@ -104,14 +104,14 @@ namespace Markers.ViewModel
                     // own Type, and are never added twice.
                     if (item.Group != null && item.Group.Id == 2593)
                     {
-                        if (instrumentTypeList.Contains(InstrumentType.ETF))
-                            itemList.Add(item.ToViewModelItem());
+                        if (instrumentTypeList.Contains(InstrumentType.Investment))
+                            itemList.Add((item as IStockMarketItem).ToViewModelItem());
 
                         isAlreadyAdded = true;
                     }
 
                     if (instrumentTypeList.Contains(item.Type) && !isAlreadyAdded)
-                        itemList.Add(item.ToViewModelItem());
+                        itemList.Add((item as IStockMarketItem).ToViewModelItem());
                 }
             }
 
@@ -128,12 +128,12 @@ namespace Markers.ViewModel
         public virtual IEnumerable<TickerItem> GetTickersByLogicalGroup(int indexId)
         {
             var itemList = new List<TickerItem>();
-            var lg = store.MarketStockTree.Children.FirstOrDefault(c => c.Type == InstrumentType.MarketIndex && c.Id == indexId) as LogicalGroup;
+            var lg = store.MarketStockTree.Children.FirstOrDefault(c => c.Type == InstrumentType.LogicalGroup && c.Id == indexId) as LogicalGroup;
 
             if (lg != null)
             {
                 foreach (var item in lg.Children)
-                    itemList.Add(item.ToViewModelItem());
+                    itemList.Add((item as IStockMarketItem).ToViewModelItem());
             }
 
             return itemList;

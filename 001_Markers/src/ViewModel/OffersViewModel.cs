@@ -6,9 +6,8 @@ using System.Windows.Media;
 using Markers.Base;
 using Markers.Compatibility.Charting;
 using Markers.Model;
-using Markers.Model.Offers;
+using static Markers.Model.Offers;
 using Markers.View.Charting.Extensions;
-using Markers.Base.Infrastructure;
 using Markers.Extensions;
 using Markers.View.Charting.UserControls;
 using Markers.View.Charting.Resources;
@@ -164,7 +163,7 @@ namespace Markers.ViewModel
                 {
                     needVisibleIndicativePrice = true;
                 }
-                var lastData = marketItem.Stocks.GetDataCollection(Interval.ONE_MINUTE).LastOrDefault();
+                var lastData = marketItem.Stocks.GetDataCollection(Interval.Intra1).LastOrDefault();
                 if (lastData != null)
                 {
                     // The checks run in order and later ones override earlier ones. The last

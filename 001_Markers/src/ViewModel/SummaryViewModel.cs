@@ -1,20 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
-using Markers.Base.Events;
 using Markers.Compatibility.Charting;
-using Markers.Definitions.Events.ArgumentTypes;
-using Markers.Definitions.Events.SubjectEvent;
 using Markers.Extensions;
 using Markers.Model;
 using Markers.Persistency;
 using Markers.View.Charting.Extensions;
-using TradeLib;
 using Markers.View.Charting.UserControls;
 using System;
 using Markers.Base;
 using System.Windows.Media;
-using Markers.Base.Styles;
-using Markers.Client;
 using Markers.ViewModel;
 using System.Xml.Serialization;
 

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using Divelements.SandDock;
-using Markers.Base.Events;
 using Markers.Compatibility.Charting;
-using Markers.Definitions.Events.ArgumentTypes;
 using Markers.Extensions;
 using Markers.Model;
 using Markers.Persistency;
 using Markers.View.Charting.UserControls;
-using TradeLib;
 using Markers.Base;
 
 namespace Markers.ViewModel

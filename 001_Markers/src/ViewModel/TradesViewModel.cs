@@ -1,17 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using Markers.Definitions.Events.ArgumentTypes;
 using Markers.Model;
 using Markers.View.Charting.UserControls;
-using TradeLib;
 using System;
 using Markers.Base;
 using Markers.Compatibility.Charting;
-using Markers.Base.Events;
-using Markers.Definitions.Events.SubjectEvent;
-using Markers.Base.Styles;
-using Markers.Client;
-using Markers.Definitions.Events;
 using Markers.Extensions;
 
 namespace Markers.ViewModel
@@ -146,12 +139,12 @@ namespace Markers.ViewModel
                         // front so the newest stay on top.
                         switch (DefaultSettings.Instance.TradesOrder)
                         {
-                            case ListingOrder.Ascending:
+                            case ListingOrder.Normal:
                                 {
                                     collection.ForceAddRange(list.Where(i => filteredIds.Contains(i.StockMarketItem.Id)));
                                     break;
                                 }
-                            case ListingOrder.Descending:
+                            case ListingOrder.Reversed:
                                 {
                                     collection.ForceInsertRange(list.Where(i => filteredIds.Contains(i.StockMarketItem.Id)));
                                     break;
