@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using Markers.Base;
+using Markers.Communication;
+using Markers.Communication.Infrastructure.Messages;
+using Markers.Model;
+using Markers.Model.Infrastructure;
+using Xunit;
+
+namespace Markers.Tests
+{
+    /// <summary>
+    /// The model as the program joins it: User signs in, DataStore builds itself from the server's
+    /// replies, market items hand out bars and take trades.
+    /// </summary>
+    [Collection("Model")]
+    public class ModelTests
+    {
+        const string DateFormat = "yyyy-MM-dd HH:mm:ss";
+        readonly ServerFixture fixture;
+        readonly DataStore store = DataStore.Instance;
+
+        public ModelTests(ServerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        string Base => "userid=" + CommunicationManager.Instance.Credentials.UserId + "&prog=Markers";
+
+        static List<StockData> Bars(IEnumerable<string> lines) => lines.Select(l => l.Split(';')).Select(p => new StockData(
+            DateTime.ParseExact(p[0], DateFormat, CultureInfo.InvariantCulture), decimal.Parse(p[5], CultureInfo.InvariantCulture),
+            decimal.Parse(p[1], CultureInfo.InvariantCulture), decimal.Parse(p[2], CultureInfo.InvariantCulture),
+            decimal.Parse(p[3], CultureInfo.InvariantCulture), decimal.Parse(p[4], CultureInfo.InvariantCulture))).ToList();
+
+        static void AssertBars(IEnumerable<StockData> expected, IEnumerable<StockData> actual)
+        {
+            Func<StockData, string> text = d => string.Join(";", d.Date, d.Open, d.High, d.Low, d.Close, d.Volume);
+            Assert.NotEmpty(expected);
+            Assert.Equal(expected.Select(text), actual.Select(text));
+        }
+
+        [Fact]
+        public void SignedInStoreHoldsTheServersTickersMarketsAndSummaries()
+        {
+            var rows = fixture.Ask("tickerlist.php", Base).Select(l => l.Split(';')).ToList();
+            var items = rows.Where(r => r[6] != "menu").ToList();
+
+            Assert.Equal(items.Select(r => int.Parse(r[0])).OrderBy(i => i), store.StockMarketItems.Select(i => i.Id).OrderBy(i => i));
+            Assert.Equal(items.Where(r => r[6] == "index" || r[6] == "indexfut").Select(r => int.Parse(r[0])).OrderBy(i => i), store.Indices.Select(i => i.Id).OrderBy(i => i));
+            foreach (var r in items)
+            {
+                var ticker = (Ticker)store.TryGetStockMarketItem(int.Parse(r[0]));
+                Assert.Equal(r[3], ticker.TickerName);
+                Assert.Equal(int.Parse(r[1]), ticker.Group.Id);
+                if (int.Parse(r[2]) != 0)
+                {
+                    Index market = store.TryGetIndex(int.Parse(r[2]));
+                    Assert.Same(market, ticker.Market);
+                    Assert.Contains(ticker, market.Instruments.Cast<Ticker>().Concat(market.Indices));
+                }
+            }
+
+            // The market tree: one group per market of the login reply, holding what the summary reply lists for it.
+            var summary = fixture.Ask("bettable.php", Base).Select(l => l.Split(';')).ToList();
+            foreach (var market in CommunicationManager.Instance.Configuration.Rows)
+            {
+                var group = (LogicalGroup)store.MarketStockTree.Children.Single(c => c.FullName == market.Name);
+                var ids = group.Children.Where(c => c != null).Select(c => c.Id).ToList();
+                Assert.Subset(new HashSet<int>(ids), new HashSet<int>(summary.Where(s => s[0] == market.Code).Select(s => int.Parse(s[1]))));
+            }
+
+            // Summary items: the BUX index and its constituents, with previous close and P/E from the summary reply
+            // (the server prices at its clock, so the P/E is checked against the close the store got).
+            Index bux = store.Indices.Single(i => i.FullName == "BUX");
+            var expected = new[] { bux.Id }.Concat(bux.Instruments.Select(i => i.Id)).Concat(bux.Indices.Select(i => i.Id))
+                .Where(id => summary.Any(s => int.Parse(s[1]) == id)).ToList();
+            Assert.Subset(new HashSet<int>(store.SummaryItems.Select(s => s.StockMarketItem.Id)), new HashSet<int>(expected));
+            foreach (var item in store.SummaryItems)
+            {
+                var line = summary.Single(s => int.Parse(s[1]) == item.StockMarketItem.Id);
+                double close = double.Parse(line[2], CultureInfo.InvariantCulture), pe = double.Parse(line[3], CultureInfo.InvariantCulture);
+                Assert.True(item.PrevClose > 0M);
+                Assert.InRange(item.PPerE, pe * (double)item.PrevClose / close - 0.05, pe * (double)item.PrevClose / close + 0.05);
+            }
+        }
+
+        [Fact]
+        public void BarsArriveThroughMarketItemStocksByAmountAndByRangeAsTheServerComputedThem()
+        {
+            var stocks = store.TryGetStockMarketItem(101).Stocks;
+            int type = (int)Interval.Weekly;
+            var expected = Bars(fixture.Ask("getportfoliodata.php", "id=101&type=" + type + "&start=0&limit=8&" + Base));
+
+            bool suspended = true;
+            IEnumerable<StockData> first = null;
+            var byAmount = fixture.Wait<StockDataUpdatedEventArgs>(h => stocks.DataUpdated += h, h => stocks.DataUpdated -= h,
+                () => first = stocks.TryGetAmount(out suspended, Interval.Weekly, 0, 8), e => e.Interval == Interval.Weekly);
+            Assert.Empty(first);
+            Assert.False(suspended);
+            AssertBars(expected, byAmount.ChangeSet);
+
+            // Now held: answered from the store, without asking the server.
+            IEnumerable<StockData> again = null;
+            var completed = fixture.Wait<GetDataEventArgs>(h => stocks.GetCompleted += h, h => stocks.GetCompleted -= h,
+                () => again = stocks.TryGetAmount(out suspended, Interval.Weekly, 0, 8));
+            Assert.Equal(Interval.Weekly, completed.Interval);
+            AssertBars(expected, again);
+
+            // Daily bars older than what is held: asked by range.
+            var days = Bars(fixture.Ask("getportfoliodata.php", "id=101&type=" + (int)Interval.Daily + "&start=5&limit=10&" + Base));
+            DateTime from = days.First().Date, to = days.Last().Date;
+            var expectedRange = Bars(fixture.Ask("getdata_dotnet.php", "id=101&type=" + (int)Interval.Daily + "&from=" + from.ToString(DateFormat) + "&to=" + to.ToString(DateFormat) + "&" + Base));
+            var byRange = fixture.Wait<StockDataUpdatedEventArgs>(h => stocks.DataUpdated += h, h => stocks.DataUpdated -= h,
+                () => stocks.TryGetRange(out suspended, Interval.Daily, from, to), e => e.Interval == Interval.Daily && e.ChangeSet.Any(d => d.Date == from));
+            AssertBars(expectedRange, byRange.ChangeSet);
+            AssertBars(expectedRange, stocks.GetDataCollection(Interval.Daily).GetRange(from, to));
+        }
+
+        [Fact]
+        public void AnIntervalWithoutPermissionEndsInGetDataAborted()
+        {
+            var row = fixture.Ask("tickerlist.php", Base).Select(l => l.Split(';')).First(r => r[6] != "menu" && r[7][(int)Interval.Intra60] == '0');
+            var item = store.TryGetStockMarketItem(int.Parse(row[0]));
+
+            bool suspended;
+            var aborted = fixture.Wait<GetDataAbortedEventArgs>(h => store.GetDataAborted += h, h => store.GetDataAborted -= h,
+                () => item.Stocks.TryGetAmount(out suspended, Interval.Intra60, 0, 10), e => e.TickerName == item.TickerName);
+            Assert.Equal(GetDataWarningType.NotSupportedInterval, aborted.Type);
+            Assert.Equal(Interval.Intra60, aborted.Interval);
+            Assert.Empty(item.Stocks.GetDataCollection(Interval.Intra60));
+        }
+
+        [Fact]
+        public void StreamedTradesReachTheInstrumentTheTradeListAndTheSummaryItem()
+        {
+            fixture.Run(() => store.StartStreaming());
+            string[] parts = null;
+            while (parts == null)
+            {
+                string chunk;
+                Assert.True(fixture.Chunks.TryTake(out chunk, TimeSpan.FromSeconds(60)), "no stream chunk");
+                parts = chunk.Split('\n').Select(l => l.Split(';')).FirstOrDefault(p => p[0].Length == 2 && p[0][1] == 'T'
+                    && TradeRow.Deserialize(p) != null && store.SummaryItems.Any(s => s.StockMarketItem.Id == int.Parse(p[2])));
+            }
+
+            // DataStore.ProcessLines cannot run under Mono (it calls MessageBox.Show, so the store's chunk handler
+            // fails): the line goes through the same TradeProcessingStrategy here, and the same trade computing
+            // through the intraday trades event the store also listens to.
+            var strategy = new TradeProcessingStrategy();
+            Assert.True(strategy.Process(parts));
+            var item = store.TryGetStockMarketItem(int.Parse(parts[2]));
+            var trade = Assert.Single(strategy.PendingTrades);
+            Assert.Same(item, trade.StockMarketItem);
+            Assert.Equal(TradeRow.Deserialize(parts).Price, trade.Price);
+
+            var summaries = new BlockingCollection<DataUpdatedEventArgs<Model.SummaryItem>>();
+            EventHandler<DataUpdatedEventArgs<Model.SummaryItem>> onSummary = (s, e) => summaries.Add(e);
+            fixture.Run(() => store.SummaryUpdated += onSummary);
+            try
+            {
+                var raise = typeof(CommunicationManager).GetMethod("OnIntradayResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance);
+                var flat = fixture.Wait<DataUpdatedEventArgs<Trade>>(h => store.FlatTradesUpdated += h, h => store.FlatTradesUpdated -= h,
+                    () => raise.Invoke(CommunicationManager.Instance, new object[] { new List<TradeRow> { TradeRow.Deserialize(parts) }, new List<TickerStatusUpdate>() }),
+                    e => e.ChangeSet.Any(t => t.StockMarketItem == item && t.Date == trade.Date));
+                Assert.Equal(trade.Price, flat.ChangeSet.Single(t => t.StockMarketItem == item).Price);
+
+                DataUpdatedEventArgs<Model.SummaryItem> summary;
+                do
+                    Assert.True(summaries.TryTake(out summary, TimeSpan.FromSeconds(60)), "no summary update");
+                while (summary.ChangeSet == null || !summary.ChangeSet.Any(s => s.StockMarketItem == item));
+            }
+            finally
+            {
+                fixture.Run(() => store.SummaryUpdated -= onSummary);
+            }
+
+            Assert.Contains(item.Trades, t => t.Date == trade.Date && t.Price == trade.Price);
+            Assert.Equal(trade.Date, item.LastTrade.Date);
+            Assert.Contains(item.Stocks.GetDataCollection(Interval.Intra1), d => d.Date > trade.Date.AddMinutes(-1) && d.Date <= trade.Date.AddMinutes(1));
+        }
+
+        [Fact]
+        public void TrialAccountSignsInAsTrialAndAPaidOneCountsDaysByTheServersDate()
+        {
+            try
+            {
+                fixture.SignOut();
+                fixture.SignIn("proba", "proba");
+                Assert.True(User.Instance.IsTrialAccount);
+            }
+            finally
+            {
+                fixture.SignOut();
+                fixture.SignIn(ServerFixture.User, ServerFixture.Password);
+            }
+
+            Assert.False(User.Instance.IsTrialAccount);
+            Assert.Equal((ServerFixture.SubscriptionEnd - CommunicationManager.Instance.ServerDate.Value.Date).Days, User.Instance.SubscriptionEndsIn);
+        }
+
+        [Fact]
+        public void AFailedSignInIsReportedAsAnAccountError()
+        {
+            try
+            {
+                fixture.SignOut();
+                var error = fixture.Wait<ErrorEventArgs>(h => ErrorDataProvider.Instance.ErrorReported += h, h => ErrorDataProvider.Instance.ErrorReported -= h, () =>
+                {
+                    User.Instance.UserName = ServerFixture.User;
+                    User.Instance.Password = "rossz";
+                    User.Instance.Login(0);
+                }, e => e.Exception.Message.Contains("ERR01"));
+                Assert.Equal(ErrorType.AccountRelated, error.Type);
+                Assert.False(User.Instance.IsAuthorized);
+            }
+            finally
+            {
+                fixture.SignIn(ServerFixture.User, ServerFixture.Password);
+            }
+        }
+    }
+}
