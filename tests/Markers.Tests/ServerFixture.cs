@@ -51,51 +51,59 @@ namespace Markers.Tests
             server = new Process { StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " \"" + DataFolder + "\"") { UseShellExecute = false, RedirectStandardOutput = true } };
             server.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("listening")) listening.Set(); };
             server.Start();
-            server.BeginOutputReadLine();
-            Assert.True(listening.Wait(60000), "MarkersServer did not start");
+            try
+            {
+                server.BeginOutputReadLine();
+                Assert.True(listening.Wait(60000), "MarkersServer did not start");
 
-            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            var settings = new Dictionary<string, string> { ["DefaultServerUri"] = Uri, ["DefaultStreamServerHttpUri"] = Uri + "s{0}/", ["ConnectivityChecker.DEFAULT_TEST_PATH"] = Uri };
-            foreach (var kv in settings)
-            {
-                config.AppSettings.Settings.Remove(kv.Key);
-                config.AppSettings.Settings.Add(kv.Key, kv.Value);
-            }
-            config.Save(ConfigurationSaveMode.Modified);
-            ConfigurationManager.RefreshSection("appSettings");
-            if (ConfigurationManager.AppSettings["DefaultServerUri"] != Uri)
-            {
-                // Mono's RefreshSection keeps the configuration it read at start (xunit reads it first): set the kept one.
-                object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                var kept = (System.Configuration.Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+                var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                var settings = new Dictionary<string, string> { ["DefaultServerUri"] = Uri, ["DefaultStreamServerHttpUri"] = Uri + "s{0}/", ["ConnectivityChecker.DEFAULT_TEST_PATH"] = Uri };
                 foreach (var kv in settings)
                 {
-                    kept.AppSettings.Settings.Remove(kv.Key);
-                    kept.AppSettings.Settings.Add(kv.Key, kv.Value);
+                    config.AppSettings.Settings.Remove(kv.Key);
+                    config.AppSettings.Settings.Add(kv.Key, kv.Value);
                 }
+                config.Save(ConfigurationSaveMode.Modified);
+                ConfigurationManager.RefreshSection("appSettings");
+                if (ConfigurationManager.AppSettings["DefaultServerUri"] != Uri)
+                {
+                    // Mono's RefreshSection keeps the configuration it read at start (xunit reads it first): set the kept one.
+                    object system = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    var kept = (System.Configuration.Configuration)system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+                    foreach (var kv in settings)
+                    {
+                        kept.AppSettings.Settings.Remove(kv.Key);
+                        kept.AppSettings.Settings.Add(kv.Key, kv.Value);
+                    }
+                }
+
+                var started = new ManualResetEventSlim();
+                new Thread(() =>
+                {
+                    dispatcher = Dispatcher.CurrentDispatcher;
+                    SynchronizationContext.SetSynchronizationContext(new DispatcherContext(this));
+                    started.Set();
+                    Dispatcher.Run();
+                }) { IsBackground = true }.Start();
+                started.Wait();
+
+                // The client sets 8 connections per host after its connectivity check has opened the check address; here
+                // that address is the server itself, which would keep the check's default of 2 (one held by the stream).
+                ServicePointManager.DefaultConnectionLimit = 8;
+                Run(() => CommunicationManager.Instance.StreamedResponseChunkReceived += (s, e) => Chunks.Add(e.Chunk));
+                Wait<EventArgs>(h => CommunicationManager.Instance.NetworkStatusChanged += h, h => CommunicationManager.Instance.NetworkStatusChanged -= h,
+                    () => { }, e => CommunicationManager.Instance.NetworkStatus == ConnectivityStatus.Connected,
+                    () => CommunicationManager.Instance.NetworkStatus == ConnectivityStatus.Connected);
+                var consumed = new ManualResetEventSlim();
+                Run(() => DataStore.Instance.TickerListConsumed += (s, e) => consumed.Set());
+                SignIn(User, Password);
+                Assert.True(consumed.Wait(60000), "the store did not take the ticker list");
             }
-
-            var started = new ManualResetEventSlim();
-            new Thread(() =>
+            catch
             {
-                dispatcher = Dispatcher.CurrentDispatcher;
-                SynchronizationContext.SetSynchronizationContext(new DispatcherContext(this));
-                started.Set();
-                Dispatcher.Run();
-            }) { IsBackground = true }.Start();
-            started.Wait();
-
-            // The client sets 8 connections per host after its connectivity check has opened the check address; here
-            // that address is the server itself, which would keep the check's default of 2 (one held by the stream).
-            ServicePointManager.DefaultConnectionLimit = 8;
-            Run(() => CommunicationManager.Instance.StreamedResponseChunkReceived += (s, e) => Chunks.Add(e.Chunk));
-            Wait<EventArgs>(h => CommunicationManager.Instance.NetworkStatusChanged += h, h => CommunicationManager.Instance.NetworkStatusChanged -= h,
-                () => { }, e => CommunicationManager.Instance.NetworkStatus == ConnectivityStatus.Connected,
-                () => CommunicationManager.Instance.NetworkStatus == ConnectivityStatus.Connected);
-            var consumed = new ManualResetEventSlim();
-            Run(() => DataStore.Instance.TickerListConsumed += (s, e) => consumed.Set());
-            SignIn(User, Password);
-            Assert.True(consumed.Wait(60000), "the store did not take the ticker list");
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>Signs in through User and waits until it is authorized.</summary>
@@ -183,7 +191,7 @@ namespace Markers.Tests
 
         public void Dispose()
         {
-            dispatcher.InvokeShutdown();
+            dispatcher?.InvokeShutdown();
             if (!server.HasExited)
                 server.Kill();
             server.WaitForExit(10000);
