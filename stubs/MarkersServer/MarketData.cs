@@ -39,6 +39,7 @@ namespace MarkersServer
         readonly DateTime startReal = DateTime.UtcNow, startClock;
         readonly double speed;
         public readonly DateTime Day;
+        public readonly int Shift;
 
         public MarketData(string folder, string defaultFolder)
         {
@@ -55,17 +56,27 @@ namespace MarkersServer
                     Eps = f.Length > 10 && f[10] != "" ? decimal.Parse(f[10], Inv) : (decimal?)null
                 });
             foreach (var i in Instruments)
-                i.Market = MarketOf(i);
+                i.Market = MarketOf(i, 0);
             ReadBars("daily.txt", daily);
             ReadBars("min1.txt", min1);
-            Day = min1.Values.SelectMany(b => b).Select(b => b.Date.Date).DefaultIfEmpty(
-                daily.Values.SelectMany(b => b).Select(b => b.Date).DefaultIfEmpty(DateTime.Today).Max().AddDays(1)).Min();
+            // The day of the one-minute bars is played as today (the client compares with its own date): every date
+            // of the data files moves by the same number of days.
+            Shift = (DateTime.Today - min1.Values.SelectMany(b => b).Select(b => b.Date.Date).DefaultIfEmpty(
+                daily.Values.SelectMany(b => b).Select(b => b.Date).DefaultIfEmpty(DateTime.Today.AddDays(-1)).Max().AddDays(1)).Min()).Days;
+            foreach (var b in daily.Values.Concat(min1.Values).SelectMany(l => l))
+                b.Date = b.Date.AddDays(Shift);
+            foreach (var i in Instruments.Where(i => i.Fields[9] != "NULL"))
+                i.Fields[9] = Date(i.Fields[9]).ToString("yyyy-MM-dd", Inv);
+            Day = DateTime.Today;
             startClock = Day + TimeSpan.Parse(Setting("clock", "12:00:00"), Inv);
             speed = double.Parse(Setting("speed", "1"), Inv);
             foreach (var m in Markets)
                 trades[m.Code] = min1.Values.SelectMany(b => b).Where(b => Find(b.Id)?.Market == m)
                     .OrderBy(b => b.Date).ThenBy(b => b.Id).ToList();
         }
+
+        /// <summary>A date of the data files, moved to the played day.</summary>
+        public DateTime Date(string text) => DateTime.Parse(text, Inv).AddDays(Shift);
 
         public string Setting(string key, string dflt) => Settings.TryGetValue(key, out string v) ? v : dflt;
 
@@ -115,16 +126,25 @@ namespace MarkersServer
 
         public Instrument Find(int id) => Instruments.FirstOrDefault(i => i.Id == id);
 
-        /// <summary>The market whose prefix is the full name of the root group above the instrument.</summary>
-        Market MarketOf(Instrument i)
+        /// <summary>The market whose prefix is the full name of the root group above the instrument; for an index or
+        /// future outside such a group, the market of its index, or of its constituents.</summary>
+        Market MarketOf(Instrument i, int depth)
         {
-            for (int guard = 0; i != null && guard < 50; guard++)
-            {
-                if (i.MenuId == 0)
-                    return Markets.FirstOrDefault(m => i.IsGroup && m.Prefix == i.Fields[4]);
+            var root = Root(i);
+            var market = Markets.FirstOrDefault(m => root.IsGroup && m.Prefix == root.Fields[4]);
+            int index = int.Parse(i.Fields[2]);
+            if (market != null || depth > 2)
+                return market;
+            if (index != 0 && index != i.Id)
+                return MarketOf(Find(index), depth + 1);
+            return Instruments.Where(c => c.Fields[2] == i.Fields[0] && c != i).Select(c => MarketOf(c, depth + 1)).FirstOrDefault(m => m != null);
+        }
+
+        Instrument Root(Instrument i)
+        {
+            for (int guard = 0; i.MenuId != 0 && Find(i.MenuId) != null && guard < 50; guard++)
                 i = Find(i.MenuId);
-            }
-            return null;
+            return i;
         }
 
         /// <summary>The market's trades of the day up to now, in order (one per one-minute bar, at its close);

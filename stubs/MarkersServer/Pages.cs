@@ -198,7 +198,7 @@ namespace MarkersServer
         string Rss(Request req)
         {
             var now = data.Now;
-            var items = data.Lines("rss.txt").Select((f, n) => new { n, date = DateTime.Parse(f[0], MarketData.Inv), f })
+            var items = data.Lines("rss.txt").Select((f, n) => new { n, date = data.Date(f[0]), f })
                 .Where(x => x.date <= now).OrderByDescending(x => x.date);
             return new XDocument(new XElement("rss", new XAttribute("version", "2.0"), new XElement("channel",
                 new XElement("title", "Markers hírek"), new XElement("link", "http://" + req.Host + "/"), new XElement("description", "Piaci hírek"),

@@ -19,17 +19,12 @@ namespace Markers.Tests
     /// Every job of the client through CommunicationManager against the server stand-in, in the order
     /// written (the manager is a singleton): the jobs first, then the error paths the code branches on.
     /// </summary>
-    [Collection("Server")]
+    [Collection("Communication")]
     [TestCaseOrderer("Markers.Tests.DeclarationOrderer", "Markers.Tests")]
     public class CommunicationTests : IDisposable
     {
-        static readonly DateTime Day = new DateTime(2024, 3, 15);
-        readonly ServerFixture f;
-
-        public CommunicationTests(ServerFixture fixture)
-        {
-            f = fixture;
-        }
+        static readonly DateTime Day = DateTime.Today; // the day the stand-in plays
+        readonly ServerFixture f = ServerFixture.Instance;
 
         static CommunicationManager CM => CommunicationManager.Instance;
 

@@ -16,26 +16,32 @@ using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Markers.Tests.CollectionNameOrderer", "Markers.Tests")]
+
 namespace Markers.Tests
 {
-    [CollectionDefinition("Server")]
-    public class ServerCollection : ICollectionFixture<ServerFixture> { }
-
     /// <summary>
     /// Starts the server stand-in on a free loopback port with its own accounts and settings, points the
     /// client's appSettings at it, and runs a Dispatcher thread on which every CommunicationManager call
     /// is made (Mono's Dispatcher installs no SynchronizationContext, so one that posts to it is set).
+    /// One per process, as the CommunicationManager is; the server ends with the process.
     /// </summary>
     public sealed class ServerFixture : IDisposable
     {
         public const string User = "teszt", Password = "titok1", OtherUser = "masik", OtherPassword = "titok2", Version = "9.8.7.6";
+        public static readonly DateTime SubscriptionEnd = new DateTime(2099, 12, 31);
+        static readonly Lazy<ServerFixture> instance = new Lazy<ServerFixture>(() => new ServerFixture());
+        public static ServerFixture Instance => instance.Value;
         public readonly string Uri, DataFolder;
         public readonly ConcurrentQueue<Exception> Errors = new ConcurrentQueue<Exception>();
+        /// <summary>Every stream chunk, taken before the store's handler (which cannot run under Mono) sees it.</summary>
+        public readonly BlockingCollection<string> Chunks = new BlockingCollection<string>();
         readonly AutoResetEvent handled = new AutoResetEvent(false);
         readonly Process server;
         Dispatcher dispatcher;
 
-        public ServerFixture()
+        ServerFixture()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -43,7 +49,7 @@ namespace Markers.Tests
             probe.Stop();
             Uri = "http://127.0.0.1:" + port + "/";
             DataFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "markers-tests-" + Guid.NewGuid().ToString("N"))).FullName;
-            File.WriteAllText(Path.Combine(DataFolder, "accounts.txt"), $"{User};{Password};no;2099-12-31\n{OtherUser};{OtherPassword};no;2099-12-31\n");
+            File.WriteAllText(Path.Combine(DataFolder, "accounts.txt"), $"{User};{Password};no;{SubscriptionEnd:yyyy-MM-dd}\n{OtherUser};{OtherPassword};no;2099-12-31\nproba;proba;yes;2099-12-31\n");
             File.WriteAllText(Path.Combine(DataFolder, "server.txt"), $"clock=12:00:00\nspeed=60\nrates=2;3;4\nversion={Version}\nheartbeat=2\nsession=600\n");
 
             string exe = typeof(ServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "MarkersServer").Value;
@@ -57,6 +63,7 @@ namespace Markers.Tests
                 if (!listening.Wait(60000))
                     throw new TimeoutException("MarkersServer did not start");
                 PointClientAtServer();
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => Dispose();
             }
             catch
             {
@@ -96,6 +103,11 @@ namespace Markers.Tests
             }) { IsBackground = true }.Start();
             started.Wait();
 
+            // The client raises the connection limit only after its connectivity check has opened the check address; here that
+            // address is the server itself, which would keep the default of 2 connections (one held by the stream).
+            ServicePointManager.DefaultConnectionLimit = 8;
+
+            Run(() => CommunicationManager.Instance.StreamedResponseChunkReceived += (s, e) => Chunks.Add(e.Chunk));
             // The first Instance is made on the dispatcher thread; nothing is sent before its connectivity check succeeds.
             using (var network = new Events<EventArgs>(h => CommunicationManager.Instance.NetworkStatusChanged += h, h => CommunicationManager.Instance.NetworkStatusChanged -= h, this))
                 while (CommunicationManager.Instance.NetworkStatus != ConnectivityStatus.Connected)
@@ -140,6 +152,32 @@ namespace Markers.Tests
             Assert.True(task.Wait(seconds * 1000), "no reply within " + seconds + " s");
         }
 
+        /// <summary>Subscribes, runs start on the dispatcher and waits for a raising that matches, then unsubscribes.</summary>
+        public T Wait<T>(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, Action start, Func<T, bool> match = null, int seconds = 60) where T : EventArgs
+        {
+            using (var raised = new Events<T>(add, remove, this))
+            {
+                Run(start);
+                for (;;)
+                {
+                    T e = raised.Next(seconds);
+                    if (match == null || match(e))
+                        return e;
+                }
+            }
+        }
+
+        /// <summary>The server's own reply to a page, asked with the signed-in session.</summary>
+        public string[] Ask(string page, string body)
+        {
+            using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+            {
+                client.Headers[HttpRequestHeader.Cookie] = CommunicationManager.Instance.Credentials.Cookies.GetCookieHeader(new System.Uri(Uri));
+                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                return client.UploadString(Uri + page, body).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            }
+        }
+
         /// <summary>Ends the session of the cookie as if it expired on the server.</summary>
         public void EndSession(CookieContainer cookies)
         {
@@ -180,22 +218,30 @@ namespace Markers.Tests
     {
         readonly BlockingCollection<T> raised = new BlockingCollection<T>();
         readonly Action<EventHandler<T>> remove;
+        readonly ServerFixture fixture;
         readonly EventHandler<T> handler;
 
         public Events(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, ServerFixture fixture)
         {
             handler = (s, e) => raised.Add(e);
             this.remove = remove;
+            this.fixture = fixture;
             fixture.Run(() => add(handler));
         }
 
         public T Next(int seconds = 30)
         {
-            Assert.True(raised.TryTake(out T e, seconds * 1000), typeof(T).Name + " not raised within " + seconds + " s");
+            Assert.True(raised.TryTake(out T e, seconds * 1000), typeof(T).Name + " not raised within " + seconds + " s" + string.Concat(fixture.Errors.Select(x => "; " + x)));
             return e;
         }
 
         public void Dispose() => remove(handler);
+    }
+
+    /// <summary>Runs the collections by name, one after another (assembly attributes below): the communication tests before the model's.</summary>
+    public class CollectionNameOrderer : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) => collections.OrderBy(c => c.DisplayName);
     }
 
     /// <summary>Runs the tests of a class in the order they are written (the collection's state carries over).</summary>
