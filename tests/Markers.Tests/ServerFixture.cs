@@ -54,7 +54,8 @@ namespace Markers.Tests
 
             string exe = typeof(ServerFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "MarkersServer").Value;
             var listening = new ManualResetEventSlim();
-            server = new Process { StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" {port} \"{DataFolder}\"") { UseShellExecute = false, RedirectStandardOutput = true } };
+            // The stand-in stops when this process's pipe to it closes, however the test run ends.
+            server = new Process { StartInfo = new ProcessStartInfo("sh", $"-c \"mono '{exe}' {port} '{DataFolder}' & read _; kill $!\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true } };
             server.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("listening")) listening.Set(); };
             server.Start();
             server.BeginOutputReadLine();
@@ -191,10 +192,10 @@ namespace Markers.Tests
 
         public void Dispose()
         {
-            if (!server.HasExited)
-                server.Kill();
+            server.StandardInput.Close();
             server.WaitForExit(10000);
-            Directory.Delete(DataFolder, true);
+            if (Directory.Exists(DataFolder))
+                Directory.Delete(DataFolder, true);
         }
 
         sealed class DispatcherContext : SynchronizationContext
