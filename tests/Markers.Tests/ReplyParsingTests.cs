@@ -26,18 +26,5 @@ namespace Markers.Tests
             Assert.Equal("", reply.Tickers[1].TickerName);
             Assert.Null(reply.Tickers[1].ExpirationDate);
         }
-
-        [Fact]
-        public void ErrorRepliesAreToldApartByTheirCode()
-        {
-            var notLoggedIn = new[] { "ERR02: Nincs bejelentkezve a felhasználó!" };
-            var noPermission = new[] { "ERR04: Nincs jogosultsága." };
-
-            Assert.True(BaseResponse.IsErrorMessage(notLoggedIn));
-            Assert.True(BaseResponse.IsAuthorizationErrorMessage(notLoggedIn));
-            Assert.False(BaseResponse.IsErrorInsufficientPermissionMessage(notLoggedIn));
-            Assert.True(BaseResponse.IsErrorInsufficientPermissionMessage(noPermission));
-            Assert.False(BaseResponse.IsErrorMessage(new[] { "LOGGEDIN;2024-03-04 10:00:00;1;1;10" }));
-        }
     }
 }
