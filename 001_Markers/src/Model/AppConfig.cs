@@ -9,9 +9,8 @@ using Markers.Extensions;
 using Markers.Persistency;
 using Markers.View;
 using Markers.View.Charting.Resources;
-using Polenter.SharpSerializer;
-using Divelements.SandDock;
 using Application = System.Windows.Application;
+using DataObject = Markers.Persistency.DataObject;
 using Point = System.Drawing.Point;
 
 namespace Markers.Model

@@ -11,8 +11,6 @@ using Polenter.Serialization.Advanced;
 using Markers.Communication;
 using Markers.Model;
 using Markers.View.Charting.Resources;
-using Markers.View.Charting.Model;
-using Markers.View.Charting.Compatibility;
 using Markers.Communication.Infrastructure;
 using Markers.Communication.Infrastructure.Resources;
 using Markers.Model.Infrastructure;
@@ -269,7 +267,8 @@ namespace Markers.Persistency
             }
             else if (cntElements == 0)
             {
-                // No data in the cloud yields an empty object marked EMPTY and no ErrorState.
+                // No data in the cloud yields an empty object marked NoPersistedData and an empty
+                // ErrorState.
                 dataObject.State = PersistencyState.NoPersistedData;
                 if (restoreCallback != null)
                     restoreCallback(new AsyncRestoreResult<T> { DataObject = dataObject });

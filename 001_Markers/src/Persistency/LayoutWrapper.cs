@@ -144,7 +144,7 @@ namespace Markers.Persistency
             string space = " ";
 
             var indexCollection = ret.IndexOfAll(pattern);
-            foreach (var i in indexCollection)
+            foreach (int i in indexCollection)
             {
                 int st = i;
                 // Expects a space after the attribute; if none follows, IndexOf returns -1 and

@@ -6,7 +6,6 @@ using Markers.Model;
 using Markers.View.Charting.Resources;
 
 using Polenter.Serialization;
-using Markers.View.Charting.Model;
 using Markers.ViewModel;
 
 namespace Markers.Persistency

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
-using Markers.View.Charting.UserControls.DefaultSettings;
+using static Markers.View.Charting.UserControls.DefaultSettings;
 using Markers.ViewModel;
-using Markers.Base.Infrastructure;
 using Markers.Model.Infrastructure;
 using Markers.View.Charting.Compatibility;
 
