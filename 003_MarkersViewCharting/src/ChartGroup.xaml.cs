@@ -12,13 +12,11 @@ using Markers.Base;
 using Markers.Compatibility.Charting;
 using Markers.Persistency;
 using Markers.View.Charting.Axes;
-using Markers.View.Charting.Core;
 using Markers.View.Charting.Core.Axes;
 using Markers.View.Charting.Core.Trading;
 using Markers.View.Charting.Extensions;
 using Markers.View.Charting.Panels;
 using Markers.View.Charting.UserControls;
-using Indicator = Markers.Base.Indicator;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
@@ -241,7 +239,7 @@ namespace Markers.View.Charting
         public static readonly DependencyProperty CurrentIntervalProperty = DependencyProperty.Register("CurrentInterval",
             typeof (Interval),
             typeof (ChartGroup),
-            new UIPropertyMetadata(Interval.D1, OnCurrentIntervalPropertyChanged));
+            new UIPropertyMetadata(Interval.Daily, OnCurrentIntervalPropertyChanged));
 
         [Category("Markers Settings")]
         public Interval CurrentInterval
@@ -1219,7 +1217,7 @@ namespace Markers.View.Charting
 
         public ChartGrid GetMainChartGrid()
         {
-            return MainChart.Chart.Panel.ChartGrid;
+            return MainChart.Panel.ChartGrid;
         }
 
         #region ChartGroup Dependency Properties
@@ -1235,12 +1233,12 @@ namespace Markers.View.Charting
 
         public ChartPanelAction GetActiveChartAction()
         {
-            return MainChart.Chart.Panel.CurrentAction;
+            return MainChart.Panel.CurrentAction;
         }
 
         public DrawingType GetActiveDrawingType()
         {
-            return MainChart.Chart.Panel.ActiveDrawing;
+            return MainChart.Panel.ActiveDrawing;
         }
 
         #endregion Get Active
@@ -1254,9 +1252,9 @@ namespace Markers.View.Charting
         public void UpdateChartGrids(ChartGrid master)
         {
             var affectedGrids = new List<ChartGrid>();
-            if (MainChart.Chart.Panel.ChartGrid != master)
+            if (MainChart.Panel.ChartGrid != master)
             {
-                affectedGrids.Add(MainChart.Chart.Panel.ChartGrid);
+                affectedGrids.Add(MainChart.Panel.ChartGrid);
             }
 
             if (indicatorGroup.HasIndicators)

@@ -2,18 +2,12 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Markers.View.Charting.Axes;
-using Markers.View.Charting.Base;
-using Markers.View.Charting.Tools;
 using Markers.View.Charting.Panels;
 using Markers.Compatibility.Charting;
 using Markers.Persistency;
-using Markers.View.Charting.Layout;
-using Markers.View.Charting.Splitters;
-using Markers.View.Charting.Generators;
 using Markers.View.Charting.Core.Trading;
 using Markers.View.Charting.Resources;
 using System.Windows.Controls.Primitives;
-using Markers.View.Charting.Events;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 
@@ -75,7 +69,7 @@ namespace Markers.View.Charting
 		private static void OnActiveTickerPropertyChanged(DependencyObject source,
 			DependencyPropertyChangedEventArgs e)
 		{   
-			((source as ComplexChart).OnActiveTickerChanged((TickerItem)(e.NewValue)));
+			(source as ComplexChart).OnActiveTickerChanged((TickerItem)(e.NewValue));
 		}
 
 		/// <summary>

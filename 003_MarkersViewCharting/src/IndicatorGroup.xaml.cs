@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Markers.Base;
-using Markers.Extensions;
 using Markers.View.Charting.Axes;
 using Markers.View.Charting.Indicators;
 using Markers.View.Charting.Panels;
@@ -986,19 +985,19 @@ namespace Markers.View.Charting
                     });
                     series = new OBV(panel);
                     break;
-                case IndicatorType.AminLambertAccumulationDistribution:
+                case IndicatorType.AccumlationDistribution:
                     panel.SetMarkerLines(new MarkerLine[]{
                         new MarkerLine(panel, true, System.Drawing.Drawing2D.DashStyle.Solid, 0)
                     });
                     series = new AccumlationDistribution(panel);
                     break;
-                case IndicatorType.ChaikinMoneyFlow:
+                case IndicatorType.CMF:
                     panel.SetMarkerLines(new MarkerLine[]{
                         new MarkerLine(panel, true, System.Drawing.Drawing2D.DashStyle.Solid, 0)
                     });
                     series = new CMF(panel);
                     break;
-                case IndicatorType.VWAP:
+                case IndicatorType.PVO:
                     panel.SetMarkerLines(new MarkerLine[]{
                         new MarkerLine(panel, true, System.Drawing.Drawing2D.DashStyle.Solid, 0)
                     });

@@ -280,18 +280,18 @@ namespace Markers.View.Charting
         private bool Filter_Indices(string search, object value)
         {
             var item = value as TickerItem;
-            return item.Type == InstrumentType.Index || item.Type == InstrumentType.CFD;
+            return item.Type == InstrumentType.Index || item.Type == InstrumentType.IndexFutures;
         }
 
         private bool Filter_Currencies(string search, object value)
         {
-            return (value as TickerItem).Type == InstrumentType.Forex;
+            return (value as TickerItem).Type == InstrumentType.Currency;
         }
 
         private bool Filter_MineralsAndEnergies(string search, object value)
         {
             var item = value as TickerItem;
-            return item.Type == InstrumentType.Commodity || item.Type == InstrumentType.CfdNonForex;
+            return item.Type == InstrumentType.Minerals || item.Type == InstrumentType.Energy;
         }
 
         /// <summary>

@@ -56,7 +56,8 @@ namespace Markers.View.Charting
                     if (create != null)
                     {
                         // Each concrete type is checked before the final else, which falls back to
-                        // the base adapter. A new drawing subtype whose adapter needs a typed
+                        // the base adapter (FibonacciVertical's own adapter, which hides the base
+                        // one, is cloned there). A new drawing subtype whose adapter needs a typed
                         // clone has to be added to every one of these chains, in undo, redo and
                         // both add methods.
                         if (create is Fibonacci)
@@ -120,7 +121,7 @@ namespace Markers.View.Charting
 
                             ChartDrawingRedoList.Add(new ChartDrawingUndoRedo()
                             {
-                                Adapter = (ChartDrawing.PersistencyAdapter)create.Adapter.Clone(),
+                                Adapter = (ChartDrawing.PersistencyAdapter)(create is FibonacciVertical ? ((FibonacciVertical)create).Adapter.Clone() : create.Adapter.Clone()),
                                 ChartDrawingUndoId = create.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
@@ -199,7 +200,7 @@ namespace Markers.View.Charting
 
                             ChartDrawingRedoList.Add(new ChartDrawingUndoRedo()
                             {
-                                Adapter = (ChartDrawing.PersistencyAdapter)chartDrawingUndoItem.Adapter.Clone(),
+                                Adapter = (ChartDrawing.PersistencyAdapter)(chartDrawingUndoItem is FibonacciVertical ? ((FibonacciVertical)chartDrawingUndoItem).Adapter.Clone() : chartDrawingUndoItem.Adapter.Clone()),
                                 ChartDrawingUndoId = chartDrawingUndoItem.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
@@ -291,7 +292,7 @@ namespace Markers.View.Charting
 
                             ChartDrawingUndoList.Add(new ChartDrawingUndoRedo()
                             {
-                                Adapter = (ChartDrawing.PersistencyAdapter)delete.Adapter.Clone(),
+                                Adapter = (ChartDrawing.PersistencyAdapter)(delete is FibonacciVertical ? ((FibonacciVertical)delete).Adapter.Clone() : delete.Adapter.Clone()),
                                 ChartDrawingUndoId = delete.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
@@ -366,7 +367,7 @@ namespace Markers.View.Charting
 
                             ChartDrawingUndoList.Add(new ChartDrawingUndoRedo()
                             {
-                                Adapter = (ChartDrawing.PersistencyAdapter)chartDrawingUndoItem.Adapter.Clone(),
+                                Adapter = (ChartDrawing.PersistencyAdapter)(chartDrawingUndoItem is FibonacciVertical ? ((FibonacciVertical)chartDrawingUndoItem).Adapter.Clone() : chartDrawingUndoItem.Adapter.Clone()),
                                 ChartDrawingUndoId = chartDrawingUndoItem.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
@@ -448,7 +449,7 @@ namespace Markers.View.Charting
 
                 ChartDrawingUndoList.Add(new ChartDrawingUndoRedo()
                 {
-                    Adapter = (ChartDrawing.PersistencyAdapter)item.Adapter.Clone(),
+                    Adapter = (ChartDrawing.PersistencyAdapter)(item is FibonacciVertical ? ((FibonacciVertical)item).Adapter.Clone() : item.Adapter.Clone()),
                     ChartDrawingUndoId = item.UndoId,
                     Operation = operation,
                     Host = host

@@ -40,7 +40,7 @@ namespace Markers.View.Charting
 			points[2] = Point2;
 			points[3] = new PointF(Point1.X, Point2.Y);
 
-			g.DrawPolygon(new Pen(Color.Black, 1), points);
+			g.DrawPolygon(new Pen(System.Drawing.Color.Black, 1), points);
 		}
 
 		public void ShowZoomingRegion(PointF point1, PointF point2)

@@ -858,7 +858,7 @@ namespace Markers.View.Charting.Axes
         #endregion
 
         #region Private/Protected members
-        protected Interval interval = Interval.Day;
+        protected Interval interval = Interval.Daily;
 
         protected bool IsInfoRectVisible { get { return CurrentPointerType != PointerType.None; } }
 
@@ -1184,7 +1184,7 @@ namespace Markers.View.Charting.Axes
             {
                 // Daily and coarser intervals show only the date. Intraday intervals show only the
                 // time, or date and time for the legend.
-                if (CurrentInterval >= Interval.Day)
+                if (CurrentInterval >= Interval.Daily)
                 {
                     res = values[valueX].ToShortDateString();
                 }
@@ -1224,25 +1224,25 @@ namespace Markers.View.Charting.Axes
             Resolution res;
             switch (this.CurrentInterval)
             {
-                case Interval.Minute:
-                case Interval.Minute5:
-                case Interval.Minute10:
-                case Interval.Minute15:
-                case Interval.Minute30:
-                case Interval.Hour:
-                case Interval.Hour2:
-                case Interval.Hour4:
-                case Interval.Hour6:
-                case Interval.Hour8:
+                case Interval.Intra1:
+                case Interval.Intra5:
+                case Interval.Intra10:
+                case Interval.Intra15:
+                case Interval.Intra30:
+                case Interval.Intra60:
+                case Interval.Intra2H:
+                case Interval.Intra4H:
+                case Interval.Intra6H:
+                case Interval.Intra8H:
                     res = Resolution.LongDay;
                     break;
                 /*-------------------------------------------------------------------------*/
-                case Interval.Day:
-                case Interval.WeekDay:
+                case Interval.Daily:
+                case Interval.Weekly:
                     res = Resolution.LongMonth;
                     break;
                 /*-------------------------------------------------------------------------*/
-                case Interval.Month:
+                case Interval.Monthly:
                     res = Resolution.Year;
                     break;
                 default:
@@ -1705,11 +1705,11 @@ namespace Markers.View.Charting.Axes
             switch (res)
             {
                 case Resolution.MinorHours:
-                    // The minute keys come from the extension methods. Minute uses the minute of
-                    // day, Minute10 uses SixthHourOfDay, and every other interval uses quarter
+                    // The minute keys come from the extension methods. Intra1 uses the minute of
+                    // day, Intra10 uses SixthHourOfDay, and every other interval uses quarter
                     // hours.
-                    if (interval == Interval.Minute) return data.MinuteOfDay();
-                    else if (interval == Interval.Minute10) return data.SixthHourOfDay();
+                    if (interval == Interval.Intra1) return data.MinuteOfDay();
+                    else if (interval == Interval.Intra10) return data.SixthHourOfDay();
                     else return data.QuarterHourOfDay();
                 case Resolution.LongDay:
                     return data.Day;
@@ -1847,33 +1847,33 @@ namespace Markers.View.Charting.Axes
         {
             switch (CurrentInterval)
             {
-                case Interval.Minute:
+                case Interval.Intra1:
                     return (int)difference.TotalMinutes;
-                case Interval.Minute5:
+                case Interval.Intra5:
                     return (int)(difference.TotalMinutes / 5);
-                case Interval.Minute10:
+                case Interval.Intra10:
                     return (int)(difference.TotalMinutes / 10);
-                case Interval.Minute15:
+                case Interval.Intra15:
                     return (int)(difference.TotalMinutes / 15);
-                case Interval.Minute30:
+                case Interval.Intra30:
                     return (int)(difference.TotalMinutes / 30);
-                case Interval.Hour:
+                case Interval.Intra60:
                     return (int)difference.TotalHours;
-                case Interval.Hour2:
+                case Interval.Intra2H:
                     return (int)(difference.TotalHours) / 2;
-                case Interval.Hour4:
+                case Interval.Intra4H:
                     return (int)(difference.TotalHours) / 4;
-                case Interval.Hour6:
+                case Interval.Intra6H:
                     return (int)(difference.TotalHours) / 6;
-                case Interval.Hour8:
+                case Interval.Intra8H:
                     return (int)(difference.TotalHours) / 8;
-                case Interval.Day:
+                case Interval.Daily:
                     return (int)(difference.TotalDays);
-                case Interval.WeekDay:
+                case Interval.Weekly:
                     // The same factors are used here and in SuggestFutureDateTime, so a date and
                     // an index convert back and forth consistently.
                     return (int)(difference.TotalDays / 5);
-                case Interval.Month:
+                case Interval.Monthly:
                     return (int)(difference.TotalDays / 21);
                 default: // never here
                     return 0;
@@ -1883,31 +1883,31 @@ namespace Markers.View.Charting.Axes
         {
             switch (CurrentInterval)
             {
-                case Interval.Minute:
+                case Interval.Intra1:
                     return last.AddMinutes(diff);
-                case Interval.Minute5:
+                case Interval.Intra5:
                     return last.AddMinutes(diff * 5);
-                case Interval.Minute10:
+                case Interval.Intra10:
                     return last.AddMinutes(diff * 10);
-                case Interval.Minute15:
+                case Interval.Intra15:
                     return last.AddMinutes(diff * 15);
-                case Interval.Minute30:
+                case Interval.Intra30:
                     return last.AddMinutes(diff * 30);
-                case Interval.Hour:
+                case Interval.Intra60:
                     return last.AddHours(diff);
-                case Interval.Hour2:
+                case Interval.Intra2H:
                     return last.AddHours(diff * 2);
-                case Interval.Hour4:
+                case Interval.Intra4H:
                     return last.AddHours(diff * 4);
-                case Interval.Hour6:
+                case Interval.Intra6H:
                     return last.AddHours(diff * 6);
-                case Interval.Hour8:
+                case Interval.Intra8H:
                     return last.AddHours(diff * 8);
-                case Interval.Day:
+                case Interval.Daily:
                     return last.AddDays(diff);
-                case Interval.WeekDay:
+                case Interval.Weekly:
                     return last.AddDays(diff * 5);
-                case Interval.Month:
+                case Interval.Monthly:
                     return last.AddMonths(diff);
                 default: // never here
                     return new DateTime();

@@ -9,7 +9,6 @@ using Markers.Base;
 using Markers.View.Charting.Extensions;
 using Markers.View.Charting.Indicators;
 using Markers.View.Charting.Panels;
-using Markers.View.Charting.Tickers;
 
 namespace Markers.View.Charting.Axes
 {
@@ -318,7 +317,7 @@ namespace Markers.View.Charting.Axes
             DrawLastPriceRect(g);
             
             if (Host.MainAxis.CurrentPointerType < PointerType.VLine ||
-                Host.StatusInGroup == PointerStatus.None)
+                Host.StatusInGroup == ChartPanel.HierarchyStatus.Follow)
                 return;
 
             Host.DrawUpperLayer();
@@ -363,7 +362,7 @@ namespace Markers.View.Charting.Axes
             if (Host is ComplexChartPanel)
             {
                 ComplexChartPanel chart = Host as ComplexChartPanel;
-                if (chart.ActiveTicker != null && chart.ActiveTicker.Type == InstrumentType.Forex)
+                if (chart.ActiveTicker != null && chart.ActiveTicker.Type == InstrumentType.Currency)
                 {
                     details = true;
                 }

@@ -4,7 +4,6 @@ namespace Markers.View.Charting.Drawings
 	using System.Collections.Generic;
 	using System.Drawing;
 	using System.Linq;
-	using View.Charting.Commands;
 	using View.Charting.Extensions;
 	using View.Charting.Panels;
 	using View.Charting.Resources;

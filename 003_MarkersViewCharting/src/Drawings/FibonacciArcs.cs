@@ -1,13 +1,10 @@
 using System;
 using System.Drawing;
-using Markers.View.Charting.Drawings.Factories;
 using Markers.View.Charting.Extensions;
 using Markers.View.Charting.Resources;
 using Markers.View.Charting.Panels;
 using Markers.Persistency;
-using Serializer = Polenter.SharpSerializer.SharpSerializer;
 using System.Windows.Media;
-using Markers.Extensions;
 
 namespace Markers.View.Charting.Drawings {
   /// <summary>

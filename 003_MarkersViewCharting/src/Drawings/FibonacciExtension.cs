@@ -4,14 +4,11 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using Markers.Compatibility.Charting;
 using Markers.Persistency;
-using Markers.View.Charting.Drawings.Factories;
 using Markers.View.Charting.Extensions;
 using Markers.View.Charting.Resources;
 using Markers.View.Charting.UserControls;
 using Markers.View.Charting.Panels;
 using System.Windows;
-using Serializer = Polenter.SharpSerializer.SharpSerializer;
-using Markers.Extensions;
 
 namespace Markers.View.Charting.Drawings {
   /// <summary>

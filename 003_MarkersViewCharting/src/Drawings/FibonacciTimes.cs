@@ -148,7 +148,7 @@ namespace Markers.View.Charting.Drawings
             string atext;
             // At daily or longer intervals the label shows a short date; below that it shows the
             // raw X value.
-            if (Host.MainAxis.CurrentInterval >= Markers.Compatibility.Charting.IntervalType.Days)
+            if (Host.MainAxis.CurrentInterval >= Markers.Base.Interval.Daily)
                 atext = Host.Adjust(p).X.ToShortDateString();
             else
                 atext = Host.Adjust(p).X.ToString();

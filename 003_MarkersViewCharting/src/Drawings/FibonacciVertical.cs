@@ -6,7 +6,6 @@ namespace Markers.View.Charting.Drawings
     using Markers.View.Charting.Panels;
     using Markers.View.Charting.Resources;
     using Markers.View.Charting.UserControls;
-    using Markers.View.Charting.UserControls.Drawings;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -189,7 +188,7 @@ namespace Markers.View.Charting.Drawings
                 return;
 
             string atext;
-            if (Host.MainAxis.CurrentInterval >= Markers.Compatibility.Charting.IntervalType.Days)
+            if (Host.MainAxis.CurrentInterval >= Markers.Base.Interval.Daily)
                 atext = Host.Adjust(p).X.ToShortDateString();
             else
                 atext = Host.Adjust(p).X.ToString();
@@ -268,6 +267,7 @@ namespace Markers.View.Charting.Drawings
             foreach (float f in Adapter.PercentList)
                 PercentList.Add(f);
             PercentList.IsSuspended = false;
+            CurrentStatus = DrawingStatus.Default;
         }
     }
 }

@@ -7,11 +7,8 @@ namespace Markers.View.Charting.Drawings
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;
-    using View.Charting.Commands.Implementation;
-    using View.Charting.Commands;
     using View.Charting.Resources;
     using Point = System.Drawing.Point;
-    using View.Interfaces;
     using View.Charting.Panels;
 	
     /// <summary>

@@ -135,8 +135,8 @@ namespace Markers.View.Charting.Drawings
 
         private void DrawValue(Graphics g, PointF p)
         {
-            // With Off, the line is still drawn and only the label is skipped.
-            if (Alignment == DrawElementTextHorizontalAlignment.Off)
+            // With None, the line is still drawn and only the label is skipped.
+            if (Alignment == DrawElementTextHorizontalAlignment.None)
             {
                 return;
             }
@@ -161,10 +161,10 @@ namespace Markers.View.Charting.Drawings
                         point = new PointF(Host.PlotRect.Left +5, y);
                         break;
                     }
-                case DrawElementTextHorizontalAlignment.Middle:
+                case DrawElementTextHorizontalAlignment.Center:
                     {
                         // Centres against half the plot width without adding PlotRect.Left. If the
-                        // plot does not start at zero, Middle is measured from the control's left
+                        // plot does not start at zero, Center is measured from the control's left
                         // edge.
                         var x = Host.PlotRect.Width / 2 - labelWidth / 2;
                         point = new PointF(x, y);

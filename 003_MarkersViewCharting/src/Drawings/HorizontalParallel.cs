@@ -8,13 +8,10 @@ namespace Markers.View.Charting.Drawings
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Media;
-	using View.Charting.Commands;
-	using View.Charting.Commands.Implementation;
 	using View.Charting.Extensions;
 	using View.Charting.Panels;
 	using View.Charting.Resources;
 	using View.Charting.UserControls;
-	using View.Interfaces;
 	
 	/// <summary>
 	/// Chart drawing made of two horizontal segments; points whose screen Y matches the first point

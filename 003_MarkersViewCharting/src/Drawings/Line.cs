@@ -2,13 +2,9 @@ namespace Markers.View.Charting.Drawings
 {
 	using System;
 	using System.Collections.Generic;
-	using Polenter.Serialization;
 	using System.Drawing;
-	using View.Charting.Commands.Implementation;
-	using View.Charting.Commands;
 	using View.Charting.Resources;
 	using Point = System.Drawing.Point;
-	using View.Interfaces;
 	using View.Charting.Panels;
 	using View.Charting.Axes;
 

@@ -9,7 +9,7 @@ namespace Markers.View.Charting.Drawings
 {
 	public class Trendline : BaseLine
 	{
-		private readonly TrendLineType trendLineType;
+		internal readonly TrendLineType trendLineType;
 
 		/// <summary>
 		/// Only True and Fast get their own cursor; any other type keeps the default cursor set by

@@ -100,36 +100,36 @@ namespace Markers.View.Charting.Extensions
             gannSubmenu.Add(GetMenuItemSource(DrawingType.GannSquare, Resources.GraphicsResourcesHelper.GannSquare));
             gannSubmenu.Add(GetMenuItemSource(DrawingType.GannFan, Resources.GraphicsResourcesHelper.GannFan));
             gannSubmenu.Add(GetMenuItemSource(DrawingType.GannCenter, Resources.GraphicsResourcesHelper.GannCenter));
-            gannSubmenu.Add(GetMenuItemSource(DrawingType.GannFastTrend, Resources.GraphicsResourcesHelper.FastTrendLines));
-            gannSubmenu.Add(GetMenuItemSource(DrawingType.GannTrend, Resources.GraphicsResourcesHelper.TrueTrendLine));
+            gannSubmenu.Add(GetMenuItemSource(DrawingType.FastTrendlines, Resources.GraphicsResourcesHelper.FastTrendLines));
+            gannSubmenu.Add(GetMenuItemSource(DrawingType.TrueTrendline, Resources.GraphicsResourcesHelper.TrueTrendLine));
             gannSubmenu.Add(GetMenuItemSource(DrawingType.GannForecaster, Resources.GraphicsResourcesHelper.GannForecaster));
             gannSubmenu.Add(GetMenuItemSource(DrawingType.GannTimer, Resources.GraphicsResourcesHelper.GannTimer));
-            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FiboH, Resources.GraphicsResourcesHelper.Fibo));
-            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FiboV, Resources.GraphicsResourcesHelper.VertFibo));
-            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FiboFan, Resources.GraphicsResourcesHelper.FiboFan));
-            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FiboArc, Resources.GraphicsResourcesHelper.FiboArcs));
-            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FiboExt, Resources.GraphicsResourcesHelper.FiboExt));
-            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FiboTimeZones, Resources.GraphicsResourcesHelper.FiboTime));
-            source.Add(GetMenuItemSource(DrawingType.Line, Resources.GraphicsResourcesHelper.BaseLine));
-            source.Add(GetMenuItemSource(DrawingType.InfinityLine, Resources.GraphicsResourcesHelper.Line));
+            fiboSubmenu.Add(GetMenuItemSource(DrawingType.Fibonacci, Resources.GraphicsResourcesHelper.Fibo));
+            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FibonacciVertical, Resources.GraphicsResourcesHelper.VertFibo));
+            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FibonacciFan, Resources.GraphicsResourcesHelper.FiboFan));
+            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FibonacciArcs, Resources.GraphicsResourcesHelper.FiboArcs));
+            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FibonacciExtension, Resources.GraphicsResourcesHelper.FiboExt));
+            fiboSubmenu.Add(GetMenuItemSource(DrawingType.FibonacciTimes, Resources.GraphicsResourcesHelper.FiboTime));
+            source.Add(GetMenuItemSource(DrawingType.BaseLine, Resources.GraphicsResourcesHelper.BaseLine));
+            source.Add(GetMenuItemSource(DrawingType.Line, Resources.GraphicsResourcesHelper.Line));
             source.Add(GetMenuItemSource(DrawingType.Channel, Resources.GraphicsResourcesHelper.Channel));
-            source.Add(GetMenuItemSource(DrawingType.HorizLine, Resources.GraphicsResourcesHelper.HorizLine));
-            source.Add(GetMenuItemSource(DrawingType.VertLine, Resources.GraphicsResourcesHelper.VertLine));
-            source.Add(GetMenuItemSource(DrawingType.ParH, Resources.GraphicsResourcesHelper.HorizPar));
-            source.Add(GetMenuItemSource(DrawingType.ParV, Resources.GraphicsResourcesHelper.VertPar));
-            source.Add(GetMenuItemSource(DrawingType.Rect, Resources.GraphicsResourcesHelper.Rect));
+            source.Add(GetMenuItemSource(DrawingType.HorizontalLine, Resources.GraphicsResourcesHelper.HorizLine));
+            source.Add(GetMenuItemSource(DrawingType.VerticalLine, Resources.GraphicsResourcesHelper.VertLine));
+            source.Add(GetMenuItemSource(DrawingType.HorizontalParallel, Resources.GraphicsResourcesHelper.HorizPar));
+            source.Add(GetMenuItemSource(DrawingType.VerticalParallel, Resources.GraphicsResourcesHelper.VertPar));
+            source.Add(GetMenuItemSource(DrawingType.RectangleM, Resources.GraphicsResourcesHelper.Rect));
             source.Add(GetMenuItemSource(DrawingType.Triangle, Resources.GraphicsResourcesHelper.Triangle));
-            source.Add(GetMenuItemSource(DrawingType.Ellipsis, Resources.GraphicsResourcesHelper.Ellipsis));
-            source.Add(GetMenuItemSource(DrawingType.SemiEllipsis, Resources.GraphicsResourcesHelper.SemiEllipsis));
+            source.Add(GetMenuItemSource(DrawingType.Ellipse, Resources.GraphicsResourcesHelper.Ellipsis));
+            source.Add(GetMenuItemSource(DrawingType.SemiEllipse, Resources.GraphicsResourcesHelper.SemiEllipsis));
             // The parent item carries the group type and the prebuilt list as its children.
-            source.Add(new MenuItemSource(DrawingType.Fibo, DrawingType.Fibo.FriendlyName(), null, fiboSubmenu));
-            source.Add(GetMenuItemSource(DrawingType.APitchFork, Resources.GraphicsResourcesHelper.APitchfork));
+            source.Add(new MenuItemSource(DrawingType.FibonacciGroup, DrawingType.FibonacciGroup.FriendlyName(), null, fiboSubmenu));
+            source.Add(GetMenuItemSource(DrawingType.APitchfork, Resources.GraphicsResourcesHelper.APitchfork));
             source.Add(GetMenuItemSource(DrawingType.Cycles, Resources.GraphicsResourcesHelper.Cycles));
             source.Add(GetMenuItemSource(DrawingType.TargetPrice, Resources.GraphicsResourcesHelper.TargetPrice));
-            source.Add(GetMenuItemSource(DrawingType.Hvea, Resources.GraphicsResourcesHelper.Hvea));
-            source.Add(GetMenuItemSource(DrawingType.Hvta, Resources.GraphicsResourcesHelper.Hvta));
+            source.Add(GetMenuItemSource(DrawingType.HVEA, Resources.GraphicsResourcesHelper.Hvea));
+            source.Add(GetMenuItemSource(DrawingType.HVTA, Resources.GraphicsResourcesHelper.Hvta));
             source.Add(GetMenuItemSource(DrawingType.HorizontalLines, Resources.GraphicsResourcesHelper.HorizontalLines));
-            source.Add(new MenuItemSource(DrawingType.Gann, DrawingType.Gann.FriendlyName(), null,gannSubmenu));
+            source.Add(new MenuItemSource(DrawingType.GannGroup, DrawingType.GannGroup.FriendlyName(), null,gannSubmenu));
             source.Add(GetMenuItemSource(DrawingType.Text, Resources.GraphicsResourcesHelper.Text));
             return source;
         }
@@ -141,16 +141,16 @@ namespace Markers.View.Charting.Extensions
         {
             return new List<MenuItemSource>
             {
-                GetMenuItemSource(DrawingType.Number0, Resources.GraphicsResourcesHelper.Num0,false),
-                GetMenuItemSource(DrawingType.Number1, Resources.GraphicsResourcesHelper.Num1,false),
-                GetMenuItemSource(DrawingType.Number2, Resources.GraphicsResourcesHelper.Num2,false),
-                GetMenuItemSource(DrawingType.Number3, Resources.GraphicsResourcesHelper.Num3,false),
-                GetMenuItemSource(DrawingType.Number4, Resources.GraphicsResourcesHelper.Num4,false),
-                GetMenuItemSource(DrawingType.Number5, Resources.GraphicsResourcesHelper.Num5,false),
-                GetMenuItemSource(DrawingType.Number6, Resources.GraphicsResourcesHelper.Num6,false),
-                GetMenuItemSource(DrawingType.Number7, Resources.GraphicsResourcesHelper.Num7,false),
-                GetMenuItemSource(DrawingType.Number8, Resources.GraphicsResourcesHelper.Num8,false),
-                GetMenuItemSource(DrawingType.Number9, Resources.GraphicsResourcesHelper.Num9,false),
+                GetMenuItemSource(DrawingType.Num0, Resources.GraphicsResourcesHelper.Num0,false),
+                GetMenuItemSource(DrawingType.Num1, Resources.GraphicsResourcesHelper.Num1,false),
+                GetMenuItemSource(DrawingType.Num2, Resources.GraphicsResourcesHelper.Num2,false),
+                GetMenuItemSource(DrawingType.Num3, Resources.GraphicsResourcesHelper.Num3,false),
+                GetMenuItemSource(DrawingType.Num4, Resources.GraphicsResourcesHelper.Num4,false),
+                GetMenuItemSource(DrawingType.Num5, Resources.GraphicsResourcesHelper.Num5,false),
+                GetMenuItemSource(DrawingType.Num6, Resources.GraphicsResourcesHelper.Num6,false),
+                GetMenuItemSource(DrawingType.Num7, Resources.GraphicsResourcesHelper.Num7,false),
+                GetMenuItemSource(DrawingType.Num8, Resources.GraphicsResourcesHelper.Num8,false),
+                GetMenuItemSource(DrawingType.Num9, Resources.GraphicsResourcesHelper.Num9,false),
             
                 GetMenuItemSource(DrawingType.ArrowLeft, Resources.GraphicsResourcesHelper.ArrowLeft,false),
                 GetMenuItemSource(DrawingType.ArrowRight, Resources.GraphicsResourcesHelper.ArrowRight,false),
@@ -161,13 +161,13 @@ namespace Markers.View.Charting.Extensions
                 GetMenuItemSource(DrawingType.ArrowRightDown, Resources.GraphicsResourcesHelper.ArrowRightDown,false),
                 GetMenuItemSource(DrawingType.ArrowLeftDown, Resources.GraphicsResourcesHelper.ArrowLeftDown,false),
             
-                GetMenuItemSource(DrawingType.SymbolThumbUp, Resources.GraphicsResourcesHelper.Bull,false),
-                GetMenuItemSource(DrawingType.SymbolThumbDown, Resources.GraphicsResourcesHelper.Bear,false),
+                GetMenuItemSource(DrawingType.Bull, Resources.GraphicsResourcesHelper.Bull,false),
+                GetMenuItemSource(DrawingType.Bear, Resources.GraphicsResourcesHelper.Bear,false),
             };
         }
         public static MenuItemSource PivotMenuItem { get; set; }
         /// <summary>
-        /// Lists every IndicatorType except Heikin, sorted by localized name, so the order follows
+        /// Lists every IndicatorType except Unknown, sorted by localized name, so the order follows
         /// the current language rather than the enum order.
         /// </summary>
         public static List<MenuItemSource> GetIndicatorsMarkersMenu()
@@ -180,7 +180,7 @@ namespace Markers.View.Charting.Extensions
             }
             // The item's Tag is cast to IndicatorType, which holds because every item in this list
             // was built from an IndicatorType.
-            var item = list.Find(i => (IndicatorType) i.Tag == IndicatorType.Heikin);
+            var item = list.Find(i => (IndicatorType) i.Tag == IndicatorType.Unknown);
             if (item != null)
                 list.Remove(item);
             // The sort is by display name, so two indicators that share a translation keep their
@@ -189,14 +189,14 @@ namespace Markers.View.Charting.Extensions
         }
 
         /// <summary>
-        /// Maps every Interval except S5 to its localized name; Dictionary.Add would throw only on
+        /// Maps every Interval except Intraday to its localized name; Dictionary.Add would throw only on
         /// duplicate keys, and enum values are distinct.
         /// </summary>
         public static Dictionary<Interval, string> GetIntervalsFriendlyName()
         {
             var dic = new Dictionary<Interval, string>();
             var filter = typeof (Interval).GetEnumValues().Cast<Interval>().ToList();
-            filter.Remove(Interval.S5);
+            filter.Remove(Interval.Intraday);
             foreach (var type in filter)
             {
                 dic.Add(type, type.FriendlyName());

@@ -97,7 +97,7 @@ namespace Markers.View.Charting.Indicators
             altPen2 = new Drawing.Pen(defaultPen.Brush, BaseLineWidth);
 
             IndicatorDefaultSettings def = DefaultSettings.Instance.IndicatorsDefaultSettings.FirstOrDefault(
-                c => c.Type == ToIndicatorType());
+                c => c.Type == this.ToIndicatorType());
 
             if (def != null)
             {
@@ -512,7 +512,7 @@ namespace Markers.View.Charting.Indicators
 
         public override void UpdateAdapter()
         {
-            Adapter.Type = ToIndicatorType();
+            Adapter.Type = this.ToIndicatorType();
             Adapter.ColorString = Color.Color.ToSerializableString();
             // Color2 and Color3 must not be null, or saving throws.
             Adapter.ColorString2 = Color2.Color.ToSerializableString();

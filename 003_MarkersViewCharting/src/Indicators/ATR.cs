@@ -28,7 +28,7 @@ namespace Markers.View.Charting.Indicators
         /// </summary>
         public static readonly DependencyProperty ATRTypeProperty =
             DependencyProperty.Register("MACDType", typeof (ATRType), typeof (ATR),
-                                        new UIPropertyMetadata(ATRType.ATR,
+                                        new UIPropertyMetadata(ATRType.Normal,
                                                                OnPropertyChanged));
 
         #endregion
@@ -188,7 +188,7 @@ namespace Markers.View.Charting.Indicators
                         tr += trList[j];
                     }
 
-                    if (atrType == ATRType.ATR)
+                    if (atrType == ATRType.Normal)
                     {
                         val = tr/period;
                     }
@@ -270,7 +270,7 @@ namespace Markers.View.Charting.Indicators
                         tr += trList[j];
                     }
 
-                    if (atrType == ATRType.ATR)
+                    if (atrType == ATRType.Normal)
                     {
                         val = tr/period;
                     }

@@ -16,7 +16,7 @@ namespace Markers.View.Charting.Indicators
             InitLineTypes(new SeriesLineType[1]);
 
             IndicatorDefaultSettings def = DefaultSettings.Instance.IndicatorsDefaultSettings.FirstOrDefault(
-                c => c.Type == ToIndicatorType());
+                c => c.Type == this.ToIndicatorType());
 
             if (def != null)
             {

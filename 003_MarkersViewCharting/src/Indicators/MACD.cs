@@ -63,7 +63,7 @@ namespace Markers.View.Charting.Indicators
             typeof(MAType),
             typeof(MACD),
             new UIPropertyMetadata(
-                MAType.MVA,
+                MAType.Normal,
                         OnMACDTypePropertyChanged));
 
         [Category("Markers Settings")]
@@ -256,17 +256,17 @@ namespace Markers.View.Charting.Indicators
             List<decimal?> SecondMA = new List<decimal?>();
 
             switch (macdType) {
-                case MAType.MVA:
+                case MAType.Normal:
                     FirstMA = CalculateMVA(period, prices);
                     SecondMA = CalculateMVA(period2, prices);
                     break;
 
-                case MAType.EMA:
+                case MAType.Exponential:
                     FirstMA = CalculateEMA(period, prices);
                     SecondMA = CalculateEMA(period2, prices);
                     break;
 
-                case MAType.WMA:
+                case MAType.Weighted:
                     FirstMA = CalculateWMA(period, prices);
                     SecondMA = CalculateWMA(period2, prices);
                     break;
@@ -277,7 +277,7 @@ namespace Markers.View.Charting.Indicators
 
             // EMA output starts at index 0, so only MVA and WMA skip the warm-up bars; with
             // periods 12 and 26 the first MACD value is at index 26.
-            if (macdType == MAType.MVA || macdType == MAType.WMA)
+            if (macdType == MAType.Normal || macdType == MAType.Weighted)
                 startFrom = Math.Max(period, period2);
 
             for (int i = 0; i < osd.Count; ++i) {
@@ -359,17 +359,17 @@ namespace Markers.View.Charting.Indicators
             List<decimal?> SecondMA = new List<decimal?>();
 
             switch (macdType) {
-                case MAType.MVA:
+                case MAType.Normal:
                     FirstMA = CalculateMVA(period, prices);
                     SecondMA = CalculateMVA(period2, prices);
                     break;
 
-                case MAType.EMA:
+                case MAType.Exponential:
                     FirstMA = CalculateEMA(period, prices);
                     SecondMA = CalculateEMA(period2, prices);
                     break;
 
-                case MAType.WMA:
+                case MAType.Weighted:
                     FirstMA = CalculateWMA(period, prices);
                     SecondMA = CalculateWMA(period2, prices);
                     break;

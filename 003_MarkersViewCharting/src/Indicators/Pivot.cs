@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Media;
 using Markers.View.Charting.Axes;
 using Markers.View.Charting.Extensions;
-using Markers.View.Charting.Interfaces;
 using Markers.View.Charting.Panels;
 using Markers.View.Charting.Series;
 using Markers.View.Charting.UserControls;
@@ -164,7 +163,7 @@ namespace Markers.View.Charting.Indicators
             this.ReleaseResources();
             // Daily and longer intervals would fold all bars of a day into one, so nothing is
             // drawn and selection is cleared.
-            if (((ComplexChartPanel)Host).CurrentInterval >= TimeInterval.Day)
+            if (((ComplexChartPanel)Host).CurrentInterval >= Markers.Base.Interval.Daily)
             {
                 IsSelected = false;
                 return;
@@ -206,7 +205,7 @@ namespace Markers.View.Charting.Indicators
         {
             // The hit-test area follows the same interval rule as drawing, so hidden levels cannot
             // be clicked.
-            if (((ComplexChartPanel)Host).CurrentInterval >= TimeInterval.Day)
+            if (((ComplexChartPanel)Host).CurrentInterval >= Markers.Base.Interval.Daily)
             {
                 return;
             }
@@ -231,7 +230,7 @@ namespace Markers.View.Charting.Indicators
         /// </summary>
         protected override void AddDrawElement()
         {
-            if (((ComplexChartPanel)Host).CurrentInterval >= TimeInterval.Day)
+            if (((ComplexChartPanel)Host).CurrentInterval >= Markers.Base.Interval.Daily)
             {
                 return;
             }

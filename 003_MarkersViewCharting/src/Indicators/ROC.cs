@@ -2,7 +2,6 @@ using System.Linq;
 using System.Windows;
 using Markers.Compatibility.Charting;
 using Markers.View.Charting.Extensions;
-using Markers.View.Charting.Interfaces;
 using Markers.View.Charting.Panels;
 using Markers.View.Charting.Series;
 using Markers.View.Charting.UserControls;

@@ -13,7 +13,6 @@ namespace Markers.View.Charting.Indicators
     using Persistency.Adapters;
     using Charting.Series;
     using Charting.Panels;
-	using Charting.Scales;
     using Charting.Extensions;
     using Charting.UserControls;
     using Pen = System.Drawing.Pen;

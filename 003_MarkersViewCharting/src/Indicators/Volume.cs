@@ -10,7 +10,6 @@ using Markers.Base;
 using Markers.Persistency;
 using Markers.Compatibility.Charting;
 using Markers.View.Charting.Extensions;
-using Markers.View.Charting.Interfaces;
 using Markers.View.Charting.Panels;
 using Markers.View.Charting.Resources;
 using Markers.View.Charting.Series;

@@ -91,18 +91,18 @@ namespace Markers.View.Charting.Indicators
 						iter++;
 						switch (mvaType)
 						{
-							case MVASource.CLOSE:
+							case MVASource.Close:
 								// Each term is divided separately, e.g. period 3 with closes 10,
 								// 11, 12 gives 10*1/6 + 11*2/6 + 12*3/6 = 11.33.
 								val += (osd[i].Close * iter) / divisor;
 								break;
-							case MVASource.OPEN:
+							case MVASource.Open:
 								val += (osd[i].Open * iter) / divisor;
 								break;
-							case MVASource.LOW:
+							case MVASource.Low:
 								val += (osd[i].Low * iter) / divisor;
 								break;
-							case MVASource.HIGH:
+							case MVASource.High:
 								val += (osd[i].High * iter) / divisor;
 								break;
 						}
@@ -142,16 +142,16 @@ namespace Markers.View.Charting.Indicators
 				iter++;
 				switch (mvaType)
 				{
-					case MVASource.CLOSE:
+					case MVASource.Close:
 						val += (osd[i].Close * iter) / divisor;
 						break;
-					case MVASource.OPEN:
+					case MVASource.Open:
 						val += (osd[i].Open * iter) / divisor;
 						break;
-					case MVASource.LOW:
+					case MVASource.Low:
 						val += (osd[i].Low * iter) / divisor;
 						break;
-					case MVASource.HIGH:
+					case MVASource.High:
 						val += (osd[i].High * iter) / divisor;
 						break;
 				}

@@ -45,7 +45,7 @@ namespace Markers.View.Charting.Indicators
         {
             Adapter = new PersistencyAdapter();
             
-            InitLineTypes(new SeriesLineType(BaseLineWidth, Color) {LineDisplayType = LineDisplayTypes.DashDot});
+            InitLineTypes(SeriesLineType.MainDash);
 
             // Stored defaults for this indicator type override the constructor values when they
             // exist. Otherwise the base values and Period2 = 1 remain.

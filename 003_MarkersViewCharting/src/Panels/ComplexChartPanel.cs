@@ -141,7 +141,7 @@ namespace Markers.View.Charting.Panels
             IndicatorSeries newIndicator = null;
             switch (type)
             {
-                case IndicatorType.SimpleMVA:
+                case IndicatorType.MVA:
                     newIndicator = new MVA(this, new SolidColorBrush(GetSeriesColor()));
                     GetDefaultSettings(settings, newIndicator);
                     break;
@@ -149,7 +149,7 @@ namespace Markers.View.Charting.Panels
                     newIndicator = new EMA(this, new SolidColorBrush(GetSeriesColor()));
                     GetDefaultSettings(settings, newIndicator);
                     break;
-                case IndicatorType.WeightedMVA:
+                case IndicatorType.WMA:
                     newIndicator = new WMA(this, new SolidColorBrush(GetSeriesColor()));
                     GetDefaultSettings(settings, newIndicator);
                     break;
@@ -157,15 +157,15 @@ namespace Markers.View.Charting.Panels
                     newIndicator = new Bollinger(this, new SolidColorBrush(GetSeriesColor()));
                     GetDefaultSettings(settings, newIndicator);
                     break;
-                case IndicatorType.ParabolicSAR:
+                case IndicatorType.SAR:
                     newIndicator = new SAR(this, new SolidColorBrush(GetSeriesColor()));
                     GetDefaultSettings(settings, newIndicator);
                     break;
-                case IndicatorType.Highest_High:
+                case IndicatorType.HighestHigh:
                     newIndicator = new HighestHigh(this, new SolidColorBrush(GetSeriesColor()));
                     GetDefaultSettings(settings, newIndicator);
                     break;
-                case IndicatorType.Lowest_Low:
+                case IndicatorType.LowestLow:
                     newIndicator = new LowestLow(this, new SolidColorBrush(GetSeriesColor()));
                     GetDefaultSettings(settings, newIndicator);
                     break;
@@ -214,8 +214,8 @@ namespace Markers.View.Charting.Panels
                 {
                     case IndicatorType.Pivot:
                         break;
-                    case IndicatorType.SimpleMVA:
-                    case IndicatorType.WeightedMVA:
+                    case IndicatorType.MVA:
+                    case IndicatorType.WMA:
                     case IndicatorType.EMA:
                         ((Markers.View.Charting.Indicators.MASeries)indicator as Markers.View.Charting.Indicators.MASeries).BaseLineWidth = (float)settings.BaseLineWidth;
                         ((Markers.View.Charting.Indicators.MASeries)indicator as Markers.View.Charting.Indicators.MASeries).Color = settings.Color;
@@ -228,18 +228,18 @@ namespace Markers.View.Charting.Panels
                         ((Markers.View.Charting.Indicators.Bollinger)indicator as Markers.View.Charting.Indicators.Bollinger).Period = settings.Period;
                         ((Markers.View.Charting.Indicators.Bollinger)indicator as Markers.View.Charting.Indicators.Bollinger).Period2 = settings.Period2;
                         break;
-                    case IndicatorType.ParabolicSAR:
+                    case IndicatorType.SAR:
                         ((Markers.View.Charting.Indicators.SAR)indicator as Markers.View.Charting.Indicators.SAR).BaseLineWidth = settings.BaseLineWidth;
                         ((Markers.View.Charting.Indicators.SAR)indicator as Markers.View.Charting.Indicators.SAR).Color = settings.Color;
                         ((Markers.View.Charting.Indicators.SAR)indicator as Markers.View.Charting.Indicators.SAR).Period = settings.Period;
                         ((Markers.View.Charting.Indicators.SAR)indicator as Markers.View.Charting.Indicators.SAR).Period2 = settings.Period2;
                         break;
-                    case IndicatorType.Highest_High:
+                    case IndicatorType.HighestHigh:
                         ((Markers.View.Charting.Indicators.HighestHigh)indicator as Markers.View.Charting.Indicators.HighestHigh).BaseLineWidth = settings.BaseLineWidth;
                         ((Markers.View.Charting.Indicators.HighestHigh)indicator as Markers.View.Charting.Indicators.HighestHigh).Color = settings.Color;
                         ((Markers.View.Charting.Indicators.HighestHigh)indicator as Markers.View.Charting.Indicators.HighestHigh).Period = settings.Period;
                         break;
-                    case IndicatorType.Lowest_Low:
+                    case IndicatorType.LowestLow:
                         ((Markers.View.Charting.Indicators.LowestLow)indicator as Markers.View.Charting.Indicators.LowestLow).BaseLineWidth = settings.BaseLineWidth;
                         ((Markers.View.Charting.Indicators.LowestLow)indicator as Markers.View.Charting.Indicators.LowestLow).Color = settings.Color;
                         ((Markers.View.Charting.Indicators.LowestLow)indicator as Markers.View.Charting.Indicators.LowestLow).Period = settings.Period;
@@ -463,7 +463,7 @@ namespace Markers.View.Charting.Panels
                     {
                         if (hasSource)
                         {
-                            if (StatusInGroup == Markers.Controls.GroupStatus.Independed)
+                            if (StatusInGroup == HierarchyStatus.Follow)
                             {
                                 element.IsHitTested = false;
                             }

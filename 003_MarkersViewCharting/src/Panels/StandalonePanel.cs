@@ -109,8 +109,8 @@ namespace Markers.View.Charting.Panels
 				if (!HasChartingSource)
 					continue;
 
-				// In the top panel of a group, elements are drawn but excluded from hit testing.
-				if(this.StatusInGroup == StatusInGroup.TopInGroup)
+				// In a panel that follows the pointer of another, no element keeps a hover highlight.
+				if(this.StatusInGroup == HierarchyStatus.Follow)
 					chartElement.IsHitTested = false;
 				// Each element is drawn with PlotAreaInvalidated regardless of the reason passed
 				// in.

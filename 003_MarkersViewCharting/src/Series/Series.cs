@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows.Media;
 using Markers.Compatibility.Charting;
-using Markers.View.Charting.Interfaces;
 using Markers.View.Charting.Panels;
 using Markers.View.Charting.Resources;
 using System.Windows;

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Markers.Interfaces;
 using Markers.View.Charting.Extensions;
 using Markers.View.Charting.Panels;
 using Markers.View.Charting.Resources;
 using Markers.View.Charting.UserControls;
-using Markers.View.Charting.Interfaces;
 using Markers.Compatibility.Charting;
 
 namespace Markers.View.Charting.Series
@@ -23,7 +21,7 @@ namespace Markers.View.Charting.Series
         /// a value it does not list draws nothing.
         /// </summary>
         public static readonly DependencyProperty SeriesTypeProperty =
-        DependencyProperty.Register("SeriesType", typeof(SeriesType), typeof(StockDataSeries), new UIPropertyMetadata(SeriesType.Candlestick, OnSeriesTypePropertyChanged));
+        DependencyProperty.Register("SeriesType", typeof(SeriesType), typeof(StockDataSeries), new UIPropertyMetadata(SeriesType.Candle, OnSeriesTypePropertyChanged));
 
         [System.ComponentModel.Category("Markers Settings")]
         public SeriesType SeriesType
@@ -323,13 +321,13 @@ namespace Markers.View.Charting.Series
                 case Charting.SeriesType.Line:
                     DrawLine(start, end, g);
                     break;
-                case Charting.SeriesType.Candlestick:
+                case Charting.SeriesType.Candle:
                     DrawCandle(start, end, width, g);
                     break;
-                case Charting.SeriesType.Advanced:
+                case Charting.SeriesType.AdvancedCandle:
                     DrawCandle(start, end, width, g, true);
                     break;
-                case Charting.SeriesType.Bars:
+                case Charting.SeriesType.BarChart:
                     DrawBars(start, end, width, g);
                     break;
                 default:
@@ -373,7 +371,7 @@ namespace Markers.View.Charting.Series
             {
                 strategy = (Host as ComplexChartPanel).Strategy;
             }
-            Base.Enums.StrategyStatus last = Base.Enums.StrategyStatus.None;
+            Base.Enums.StrategyStatus last = Base.Enums.StrategyStatus.Lack;
             // Strategy colouring applies only while the strategy has open long or short items.
             if (strategy != null && strategy.IsDrawCandle)
             {
@@ -396,14 +394,14 @@ namespace Markers.View.Charting.Series
                                 Base.Enums.StrategyStatus s = items.Last().Status;
                                 switch (s)
                                 {
-                                    case Base.Enums.StrategyStatus.Bear:
-                                        last = Base.Enums.StrategyStatus.Bear;
+                                    case Base.Enums.StrategyStatus.OpenShort:
+                                        last = Base.Enums.StrategyStatus.OpenShort;
                                         break;
-                                    case Base.Enums.StrategyStatus.Bull:
-                                        last = Base.Enums.StrategyStatus.Bull;
+                                    case Base.Enums.StrategyStatus.OpenLong:
+                                        last = Base.Enums.StrategyStatus.OpenLong;
                                         break;
                                     default:
-                                        last = Base.Enums.StrategyStatus.None;
+                                        last = Base.Enums.StrategyStatus.Lack;
                                         break;
                                 }
                                 break;
@@ -439,14 +437,14 @@ namespace Markers.View.Charting.Series
                         Base.Enums.StrategyStatus s = items.Last().Status;
                         switch (s)
                         {
-                            case Base.Enums.StrategyStatus.Bear:
-                                last = Base.Enums.StrategyStatus.Bear;
+                            case Base.Enums.StrategyStatus.OpenShort:
+                                last = Base.Enums.StrategyStatus.OpenShort;
                                 break;
-                            case Base.Enums.StrategyStatus.Bull:
-                                last = Base.Enums.StrategyStatus.Bull;
+                            case Base.Enums.StrategyStatus.OpenLong:
+                                last = Base.Enums.StrategyStatus.OpenLong;
                                 break;
                             default:
-                                last = Base.Enums.StrategyStatus.None;
+                                last = Base.Enums.StrategyStatus.Lack;
                                 break;
                         }
                     }
@@ -459,10 +457,10 @@ namespace Markers.View.Charting.Series
                     {
                         switch (last)
                         {
-                            case Base.Enums.StrategyStatus.None:
+                            case Base.Enums.StrategyStatus.Lack:
                                 brush = new System.Drawing.SolidBrush(strategy.PositionWithoutCandleColor.Color.ToDrawingColor());
                                 break;
-                            case Base.Enums.StrategyStatus.Bull:
+                            case Base.Enums.StrategyStatus.OpenLong:
                                 brush = new System.Drawing.SolidBrush(strategy.OpenLongCandleColor.Color.ToDrawingColor());
                                 break;
                             default:

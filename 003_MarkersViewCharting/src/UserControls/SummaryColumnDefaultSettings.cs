@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using Markers.Persistency;
 
 namespace Markers.View.Charting.UserControls
@@ -30,6 +31,7 @@ namespace Markers.View.Charting.UserControls
             IsVisible = Adapter.IsVisible;
         }
 
+        [XmlType(TypeName = "SummaryColumnDefaultSettingsAdapter")]
         public class PersistencyAdapter : Markers.Persistency.PersistencyAdapter
         {
             [SerializationTarget]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.ComponentModel;
 using Markers.View.Charting.Core.Trading.StrategyIndicators;
 using Markers.Persistency;
+using Markers.Base;
 using Markers.Base.Enums;
 using Markers.Compatibility.Charting;
 
@@ -78,7 +79,7 @@ namespace Markers.View.Charting.Core.Trading
                         IndicatorSubTypes = StrategyIndicatorItem.PopulateSubTypeList(indicator);
                         // Moving averages default to the weighted type; every other indicator
                         // defaults to sub-type 0.
-                        IndicatorSelectedSubTypeID = indicator is StrategyBaseMA ? (int)MAType.WeightedMA : 0;
+                        IndicatorSelectedSubTypeID = indicator is StrategyBaseMA ? (int)MAType.Weighted : 0;
                         // Called explicitly because the ID setter applies a sub-type only when the
                         // ID changes. Without this, a new indicator whose ID matches the old one
                         // would keep its own default.
@@ -90,7 +91,7 @@ namespace Markers.View.Charting.Core.Trading
             }
         }
 
-        private StrategyIndicatorType strategyIndicatorType = StrategyIndicatorType.None;
+        private StrategyIndicatorType strategyIndicatorType = StrategyIndicatorType.Unknown;
         public StrategyIndicatorType StrategyIndicatorType
         {
             get { return strategyIndicatorType; }
@@ -166,9 +167,9 @@ namespace Markers.View.Charting.Core.Trading
             Adapter = new PersistencyAdapter();
             ItemSource = itemSource;
             StrategyIndicatorTypes = new List<StrategyIndicatorType>(Enum.GetValues(typeof(StrategyIndicatorType)).Cast<StrategyIndicatorType>());
-            StrategyIndicatorTypes.Remove(StrategyIndicatorType.None);
+            StrategyIndicatorTypes.Remove(StrategyIndicatorType.Unknown);
 
-            // The field starts at None, so this assignment counts as a change and creates the
+            // The field starts at Unknown, so this assignment counts as a change and creates the
             // first indicator.
             StrategyIndicatorType = StrategyIndicatorType.EMA;
         }

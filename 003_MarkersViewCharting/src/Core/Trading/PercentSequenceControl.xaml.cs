@@ -6,6 +6,14 @@ using Markers.Persistency;
 
 namespace Markers.View.Charting.Core.Trading
 {
+    public partial class PercentSequenceControl : UserControl
+    {
+        public PercentSequenceControl()
+        {
+            InitializeComponent();
+        }
+    }
+
     /// <summary>
     /// Chart axis whose tick interval is never below one, so labels land only on whole steps when
     /// the data range is small.

@@ -1,5 +1,4 @@
 using System;
-using Markers.Compatibility.Trading;
 using System.Windows.Controls.DataVisualization.Charting;
 using Markers.Compatibility.Charting;
 

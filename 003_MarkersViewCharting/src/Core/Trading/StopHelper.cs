@@ -318,9 +318,9 @@ namespace Markers.View.Charting.Core.Trading
 
             switch (stopType)
             {
-                // Close-based stops take no parameter, so even the first header is hidden and all
+                // Without a stop there is no parameter, so even the first header is hidden and all
                 // fields stay collapsed.
-                case StopType.CloseBased:
+                case StopType.Lack:
                     sh.Parameter1HeaderVisibilty = Visibility.Collapsed;
                     break;
                 // Fixed, percent and Donchian-based stops share the candle-life and change
@@ -346,7 +346,7 @@ namespace Markers.View.Charting.Core.Trading
                     // The percent stop keeps the first header but relabels it as a percentage.
                     sh.Parameter1HeaderText = "%-os érték";
                     break;
-                case StopType.DonchianBasedStop:
+                case StopType.FixDonchian:
                     sh.DonchianStopParamVisibility = Visibility.Visible;
                     sh.CandleLifeVisibility = Visibility.Visible;
                     sh.CandleLifeHeaderVisibility = Visibility.Visible;
@@ -358,13 +358,13 @@ namespace Markers.View.Charting.Core.Trading
                     break;
                 // The trailing Donchian variant shows only the Donchian field, without the
                 // candle-life and change columns of the Donchian-based stop.
-                case StopType.DonchianTrailingStop:
+                case StopType.Donchian:
                     sh.DonchianStopParamVisibility = Visibility.Visible;
                     sh.Parameter1HeaderText = "Paraméter";
                     break;
                 // This is the only type that uses both parameter columns: the ATR multiple in the
                 // first and the period in the second.
-                case StopType.SuperTrendBased:
+                case StopType.SuperTrendStop:
                     sh.SuperTrendStopParamVisibility = Visibility.Visible;
                     sh.Parameter2HeaderVisibilty = Visibility.Visible;
                     sh.SuperTrendStopParam2Visibility = Visibility.Visible;

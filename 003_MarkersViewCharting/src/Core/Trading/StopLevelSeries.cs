@@ -4,12 +4,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using Markers.Persistency;
-using Markers.View.Charting.Controls;
 using Markers.View.Charting.Extensions;
-using Markers.View.Charting.Annotations;
-using Markers.View.Charting.Core.Annotations;
 using Markers.View.Charting.Panels;
-using Markers.View.Charting.Utility;
 
 namespace Markers.View.Charting.Core.Trading
 {

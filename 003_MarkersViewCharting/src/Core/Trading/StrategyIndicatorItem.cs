@@ -95,7 +95,7 @@ namespace Markers.View.Charting.Core.Trading
         this.IndicatorSelectedSubTypeID = -1;
         StrategyIndicator si;
         // The returned ID selects which output series of the indicator is compared, e.g. 1 for the
-        // minus line of ADX or 2 for the MACD histogram.
+        // DMI+ line of ADX or 2 for the MACD histogram.
         this.IndicatorDataValueID = StrategyIndicatorItem.CreateIndicator(value, this.ItemSource, out si);
         // Assigned after the data value ID so that handlers reacting to the Indicator change see
         // the matching series ID.
@@ -363,8 +363,8 @@ namespace Markers.View.Charting.Core.Trading
       this.StrategyIndicatorTypes.Remove((Markers.Base.Enums.StrategyIndicatorType) (-1));
       // Both indicators are always created here, so later code can use them without null checks
       // unless they are set to null afterwards.
-      this.StrategyIndicatorType = Markers.Base.Enums.StrategyIndicatorType.MVA;
-      this.ComparativeStrategyIndicatorType = Markers.Base.Enums.StrategyIndicatorType.MVA;
+      this.StrategyIndicatorType = Markers.Base.Enums.StrategyIndicatorType.SMA;
+      this.ComparativeStrategyIndicatorType = Markers.Base.Enums.StrategyIndicatorType.SMA;
     }
 
     public override void Update(bool isHistoricalUpdate)
@@ -415,15 +415,15 @@ namespace Markers.View.Charting.Core.Trading
           return false;
         switch (this.RelationType)
         {
-          case RelationType.Less:
+          case RelationType.Smaller:
             return num1 < num2;
-          case RelationType.Great:
+          case RelationType.Bigger:
             return num1 > num2;
           case RelationType.Equal:
             return num1 == num2;
-          case RelationType.GreatEqual:
+          case RelationType.BiggerEqual:
             return num1 >= num2;
-          case RelationType.LessEqual:
+          case RelationType.SmallerEqual:
             return num1 <= num2;
         }
       }
@@ -442,15 +442,15 @@ namespace Markers.View.Charting.Core.Trading
           case ComparativePriceType.Open:
             num2 = this.ItemSource[id].Open;
             break;
-          case ComparativePriceType.MidPoint:
+          case ComparativePriceType.HL2:
             // Midpoint, e.g. High 12 and Low 8 give 10.
             num2 = (this.ItemSource[id].High + this.ItemSource[id].Low) / new decimal(2);
             break;
-          case ComparativePriceType.Typical:
+          case ComparativePriceType.OHL3:
             // Mean of open, high and low, e.g. 9, 12 and 6 give 9; close is not part of it here.
             num2 = (this.ItemSource[id].Open + this.ItemSource[id].High + this.ItemSource[id].Low) / new decimal(3);
             break;
-          case ComparativePriceType.Average:
+          case ComparativePriceType.OHLC4:
             // Mean of all four prices, e.g. 9, 12, 6 and 13 give 10.
             num2 = (this.ItemSource[id].Open + this.ItemSource[id].High + this.ItemSource[id].Low + this.ItemSource[id].Close) / new decimal(4);
             break;
@@ -461,31 +461,31 @@ namespace Markers.View.Charting.Core.Trading
         }
         switch (this.RelationType)
         {
-          case RelationType.Less:
+          case RelationType.Smaller:
             return num1 < num2;
-          case RelationType.Great:
+          case RelationType.Bigger:
             return num1 > num2;
           case RelationType.Equal:
             return num1 == num2;
-          case RelationType.GreatEqual:
+          case RelationType.BiggerEqual:
             return num1 >= num2;
-          case RelationType.LessEqual:
+          case RelationType.SmallerEqual:
             return num1 <= num2;
         }
       }
-      else if (this.ComparativeType == ComparativeType.Fixed)
+      else if (this.ComparativeType == ComparativeType.Value)
       {
         switch (this.RelationType)
         {
-          case RelationType.Less:
+          case RelationType.Smaller:
             return num1 < this.ComparativeValue;
-          case RelationType.Great:
+          case RelationType.Bigger:
             return num1 > this.ComparativeValue;
           case RelationType.Equal:
             return num1 == this.ComparativeValue;
-          case RelationType.GreatEqual:
+          case RelationType.BiggerEqual:
             return num1 >= this.ComparativeValue;
-          case RelationType.LessEqual:
+          case RelationType.SmallerEqual:
             return num1 <= this.ComparativeValue;
         }
       }
@@ -553,25 +553,25 @@ namespace Markers.View.Charting.Core.Trading
         case Markers.Base.Enums.StrategyIndicatorType.ADX:
           si = (StrategyIndicator) new StrategyADX(itemsource);
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.MDI:
+        case Markers.Base.Enums.StrategyIndicatorType.DMIPlus:
           si = (StrategyIndicator) new StrategyADX(itemsource);
           num = 1;
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.PDI:
+        case Markers.Base.Enums.StrategyIndicatorType.DMIMinus:
           si = (StrategyIndicator) new StrategyADX(itemsource);
           num = 2;
           break;
         case Markers.Base.Enums.StrategyIndicatorType.ATR:
           si = (StrategyIndicator) new StrategyATR(itemsource);
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.BandB:
+        case Markers.Base.Enums.StrategyIndicatorType.BollUp:
           si = (StrategyIndicator) new StrategyBollinger(itemsource);
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.BandBLow:
+        case Markers.Base.Enums.StrategyIndicatorType.Bollinger:
           si = (StrategyIndicator) new StrategyBollinger(itemsource);
           num = 1;
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.BandBUp:
+        case Markers.Base.Enums.StrategyIndicatorType.BollDown:
           si = (StrategyIndicator) new StrategyBollinger(itemsource);
           num = 2;
           break;
@@ -590,28 +590,28 @@ namespace Markers.View.Charting.Core.Trading
         case Markers.Base.Enums.StrategyIndicatorType.MACD:
           si = (StrategyIndicator) new StrategyMACD(itemsource);
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.MACDSignal:
+        case Markers.Base.Enums.StrategyIndicatorType.MACDAverage:
           si = (StrategyIndicator) new StrategyMACD(itemsource);
           num = 1;
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.MACDHist:
+        case Markers.Base.Enums.StrategyIndicatorType.MACDHistogram:
           si = (StrategyIndicator) new StrategyMACD(itemsource);
           num = 2;
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.MVA:
+        case Markers.Base.Enums.StrategyIndicatorType.SMA:
           si = (StrategyIndicator) new StrategyMVA(itemsource);
           break;
         case Markers.Base.Enums.StrategyIndicatorType.PPO:
           si = (StrategyIndicator) new StrategyPPO(itemsource);
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.PPOSignal:
+        case Markers.Base.Enums.StrategyIndicatorType.PPOAverage:
           si = (StrategyIndicator) new StrategyPPO(itemsource);
           num = 1;
           break;
         case Markers.Base.Enums.StrategyIndicatorType.RSI:
           si = (StrategyIndicator) new StrategyRSI(itemsource);
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.RSIMA:
+        case Markers.Base.Enums.StrategyIndicatorType.RSIAverage:
           si = (StrategyIndicator) new StrategyRSI(itemsource);
           num = 1;
           break;
@@ -621,14 +621,14 @@ namespace Markers.View.Charting.Core.Trading
         case Markers.Base.Enums.StrategyIndicatorType.Stochastic:
           si = (StrategyIndicator) new StrategyStochastic(itemsource);
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.StochasticSigma:
+        case Markers.Base.Enums.StrategyIndicatorType.StochasticAverage:
           si = (StrategyIndicator) new StrategyStochastic(itemsource);
           num = 1;
           break;
         case Markers.Base.Enums.StrategyIndicatorType.TRIX:
           si = (StrategyIndicator) new StrategyTRIX(itemsource);
           break;
-        case Markers.Base.Enums.StrategyIndicatorType.TRIXMA:
+        case Markers.Base.Enums.StrategyIndicatorType.TRIXAverage:
           si = (StrategyIndicator) new StrategyTRIX(itemsource);
           num = 1;
           break;

@@ -121,9 +121,9 @@ namespace Markers.View.Charting.Core.Trading
             SubTypeVisibility = Visibility.Collapsed;
             // Each period gets its own instance, so later per-type edits to one range leave the
             // others unchanged. The default is whole numbers 1 to 100.
-            PeriodUpDownMinMax = new UpDownMinMax { Max = 100, Min = 1, Increment = 1, Digits = 0, Mask = global::UpDown.MaskType.Integer };
-            Period2UpDownMinMax = new UpDownMinMax { Max = 100, Min = 1, Increment = 1, Digits = 0, Mask = global::UpDown.MaskType.Integer };
-            Period3UpDownMinMax = new UpDownMinMax { Max = 100, Min = 1, Increment = 1, Digits = 0, Mask = global::UpDown.MaskType.Integer };
+            PeriodUpDownMinMax = new UpDownMinMax { Max = 100, Min = 1, Increment = 1, Digits = 0, Mask = UpDown.MaskType.Integer };
+            Period2UpDownMinMax = new UpDownMinMax { Max = 100, Min = 1, Increment = 1, Digits = 0, Mask = UpDown.MaskType.Integer };
+            Period3UpDownMinMax = new UpDownMinMax { Max = 100, Min = 1, Increment = 1, Digits = 0, Mask = UpDown.MaskType.Integer };
         }
 
         /// <summary>
@@ -137,36 +137,36 @@ namespace Markers.View.Charting.Core.Trading
             // A new instance has no subscribers yet, so the setter notifications below reach
             // nobody.
             var result = new StrategyIndicatorVisibilityHelper();
-            // GetIndicatorType never returns DI, VOLUME or PARABOLIC, so the first period is
-            // visible for every strategy type.
-            result.PeriodVisibility = indicatorType == IndicatorType.DI ||
-                                      indicatorType == IndicatorType.VOLUME ||
-                                      indicatorType == IndicatorType.PARABOLIC ? Visibility.Collapsed : Visibility.Visible;
+            // GetIndicatorType never returns AccumlationDistribution, OBV or Pivot, so the first
+            // period is visible for every strategy type.
+            result.PeriodVisibility = indicatorType == IndicatorType.AccumlationDistribution ||
+                                      indicatorType == IndicatorType.OBV ||
+                                      indicatorType == IndicatorType.Pivot ? Visibility.Collapsed : Visibility.Visible;
 
-            result.Period2Visibility = indicatorType == IndicatorType.MA ||
-                                       indicatorType == IndicatorType.ENVELOPE ||
-                                       indicatorType == IndicatorType.STOCHAST ||
+            result.Period2Visibility = indicatorType == IndicatorType.Bollinger ||
+                                       indicatorType == IndicatorType.SAR ||
+                                       indicatorType == IndicatorType.RSI ||
+                                       indicatorType == IndicatorType.Stochastic ||
                                        indicatorType == IndicatorType.MACD ||
-                                       indicatorType == IndicatorType.ADX ||
-                                       indicatorType == IndicatorType.ROC ||
-                                       indicatorType == IndicatorType.CHAIKIN_OSCILLATOR ||
-                                       indicatorType == IndicatorType.PPOSCILLATOR ? Visibility.Visible : Visibility.Collapsed;
+                                       indicatorType == IndicatorType.TRIX ||
+                                       indicatorType == IndicatorType.PPO ||
+                                       indicatorType == IndicatorType.PVO ? Visibility.Visible : Visibility.Collapsed;
 
-            // Only MACD, ADX and the Chaikin oscillator show all three periods.
-            result.Period3Visibility = indicatorType == IndicatorType.MACD ||
-                                       indicatorType == IndicatorType.ADX ||
-                                       indicatorType == IndicatorType.CHAIKIN_OSCILLATOR ? Visibility.Visible : Visibility.Collapsed;
+            // Only Stochastic, MACD and PPO show all three periods.
+            result.Period3Visibility = indicatorType == IndicatorType.Stochastic ||
+                                       indicatorType == IndicatorType.MACD ||
+                                       indicatorType == IndicatorType.PPO ? Visibility.Visible : Visibility.Collapsed;
 
-            result.SubTypeVisibility = indicatorType == IndicatorType.MMT ||
-                                       indicatorType == IndicatorType.REGRESSION_SLOPE ||
-                                       indicatorType == IndicatorType.BOLLINGER ||
-                                       indicatorType == IndicatorType.ADX ||
-                                       indicatorType == IndicatorType.MSIMPLESWING ||
-                                       indicatorType == IndicatorType.MACD ? Visibility.Visible : Visibility.Collapsed;
+            result.SubTypeVisibility = indicatorType == IndicatorType.CCI ||
+                                       indicatorType == IndicatorType.LowestLow ||
+                                       indicatorType == IndicatorType.HighestHigh ||
+                                       indicatorType == IndicatorType.MACD ||
+                                       indicatorType == IndicatorType.ATR ||
+                                       indicatorType == IndicatorType.Stochastic ? Visibility.Visible : Visibility.Collapsed;
 
-            if (indicatorType == IndicatorType.ENVELOPE)
+            if (indicatorType == IndicatorType.SAR)
             {
-                // The envelope periods are fractional. Period 1 steps by 0.001 with three
+                // The SAR periods are fractional. Period 1 steps by 0.001 with three
                 // decimals, and period 2 steps by 0.01 with two.
                 result.PeriodUpDownMinMax.Max = result.Period2UpDownMinMax.Max = 0.2;
                 result.PeriodUpDownMinMax.Increment = 0.001;
@@ -179,24 +179,24 @@ namespace Markers.View.Charting.Core.Trading
                 // ranges become 0 to 0.2, giving 201 steps for period 1 and 21 for period 2.
                 result.PeriodUpDownMinMax.Min = result.Period2UpDownMinMax.Min = 0;
                 result.PeriodUpDownMinMax.Mask =
-                    result.Period2UpDownMinMax.Mask = global::UpDown.MaskType.Decimal;
+                    result.Period2UpDownMinMax.Mask = UpDown.MaskType.Decimal;
             }
-            else if (indicatorType == IndicatorType.MA)
+            else if (indicatorType == IndicatorType.Bollinger)
             {
-                // The second MA input runs from 1 to 5 in steps of 0.5 (1, 1.5, …, 5), shown with
-                // one decimal.
+                // The second Bollinger input runs from 1 to 5 in steps of 0.5 (1, 1.5, …, 5), shown
+                // with one decimal.
                 result.Period2UpDownMinMax.Max = 5;
                 result.Period2UpDownMinMax.Increment = 0.5;
                 result.Period2UpDownMinMax.Digits = 1;
-                result.Period2UpDownMinMax.Mask = global::UpDown.MaskType.Decimal;
+                result.Period2UpDownMinMax.Mask = UpDown.MaskType.Decimal;
             }
-            else if (indicatorType == IndicatorType.MMT || indicatorType == IndicatorType.REGRESSION_SLOPE || indicatorType == IndicatorType.BOLLINGER)
+            else if (indicatorType == IndicatorType.CCI || indicatorType == IndicatorType.LowestLow || indicatorType == IndicatorType.HighestHigh)
             {
                 // Raises the upper bound of these types to 999. The minimum and step keep their
                 // integer defaults of 1.
                 result.PeriodUpDownMinMax.Max = result.Period3UpDownMinMax.Max = result.Period3UpDownMinMax.Max = 999;
             }
-            else if (indicatorType == IndicatorType.MMA)
+            else if (indicatorType == IndicatorType.MVA)
             {
                 // SMA, EMA and WMA all map here, and their period must be at least 2.
                 result.PeriodUpDownMinMax.Min = 2;
@@ -210,65 +210,65 @@ namespace Markers.View.Charting.Core.Trading
         /// </summary>
         private static IndicatorType GetIndicatorType(StrategyIndicatorType strategyIndicatorType)
         {
-            // Any strategy type with no case below falls back to MMT. It then gets a visible
+            // Any strategy type with no case below falls back to CCI. It then gets a visible
             // period, a visible subtype and a maximum of 999.
-            IndicatorType indicatorType = IndicatorType.MMT;
+            IndicatorType indicatorType = IndicatorType.CCI;
             switch (strategyIndicatorType)
             {
                 case StrategyIndicatorType.SMA:
                 case StrategyIndicatorType.EMA:
                 case StrategyIndicatorType.WMA:
-                    indicatorType = IndicatorType.MMA;
+                    indicatorType = IndicatorType.MVA;
                     break;
-                case StrategyIndicatorType.HIGHLOW_TREND:
-                    indicatorType = IndicatorType.MSIMPLESWING;
+                case StrategyIndicatorType.ATR:
+                    indicatorType = IndicatorType.ATR;
                     break;
-                case StrategyIndicatorType.EVENT_MA_CROSSOVER:
-                case StrategyIndicatorType.DUAL_MA_CROSSOVER:
-                case StrategyIndicatorType.MA_BOUNDS_CHANGE:
-                    indicatorType = IndicatorType.MA;
+                case StrategyIndicatorType.Bollinger:
+                case StrategyIndicatorType.BollUp:
+                case StrategyIndicatorType.BollDown:
+                    indicatorType = IndicatorType.Bollinger;
                     break;
-                case StrategyIndicatorType.RSI_TREND:
-                    indicatorType = IndicatorType.MRSI;
-                    break;
-                case StrategyIndicatorType.BOLLINGER_BANDS:
-                    indicatorType = IndicatorType.BOLLINGER;
-                    break;
-                case StrategyIndicatorType.HISTORICAL_VOLATILITY:
-                    indicatorType = IndicatorType.HISTORICAL_VOLATILITY;
-                    break;
-                case StrategyIndicatorType.RSI_OVER_UNDER_BOUGHT:
-                    indicatorType = IndicatorType.RSI_M;
-                    break;
-                case StrategyIndicatorType.ADX_DI_BREAKOUT:
-                case StrategyIndicatorType.ADX_TREND:
-                case StrategyIndicatorType.ADX_STRONG_WEAK_TREND:
+                case StrategyIndicatorType.ADX:
                     indicatorType = IndicatorType.ADX;
                     break;
-                case StrategyIndicatorType.MMT:
-                    indicatorType = IndicatorType.MMT;
+                case StrategyIndicatorType.HH:
+                    indicatorType = IndicatorType.HighestHigh;
                     break;
-                case StrategyIndicatorType.CHAIKIN_OSCILLATOR_BULL_BEAR:
-                case StrategyIndicatorType.CHAIKIN_OSCILLATOR_OVER_UNDER_BOUGHT:
-                    indicatorType = IndicatorType.CHAIKIN_OSCILLATOR;
+                case StrategyIndicatorType.DMIPlus:
+                    indicatorType = IndicatorType.ADX;
                     break;
-                case StrategyIndicatorType.STOCHASTIC_OVER_UNDER_BOUGHT:
-                case StrategyIndicatorType.STOCHASTIC_TREND_REVERSAL:
-                    indicatorType = IndicatorType.STOCHAST;
+                case StrategyIndicatorType.DMIMinus:
+                    indicatorType = IndicatorType.ADX;
                     break;
-                case StrategyIndicatorType.ENVELOPE_PRICE_OVER_UNDER:
-                    indicatorType = IndicatorType.ENVELOPE;
-                    break;
-                case StrategyIndicatorType.MACD_TURNING_POINT:
-                case StrategyIndicatorType.MACD_OVER_UNDER_BOUGHT:
+                case StrategyIndicatorType.MACD:
+                case StrategyIndicatorType.MACDAverage:
+                case StrategyIndicatorType.MACDHistogram:
                     indicatorType = IndicatorType.MACD;
                     break;
-                case StrategyIndicatorType.ROC_TURNING_POINT:
-                case StrategyIndicatorType.ROC_OVER_UNDER_BOUGHT:
-                    indicatorType = IndicatorType.ROC;
+                case StrategyIndicatorType.CCI:
+                    indicatorType = IndicatorType.CCI;
                     break;
-                case StrategyIndicatorType.REGRESSION_SLOPE_TREND:
-                    indicatorType = IndicatorType.REGRESSION_SLOPE;
+                case StrategyIndicatorType.PPO:
+                case StrategyIndicatorType.PPOAverage:
+                    indicatorType = IndicatorType.PPO;
+                    break;
+                case StrategyIndicatorType.RSI:
+                case StrategyIndicatorType.RSIAverage:
+                    indicatorType = IndicatorType.RSI;
+                    break;
+                case StrategyIndicatorType.SAR:
+                    indicatorType = IndicatorType.SAR;
+                    break;
+                case StrategyIndicatorType.Stochastic:
+                case StrategyIndicatorType.StochasticAverage:
+                    indicatorType = IndicatorType.Stochastic;
+                    break;
+                case StrategyIndicatorType.TRIX:
+                case StrategyIndicatorType.TRIXAverage:
+                    indicatorType = IndicatorType.TRIX;
+                    break;
+                case StrategyIndicatorType.LL:
+                    indicatorType = IndicatorType.LowestLow;
                     break;
             }
             return indicatorType;

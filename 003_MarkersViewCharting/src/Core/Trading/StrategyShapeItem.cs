@@ -4,7 +4,6 @@ using System.Linq;
 using Markers.Compatibility.Charting;
 using Markers.Base.Enums;
 using Markers.Base;
-using Markers.Compatibility.Trading;
 using Markers.Persistency;
 
 namespace Markers.View.Charting.Core.Trading
@@ -294,7 +293,7 @@ namespace Markers.View.Charting.Core.Trading
             {
                 result = thisPrice < comparedPrice;
             }
-            else if (RelationType == RelationType.Greater)
+            else if (RelationType == RelationType.Bigger)
             {
                 result = thisPrice > comparedPrice;
             }
@@ -306,7 +305,7 @@ namespace Markers.View.Charting.Core.Trading
             {
                 result = thisPrice <= comparedPrice;
             }
-            else if (RelationType == RelationType.GreaterEqual)
+            else if (RelationType == RelationType.BiggerEqual)
             {
                 result = thisPrice >= comparedPrice;
             }
@@ -335,7 +334,7 @@ namespace Markers.View.Charting.Core.Trading
             {
                 resultOpen = percent < PercentOpen;
             }
-            else if (PercentOpenRelationType == RelationType.Greater)
+            else if (PercentOpenRelationType == RelationType.Bigger)
             {
                 resultOpen = percent > PercentOpen;
             }
@@ -349,7 +348,7 @@ namespace Markers.View.Charting.Core.Trading
             {
                 resultOpen = percent <= PercentOpen;
             }
-            else if (PercentOpenRelationType == RelationType.GreaterEqual)
+            else if (PercentOpenRelationType == RelationType.BiggerEqual)
             {
                 resultOpen = percent >= PercentOpen;
             }
@@ -367,7 +366,7 @@ namespace Markers.View.Charting.Core.Trading
             {
                 resultClose = percent < PercentClose;
             }
-            else if (PercentCloseRelationType == RelationType.Greater)
+            else if (PercentCloseRelationType == RelationType.Bigger)
             {
                 resultClose = percent > PercentClose;
             }
@@ -379,7 +378,7 @@ namespace Markers.View.Charting.Core.Trading
             {
                 resultClose = percent <= PercentClose;
             }
-            else if (PercentCloseRelationType == RelationType.GreaterEqual)
+            else if (PercentCloseRelationType == RelationType.BiggerEqual)
             {
                 resultClose = percent >= PercentClose;
             }

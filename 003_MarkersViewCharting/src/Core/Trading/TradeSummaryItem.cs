@@ -426,9 +426,9 @@ namespace Markers.View.Charting.Core.Trading
 
         private string GetFormatDate(DateTime date)
         {
-            // Relies on the Interval order, where every value at or above Interval1Day is a daily
-            // or longer bar. These show only the short date in hu-HU form.
-            if (hostCurrentInterval >= Interval.Interval1Day)
+            // Relies on the Interval order, where every value at or above Daily is a daily or
+            // longer bar. These show only the short date in hu-HU form.
+            if (hostCurrentInterval >= Interval.Daily)
                 return date.ToString("d", new CultureInfo("hu-HU"));
 
             // The ':' in this pattern is the current culture's time separator, while the dots are

@@ -156,25 +156,25 @@ namespace Markers.View.Charting.UserControls.Badges
             visibility.Color2Visibility =
                 indicatorType == IndicatorType.MACD
                 || indicatorType == IndicatorType.Stochastic
-                || indicatorType == IndicatorType.AccelerationDeceleration
+                || indicatorType == IndicatorType.Pivot
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             visibility.Color3Visibility =
                 indicatorType == IndicatorType.Stochastic
-                || indicatorType == IndicatorType.AccelerationDeceleration
+                || indicatorType == IndicatorType.Pivot
                 ? Visibility.Visible
                 : Visibility.Collapsed;
-            // The baseline is shown for everything except ADL, including drawings and a null
-            // indicatorType.
-            visibility.BaseLineVisibility = indicatorType == IndicatorType.ADL ? Visibility.Collapsed : Visibility.Visible;
-            // This comparison depends on the order of DrawingType: Callout and every member
-            // declared at or after Cross_2 get a limit of 100, and all others get 10. Adding or
-            // reordering members changes which drawings get the larger limit. A null drawingType
-            // compares false, so it gets 10.
-            visibility.BaseLineMax = drawingType == DrawingType.Callout || drawingType >= DrawingType.Cross_2 ? 100 : 10;
+            // The baseline is shown for everything except AccumlationDistribution, including
+            // drawings and a null indicatorType.
+            visibility.BaseLineVisibility = indicatorType == IndicatorType.AccumlationDistribution ? Visibility.Collapsed : Visibility.Visible;
+            // This comparison depends on the order of DrawingType: Text and every member
+            // declared at or after Bull (the symbols) get a limit of 100, and all others get 10.
+            // Adding or reordering members changes which drawings get the larger limit. A null
+            // drawingType compares false, so it gets 10.
+            visibility.BaseLineMax = drawingType == DrawingType.Text || drawingType >= DrawingType.Bull ? 100 : 10;
 
             visibility.SubMATypeVisibility =
-            indicatorType == IndicatorType.SMA || indicatorType == IndicatorType.EMA || indicatorType == IndicatorType.WSMA
+            indicatorType == IndicatorType.MVA || indicatorType == IndicatorType.EMA || indicatorType == IndicatorType.WMA
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             visibility.SubMACDTypeVisibility = indicatorType == IndicatorType.MACD ? Visibility.Visible : Visibility.Collapsed;
@@ -191,61 +191,61 @@ namespace Markers.View.Charting.UserControls.Badges
             // The first period is shown by default, even for a drawing or a null indicatorType. It
             // is hidden only for the three indicators listed.
             visibility.PeriodVisibility = indicatorType == IndicatorType.OBV
-                || indicatorType == IndicatorType.ADL
-                || indicatorType == IndicatorType.AccelerationDeceleration
+                || indicatorType == IndicatorType.AccumlationDistribution
+                || indicatorType == IndicatorType.Pivot
                 ? Visibility.Collapsed
                 : Visibility.Visible;
 
             visibility.Period2Visibility =
-            indicatorType == IndicatorType.NVO
+            indicatorType == IndicatorType.Bollinger
             || indicatorType == IndicatorType.PPO
             || indicatorType == IndicatorType.PVO
             || indicatorType == IndicatorType.MACD
-            || indicatorType == IndicatorType.VO
+            || indicatorType == IndicatorType.SAR
             || indicatorType == IndicatorType.Stochastic
-            || indicatorType == IndicatorType.BucketPressure
-            || indicatorType == IndicatorType.WSMA
+            || indicatorType == IndicatorType.ZigZag
+            || indicatorType == IndicatorType.RSI
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             visibility.Period3Visibility = indicatorType == IndicatorType.Stochastic
-                || indicatorType == IndicatorType.BucketPressure
+                || indicatorType == IndicatorType.MACD
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             visibility.ShowHistogramVisibility = indicatorType == IndicatorType.MACD ? Visibility.Visible : Visibility.Collapsed;
-            visibility.ShowAverageVisibility = indicatorType == IndicatorType.WSMA ? Visibility.Visible : Visibility.Collapsed;
+            visibility.ShowAverageVisibility = indicatorType == IndicatorType.Volume ? Visibility.Visible : Visibility.Collapsed;
 
-            visibility.SquareRootVisibility = drawingType == DrawingType.SquareRoot ? Visibility.Visible : Visibility.Collapsed;
+            visibility.SquareRootVisibility = drawingType == DrawingType.HVTA ? Visibility.Visible : Visibility.Collapsed;
 
-            visibility.FibonacciSettingsPanelVisibility = drawingType == DrawingType.Fibonacci_Line
-                || drawingType == DrawingType.Fibonacci_Retracement
-                || drawingType == DrawingType.Fibonacci_ArcFan
+            visibility.FibonacciSettingsPanelVisibility = drawingType == DrawingType.Fibonacci
+                || drawingType == DrawingType.FibonacciVertical
+                || drawingType == DrawingType.FibonacciExtension
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 
             // This uses the same three Fibonacci drawings as the settings panel, so both panels
             // always show or hide together.
-            visibility.FibonacciEditPanelVisibility = drawingType == DrawingType.Fibonacci_Line
-                || drawingType == DrawingType.Fibonacci_Retracement
-                || drawingType == DrawingType.Fibonacci_ArcFan
+            visibility.FibonacciEditPanelVisibility = drawingType == DrawingType.Fibonacci
+                || drawingType == DrawingType.FibonacciVertical
+                || drawingType == DrawingType.FibonacciExtension
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 
-            visibility.TextSettingsVisibility = drawingType == DrawingType.Callout ? Visibility.Visible : Visibility.Collapsed;
+            visibility.TextSettingsVisibility = drawingType == DrawingType.Text ? Visibility.Visible : Visibility.Collapsed;
 
-            // Text alignment covers both Callout and Text drawings, while the text settings above
-            // cover only Callout.
-            visibility.AlignmentSettingsPanelVisibility = drawingType == DrawingType.Callout
+            // Text alignment covers both HorizontalLine and Text drawings, while the text settings
+            // above cover only Text.
+            visibility.AlignmentSettingsPanelVisibility = drawingType == DrawingType.HorizontalLine
                 || drawingType == DrawingType.Text
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 
             // Only the first matching branch applies. Each call builds a new helper with its own
             // UpDownMinMax objects, so these changes never carry over to another indicator.
-            if (indicatorType == IndicatorType.AccelerationDeceleration)
+            if (indicatorType == IndicatorType.SAR)
             {
-                // AccelerationDeceleration turns the first two period fields into decimal inputs
-                // from 0 to 0.2. The first field steps by 0.001 and shows 3 digits (for example
-                // 0.015). The second steps by 0.01 and shows 2 digits.
+                // SAR turns the first two period fields into decimal inputs from 0 to 0.2. The
+                // first field steps by 0.001 and shows 3 digits (for example 0.015). The second
+                // steps by 0.01 and shows 2 digits.
                 visibility.PeriodUpDownMinMax.Max = visibility.Period2UpDownMinMax.Max = 0.2;
                 visibility.PeriodUpDownMinMax.Increment = 0.001;
                 visibility.PeriodUpDownMinMax.Digits = 3;
@@ -255,7 +255,7 @@ namespace Markers.View.Charting.UserControls.Badges
                 visibility.Period2UpDownMinMax.Min = 0;
                 visibility.Period2UpDownMinMax.Mask = visibility.PeriodUpDownMinMax.Mask = UpDown.MaskType.Decimal;
             }
-            else if (indicatorType == IndicatorType.ParabolicStopAndReverse)
+            else if (indicatorType == IndicatorType.Bollinger)
             {
                 // Only the second period field changes here. It stays at its minimum of 1 and
                 // becomes a decimal from 1 to 5 in steps of 0.5.
@@ -264,7 +264,7 @@ namespace Markers.View.Charting.UserControls.Badges
                 visibility.Period2UpDownMinMax.Digits = 1;
                 visibility.Period2UpDownMinMax.Mask = UpDown.MaskType.Decimal;
             }
-            else if (indicatorType == IndicatorType.ADL || indicatorType == IndicatorType.OBV || indicatorType == IndicatorType.VPT || indicatorType == IndicatorType.VolatilityChaikin || indicatorType == IndicatorType.DCW || indicatorType == IndicatorType.ROC)
+            else if (indicatorType == IndicatorType.AccumlationDistribution || indicatorType == IndicatorType.OBV || indicatorType == IndicatorType.Volume || indicatorType == IndicatorType.CMF || indicatorType == IndicatorType.ATR || indicatorType == IndicatorType.ROC)
             {
                 visibility.PeriodUpDownMinMax.Max = visibility.Period3UpDownMinMax.Max = visibility.Period3UpDownMinMax.Max = 999;
             }

@@ -40,13 +40,13 @@ namespace Markers.View.Charting.UserControls.Converters
                         break;
                     // The labels are display text only; "H+L/2" stands for the high-low midpoint,
                     // not an expression evaluated anywhere here.
-                    case ComparativePriceType.H_L_2:
+                    case ComparativePriceType.HL2:
                         valueType = "H+L/2";
                         break;
-                    case ComparativePriceType.O_H_L_L_3:
+                    case ComparativePriceType.OHL3:
                         valueType = "O+H+L/3";
                         break;
-                    case ComparativePriceType.O_H_L_C_4:
+                    case ComparativePriceType.OHLC4:
                         valueType = "O+H+L+C/4";
                         break;
                 }

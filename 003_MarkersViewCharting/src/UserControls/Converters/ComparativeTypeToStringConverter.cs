@@ -23,7 +23,7 @@ namespace Markers.View.Charting.UserControls.Converters
                 string valueType = string.Empty;
                 switch (type)
                 {
-                    // Every kind other than Value and SimplePrice falls here and shows as
+                    // Every kind other than Value and Price falls here and shows as
                     // "Indikátor", so new kinds get that label without a new case.
                     default:
                         valueType = "Indikátor";
@@ -31,7 +31,7 @@ namespace Markers.View.Charting.UserControls.Converters
                     case ComparativeType.Value:
                         valueType = "Érték";
                         break;
-                    case ComparativeType.SimplePrice:
+                    case ComparativeType.Price:
                         valueType = "Árfolyam";
                         break;
                 }

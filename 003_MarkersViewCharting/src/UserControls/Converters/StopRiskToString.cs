@@ -25,16 +25,16 @@ namespace Markers.View.Charting.UserControls.Converters
             // differ.
             switch (stopRisk)
             {
-                case StopRisk.None:
+                case StopRisk.Lack:
                     returnValue = "Nincs";
                     break;
-                case StopRisk.WithCapitel:
+                case StopRisk.SeedMoney:
                     returnValue = "Kezdőtőkével kereskedő";
                     break;
-                case StopRisk.WithCount:
+                case StopRisk.FixPiece:
                     returnValue = "Fix darabszámmal kereskedő";
                     break;
-                case StopRisk.WithPercentage:
+                case StopRisk.CapitalPercent:
                     returnValue = "Tőke %-os kockázattal kereskedő";
                     break;
                    

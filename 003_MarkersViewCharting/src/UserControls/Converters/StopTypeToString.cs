@@ -21,17 +21,17 @@ namespace Markers.View.Charting.UserControls.Converters
             // rather than failing.
             switch (stopType)
             {
-                // None is shown as "Nincs", matching the None label in StopRiskToString.
-                case StopType.None:
+                // Lack is shown as "Nincs", matching the Lack label in StopRiskToString.
+                case StopType.Lack:
                     returnValue = "Nincs";
                     break;
-                case StopType.FixValueStop:
+                case StopType.FixStop:
                     returnValue = "Fix Érték Stop";
                     break;
-                case StopType.FixPercentageStop:
+                case StopType.PercentStop:
                     returnValue = "Fix Százalékos Stop";
                     break;
-                case StopType.FixDonchianStop:
+                case StopType.FixDonchian:
                     returnValue = "Fix Donchian Stop";
                     break;
                 case StopType.Donchian:

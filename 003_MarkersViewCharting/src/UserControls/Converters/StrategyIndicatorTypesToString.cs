@@ -24,27 +24,27 @@ namespace Markers.View.Charting.UserControls.Converters
                 // indicator shows blank until it gets its own label.
                 switch (type)
                 {
-                    case StrategyIndicatorType.AverageDirectionalIndex:
+                    case StrategyIndicatorType.ADX:
                         valueType = "ADX";
                         break;
-                    case StrategyIndicatorType.DirectionalIndicatorPlus:
+                    case StrategyIndicatorType.DMIPlus:
                         valueType = "DMI+";
                         break;
-                    case StrategyIndicatorType.DirectionalIndicatorMinus:
+                    case StrategyIndicatorType.DMIMinus:
                         valueType = "DMI-";
                         break;
-                    case StrategyIndicatorType.AverageTrueRange:
+                    case StrategyIndicatorType.ATR:
                         valueType = "ATR";
                         break;
-                    // BollingerBands and its Top and Bottom bands are separate kinds, each needing
+                    // Bollinger and its upper and lower bands are separate kinds, each needing
                     // its own label.
-                    case StrategyIndicatorType.BollingerBands:
+                    case StrategyIndicatorType.Bollinger:
                         valueType = "Bollinger";
                         break;
-                    case StrategyIndicatorType.BollingerBand_Top:
+                    case StrategyIndicatorType.BollUp:
                         valueType = "Bollinger felső";
                         break;
-                    case StrategyIndicatorType.BollingerBand_Bottom:
+                    case StrategyIndicatorType.BollDown:
                         valueType = "Bollinger alsó";
                         break;
                     case StrategyIndicatorType.CCI:
@@ -53,10 +53,10 @@ namespace Markers.View.Charting.UserControls.Converters
                     case StrategyIndicatorType.EMA:
                         valueType = "EMA";
                         break;
-                    case StrategyIndicatorType.HighestHigh:
+                    case StrategyIndicatorType.HH:
                         valueType = "Highest High";
                         break;
-                    case StrategyIndicatorType.LowestLow:
+                    case StrategyIndicatorType.LL:
                         valueType = "Lowest Low";
                         break;
                     case StrategyIndicatorType.MACD:
@@ -64,10 +64,10 @@ namespace Markers.View.Charting.UserControls.Converters
                         break;
                     // The "átlag" labels name the averaged line of an indicator; keep them next to
                     // the base indicator's case when adding kinds.
-                    case StrategyIndicatorType.MACDAvg:
+                    case StrategyIndicatorType.MACDAverage:
                         valueType = "MACD átlag";
                         break;
-                    case StrategyIndicatorType.MACD_Histogram:
+                    case StrategyIndicatorType.MACDHistogram:
                         valueType = "MACD Histogram";
                         break;
                     case StrategyIndicatorType.SMA:
@@ -76,7 +76,7 @@ namespace Markers.View.Charting.UserControls.Converters
                     case StrategyIndicatorType.PPO:
                         valueType = "PPO";
                         break;
-                    case StrategyIndicatorType.PPOAvg:
+                    case StrategyIndicatorType.PPOAverage:
                         valueType = "PPO átlag";
                         break;
                     case StrategyIndicatorType.RSI:
@@ -91,13 +91,13 @@ namespace Markers.View.Charting.UserControls.Converters
                     case StrategyIndicatorType.Stochastic:
                         valueType = "Stochastic";
                         break;
-                    case StrategyIndicatorType.StochasticAvg:
+                    case StrategyIndicatorType.StochasticAverage:
                         valueType = "Stochastic átlag";
                         break;
                     case StrategyIndicatorType.TRIX:
                         valueType = "TRIX";
                         break;
-                    case StrategyIndicatorType.TRIXAvg:
+                    case StrategyIndicatorType.TRIXAverage:
                         valueType = "TRIX átlag";
                         break;
                     case StrategyIndicatorType.WMA:

@@ -15,9 +15,9 @@ namespace Markers.View.Charting.Core.Trading.StrategyIndicators
     public class StrategyATR : StrategyIndicator
     {
         /// <summary>
-        /// Wilders smoothing is the default when no stored ATR settings override it.
+        /// The plain (Normal) ATR is the default when no stored ATR settings override it.
         /// </summary>
-        public static readonly DependencyProperty ATRTypeProperty = DependencyProperty.Register("ATRType", typeof(ATRType), typeof(StrategyATR), new UIPropertyMetadata(ATRType.Wilders, OnPropertyChanged));
+        public static readonly DependencyProperty ATRTypeProperty = DependencyProperty.Register("ATRType", typeof(ATRType), typeof(StrategyATR), new UIPropertyMetadata(ATRType.Normal, OnPropertyChanged));
         public ATRType ATRType
         {
             get { return (ATRType)GetValue(ATRTypeProperty); }

@@ -13,7 +13,7 @@ namespace Markers.View.Charting.Core.Trading.StrategyIndicators
         public StrategyHH(OrderedStockDataCollection itemSource)
             : base(itemSource)
         {
-            var settings = DefaultSettings.Instance.IndicatorsDefaultSettings.FirstOrDefault(c => c.Type == Base.IndicatorType.HH);
+            var settings = DefaultSettings.Instance.IndicatorsDefaultSettings.FirstOrDefault(c => c.Type == Base.IndicatorType.HighestHigh);
             if (settings != null)
             {
                 Period = settings.Period;

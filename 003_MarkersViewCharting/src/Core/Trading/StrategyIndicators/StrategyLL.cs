@@ -14,7 +14,7 @@ namespace Markers.View.Charting.Core.Trading.StrategyIndicators
         public StrategyLL(OrderedStockDataCollection itemSource)
             : base(itemSource)
         {
-            var settings = DefaultSettings.Instance.IndicatorsDefaultSettings.FirstOrDefault(c => c.Type == IndicatorType.LL);
+            var settings = DefaultSettings.Instance.IndicatorsDefaultSettings.FirstOrDefault(c => c.Type == IndicatorType.LowestLow);
             if (settings != null)
             {
                 Period = settings.Period;

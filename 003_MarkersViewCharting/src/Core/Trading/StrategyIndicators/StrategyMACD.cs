@@ -24,7 +24,7 @@ namespace Markers.View.Charting.Core.Trading.StrategyIndicators
         /// RestoreFromAdapter raises that callback once.
         /// </summary>
         public static readonly DependencyProperty MACDTypeProperty = DependencyProperty.Register(
-            "MACDType", typeof(MAType), typeof(StrategyMACD), new UIPropertyMetadata(MAType.Sma, OnPropertyChanged));
+            "MACDType", typeof(MAType), typeof(StrategyMACD), new UIPropertyMetadata(MAType.Normal, OnPropertyChanged));
 
         public decimal Period2
         {

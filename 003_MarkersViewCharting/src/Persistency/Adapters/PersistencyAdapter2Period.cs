@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+using Markers.View.Charting.Series;
+
+namespace Markers.Persistency.Adapters
+{
+    /// <summary>
+    /// Saved settings of an indicator with a second period (RSI, PVO, TRIX).
+    /// </summary>
+    [XmlType(TypeName = "PersistencyAdapter2Period")]
+    public class PersistencyAdapter2Period : IndicatorSeries.PersistencyAdapter
+    {
+        [SerializationTarget]
+        public decimal Period2 { get; set; }
+    }
+}

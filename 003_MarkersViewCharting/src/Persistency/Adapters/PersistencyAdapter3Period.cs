@@ -1,0 +1,18 @@
+using System.Xml.Serialization;
+using Markers.View.Charting.Series;
+
+namespace Markers.Persistency.Adapters
+{
+    /// <summary>
+    /// Saved settings of an indicator with a second and a third period (PPO, MACD, Stochastic).
+    /// </summary>
+    [XmlType(TypeName = "PersistencyAdapter3Period")]
+    public class PersistencyAdapter3Period : IndicatorSeries.PersistencyAdapter
+    {
+        [SerializationTarget]
+        public decimal Period2 { get; set; }
+
+        [SerializationTarget]
+        public decimal Period3 { get; set; }
+    }
+}
