@@ -243,7 +243,7 @@ namespace Markers
                     // again here.
                     SubFilterBorder.Visibility = Visibility.Visible;
                     // This box-to-type mapping must match the single-box handlers below. For
-                    // example, BETa maps to Investment and Certificates maps to Instrument.
+                    // example, BETa maps to BeTaMarket and Certificates maps to Certification.
                     List<InstrumentType> types = new List<InstrumentType>();
                     if (ShareCheckBox.IsChecked.GetValueOrDefault())
                     {
@@ -251,7 +251,7 @@ namespace Markers
                     }
                     if (BETaCheckBox.IsChecked.GetValueOrDefault())
                     {
-                        types.Add(InstrumentType.Investment);
+                        types.Add(InstrumentType.BeTaMarket);
                     }
                     if (IndexCheckBox.IsChecked.GetValueOrDefault())
                     {
@@ -259,19 +259,19 @@ namespace Markers
                     }
                     if (IndexFuturesCheckBox.IsChecked.GetValueOrDefault())
                     {
-                        types.Add(InstrumentType.Future);
+                        types.Add(InstrumentType.IndexFutures);
                     }
                     if (CertificationCheckBox.IsChecked.GetValueOrDefault())
                     {
-                        types.Add(InstrumentType.Instrument);
+                        types.Add(InstrumentType.Certification);
                     }
                     if (ShareFuturesCheckBox.IsChecked.GetValueOrDefault())
                     {
-                        types.Add(InstrumentType.ShareFuture);
+                        types.Add(InstrumentType.ShareFutures);
                     }
                     if (InvestmentCheckBox.IsChecked.GetValueOrDefault())
                     {
-                        types.Add(InstrumentType.Derivative);
+                        types.Add(InstrumentType.Investment);
                     }
                     
                     // Stays empty when the market cannot be resolved, so nothing is added.
@@ -284,8 +284,8 @@ namespace Markers
                     }
                     else if (checkBox.Tag.ToString() == ModelResources.StockExchange_FX_Name)
                     {
-                        // FX ignores the type boxes and takes every Forex item.
-                        tickers = viewModel.StockMarketItems.Where(t => t.Type == InstrumentType.Forex);
+                        // FX ignores the type boxes and takes every Currency item.
+                        tickers = viewModel.StockMarketItems.Where(t => t.Type == InstrumentType.Currency);
                     }
                     else
                     {
@@ -309,7 +309,7 @@ namespace Markers
                     }
                     else if (checkBox.Tag.ToString() == ModelResources.StockExchange_FX_Name)
                     {
-                        tickers = viewModel.StockMarketItems.Where(t => t.Type == InstrumentType.Forex);
+                        tickers = viewModel.StockMarketItems.Where(t => t.Type == InstrumentType.Currency);
                     }
                     else
                     {
@@ -351,7 +351,7 @@ namespace Markers
 
         private void BETaCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            AddOrRemoveItems(BETaCheckBox, InstrumentType.Investment);
+            AddOrRemoveItems(BETaCheckBox, InstrumentType.BeTaMarket);
         }
 
         private void IndexCheckBox_Click(object sender, RoutedEventArgs e)
@@ -361,22 +361,22 @@ namespace Markers
 
         private void CertificationCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            AddOrRemoveItems(CertificationCheckBox, InstrumentType.Instrument);
+            AddOrRemoveItems(CertificationCheckBox, InstrumentType.Certification);
         }
 
         private void ShareFuturesCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            AddOrRemoveItems(ShareFuturesCheckBox, InstrumentType.ShareFuture);
+            AddOrRemoveItems(ShareFuturesCheckBox, InstrumentType.ShareFutures);
         }
 
         private void IndexFuturesCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            AddOrRemoveItems(IndexFuturesCheckBox, InstrumentType.Future);
+            AddOrRemoveItems(IndexFuturesCheckBox, InstrumentType.IndexFutures);
         }
 
         private void InvestmentCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            AddOrRemoveItems(InvestmentCheckBox, InstrumentType.Derivative);
+            AddOrRemoveItems(InvestmentCheckBox, InstrumentType.Investment);
         }
 
         private void AddOrRemoveItems(CheckBox checkBox, InstrumentType type)
@@ -417,10 +417,10 @@ namespace Markers
                 List<TickerItem> tickersToBeRemoved = new List<TickerItem>();
                 foreach (TickerItem item in filteredTickersListView.Items)
                 {
-                    // The BETa box (Investment) works by GroupId 2593, not by item type. Other
+                    // The BETa box (BeTaMarket) works by GroupId 2593, not by item type. Other
                     // type boxes spare items of that group, so unchecking them leaves those items
                     // for the BETa box to remove.
-                    if (type != InstrumentType.Investment)
+                    if (type != InstrumentType.BeTaMarket)
                     {
                         if (item.Type == type && item.GroupId != 2593)
                         {

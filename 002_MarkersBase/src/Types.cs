@@ -164,7 +164,8 @@ namespace Markers.Base
         Energy,
         LogicalGroup,
         BeTaMarket,
-        Investment
+        Investment,
+        Warrant
     }
 
     /// <summary>

@@ -805,6 +805,14 @@ namespace Markers.View.Charting
             }
         }
 
+        /// <summary>
+        /// Adds the indicator with the user's default settings for its type (the menus' form).
+        /// </summary>
+        public void AddIndicator(IndicatorType type)
+        {
+            AddIndicator(type, DefaultSettings.Instance.IndicatorsDefaultSettings.FirstOrDefault(c => c.Type == type));
+        }
+
         public void AddIndicator(IndicatorType type, IndicatorDefaultSettings settings)
         {
             // Type values below 101 are overlays drawn on the main chart. Values from 101 upwards

@@ -277,7 +277,8 @@ namespace Markers.Tests
                 Assert.Equal(AuthorizationStatus.NotAuthorized, e.NewStatus);
                 Assert.Null(e.Response);
             }
-            Assert.Null(CM.Credentials);
+            // read on the dispatcher: the logout clears the credentials right after the event
+            Assert.Null(f.Get(() => CM.Credentials));
         }
 
         [Fact]

@@ -180,10 +180,15 @@ namespace Markers.Tests
             // candle that DataStore builds from trades is keyed by its closing time (the next midnight), so the card's
             // calculation skips the item (first-commit rule, see the closing notes).
             var raise = typeof(CommunicationManager).GetMethod("OnIntradayResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance);
-            var flat = fixture.Wait<DataUpdatedEventArgs<Trade>>(h => store.FlatTradesUpdated += h, h => store.FlatTradesUpdated -= h,
-                () => raise.Invoke(CommunicationManager.Instance, new object[] { new List<TradeRow> { TradeRow.Deserialize(parts) }, new List<TickerStatusUpdate>() }),
-                e => e.ChangeSet.Any(t => t.StockMarketItem == item && t.Date == trade.Date));
-            Assert.Equal(trade.Price, flat.ChangeSet.Single(t => t.StockMarketItem == item).Price);
+            // the flat list is raised first; the item's trades and candles follow on the calculator's thread
+            using (var candles = new Events<StockDataUpdatedEventArgs>(h => item.Stocks.DataUpdated += h, h => item.Stocks.DataUpdated -= h, fixture))
+            {
+                var flat = fixture.Wait<DataUpdatedEventArgs<Trade>>(h => store.FlatTradesUpdated += h, h => store.FlatTradesUpdated -= h,
+                    () => raise.Invoke(CommunicationManager.Instance, new object[] { new List<TradeRow> { TradeRow.Deserialize(parts) }, new List<TickerStatusUpdate>() }),
+                    e => e.ChangeSet.Any(t => t.StockMarketItem == item && t.Date == trade.Date));
+                Assert.Equal(trade.Price, flat.ChangeSet.Single(t => t.StockMarketItem == item).Price);
+                while (candles.Next(60).Interval != Interval.Intra1) { }
+            }
 
             Assert.Contains(item.Trades, t => t.Date == trade.Date && t.Price == trade.Price);
             Assert.Equal(trade.Date, item.LastTrade.Date);

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using static Markers.View.Charting.UserControls.DefaultSettings;
+using Markers.View.Charting.UserControls;
 using Markers.ViewModel;
 using Markers.Model.Infrastructure;
 using Markers.View.Charting.Compatibility;
@@ -13,7 +13,7 @@ namespace Markers.Persistency
         /// </summary>
         public LayoutWrapper ViewContent { get; set; }
         [SerializationTarget]
-        public PersistencyAdapter DefaultSettingsAdapter { get; set; }
+        public DefaultSettings.PersistencyAdapter DefaultSettingsAdapter { get; set; }
         [SerializationTarget]
         public List<WorksheetViewModel.PersistencyAdapter> WorkbookAdapters { get; set; }
         [SerializationTarget]

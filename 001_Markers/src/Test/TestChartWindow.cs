@@ -22,17 +22,17 @@ namespace Markers.Test
         }
 
         /// <summary>
-        /// Routes the chart's request for more data to the view model. For ByRange both dates are
-        /// read with .Value, so they must be set for that type.
+        /// Routes the chart's request for more data to the view model. For DateRange both dates
+        /// are read with .Value, so they must be set for that type.
         /// </summary>
         void ChartGroup_AdditionalDataRequested(object sender, View.Charting.Axes.ViewportExceededEventArgs e)
         {
             switch (e.Type)
             {
-                case View.Charting.Axes.ViewportExceededEventArgs.RequestType.ByAmount:
+                case View.Charting.Axes.ViewportExceededEventArgs.RequestType.Amount:
                     vm.GetAmount(e.Skip, e.Take, false);
                     break;
-                case View.Charting.Axes.ViewportExceededEventArgs.RequestType.ByRange:
+                case View.Charting.Axes.ViewportExceededEventArgs.RequestType.DateRange:
                     vm.GetRange(e.StartDate.Value, e.EndDate.Value);
                     break;
                 default:

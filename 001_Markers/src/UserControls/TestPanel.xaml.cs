@@ -21,5 +21,66 @@ namespace Markers.UserControls
         } 
 
         #endregion
+
+        #region Event handlers
+
+        /// <summary>
+        /// Each button calls the view-model action it is named after.
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            TestPanelVM viewModel = this.DataContext as TestPanelVM;
+
+            if (sender == this.btnLogin)
+            {
+                viewModel.Login();
+            }
+            else if (sender == this.btnLogout)
+            {
+                viewModel.Logout();
+            }
+            else if (sender == this.btnGetDataDateTime)
+            {
+                viewModel.GetDataDateTime();
+            }
+            else if (sender == this.btnGetdataLimit)
+            {
+                viewModel.GetDataAmount();
+            }
+            else if (sender == this.btnBest5)
+            {
+                viewModel.GetBest5();
+            }
+            else if (sender == this.btnTickerList)
+            {
+                viewModel.GetTickerList();
+            }
+            else if (sender == this.btnBETTable)
+            {
+                viewModel.GetBETTable();
+            }
+            else if (sender == this.btnStreaming)
+            {
+                viewModel.StartStreaming();
+            }
+            else if (sender == this.btnStopStreaming)
+            {
+                viewModel.StopStreaming();
+            }
+            else if (sender == this.btnDetails)
+            {
+                viewModel.ToggleDetails();
+            }
+            else if (sender == this.btnCopyToClipboard)
+            {
+                viewModel.CopyToClipboard();
+            }
+            else if (sender == this.btnCopyStreamToClipboard)
+            {
+                viewModel.CopyStreamToClipboard();
+            }
+        }
+
+        #endregion
     }
 }

@@ -7,14 +7,9 @@ using Markers.Communication;
 using Markers.Communication.Infrastructure;
 using Markers.Communication.Infrastructure.Messages;
 using Markers.Communication.Infrastructure.Resources;
-using Markers.LegacyEntities;
 using Markers.Model;
 using Markers.ViewModel;
 using System.Collections.ObjectModel;
-using Markers.Communication.Protocol;
-using Markers.Entities;
-using Markers.Visualization;
-using Markers.Properties;
 using System.Windows.Threading;
 
 namespace Markers.UserControls

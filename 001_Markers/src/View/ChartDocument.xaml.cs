@@ -8,7 +8,6 @@ namespace Markers.View
     using System.Windows.Input;
     using Markers.View.Charting;
     using Markers.View.Charting.Core.Axes;
-    using Markers.View.Charting.Core.Chart.Adapter;
     using Markers.View.Charting.Core.Trading;
     using Markers.ViewModel;
     using System.Windows.Controls.Primitives;
@@ -17,7 +16,6 @@ namespace Markers.View
     using Markers.View.Charting.UserControls.Windows;
     using Markers.Compatibility.Charting;
     using Markers.Model;
-    using Markers.Res;
     using Markers.View.Charting.UserControls.Controls;
     using Markers.Help;
 
@@ -215,15 +213,15 @@ namespace Markers.View
             {
                 switch (e.Type)
                 {
-                    case ViewportExceededEventArgs.RequestType.ByCount:
+                    case ViewportExceededEventArgs.RequestType.Amount:
                         viewModel.GetAmount(e.Skip, e.Take, e.FristLoad);
                         break;
-                    case ViewportExceededEventArgs.RequestType.ByDate:
-                        // ByDate and AfterDate rely on StartDate (and EndDate for ByDate) having a
-                        // value. Otherwise .Value throws.
+                    case ViewportExceededEventArgs.RequestType.DateRange:
+                        // DateRange and StartDate rely on StartDate (and EndDate for DateRange)
+                        // having a value. Otherwise .Value throws.
                         viewModel.GetRange(e.StartDate.Value, e.EndDate.Value);
                         break;
-                    case ViewportExceededEventArgs.RequestType.AfterDate:
+                    case ViewportExceededEventArgs.RequestType.StartDate:
                         viewModel.GetRange(e.StartDate.Value);
                         break;
                     default:
@@ -406,7 +404,7 @@ namespace Markers.View
             {
                 // FX instruments have no trade list or order book, so those items are hidden each
                 // time the menu's visibility changes.
-                if (viewModel.MarketItem.Type == InstrumentType.FX)
+                if (viewModel.MarketItem.Type == InstrumentType.Currency)
                 {
                     this.TradesListMenuItem.Visibility = System.Windows.Visibility.Collapsed;
                     this.OffersBookMenuItem.Visibility = System.Windows.Visibility.Collapsed;

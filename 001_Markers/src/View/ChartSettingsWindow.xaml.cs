@@ -5,12 +5,8 @@ using System.Windows.Media;
 using System.Drawing.Drawing2D;
 using Markers.View.Charting;
 using System.Drawing;
-using Divelements.SandDock.Rendering;
 using Markers.View.Charting.Extensions;
 using Microsoft.Win32;
-using Markers.View.Charting.Renderers;
-using Markers.Settings;
-using Markers.Settings.Model;
 using System.Windows.Controls;
 namespace Markers.View
 {

@@ -13,7 +13,6 @@ using Markers.View.Charting;
 using Markers.View.Charting.Extensions;
 using Markers.View.Charting.UserControls.Badges;
 using Markers.View.Controls;
-using Markers.View.Utils;
 
 using Markers.Communication.Infrastructure.Resources;
 
@@ -75,10 +74,10 @@ namespace Markers.View
             this.LineRadioButton.IsChecked = viewModel.DefaultSeriesType == SeriesType.Line;
 			this.CandleRadioButton.IsChecked = viewModel.DefaultSeriesType == SeriesType.Candle;
 			this.AdvancedCandleRadioButton.IsChecked = viewModel.DefaultSeriesType == SeriesType.AdvancedCandle;
-			this.BarChartRadioButton.IsChecked = viewModel.DefaultSeriesType == SeriesType.HLC;
+			this.BarChartRadioButton.IsChecked = viewModel.DefaultSeriesType == SeriesType.BarChart;
 
-			this.ReversedTradeOrderRadioButton.IsChecked = this.viewModel.TradesOrder == Markers.Base.ListingOrder.DESC;
-			this.NormalTradeOrderRadioButton.IsChecked = this.viewModel.TradesOrder == Markers.Base.ListingOrder.ASC;
+			this.ReversedTradeOrderRadioButton.IsChecked = this.viewModel.TradesOrder == Markers.Base.ListingOrder.Reversed;
+			this.NormalTradeOrderRadioButton.IsChecked = this.viewModel.TradesOrder == Markers.Base.ListingOrder.Normal;
 
 			// The planning control is not bound, so its value is pushed in here and read back on
 			// OK and Apply.
@@ -185,7 +184,7 @@ namespace Markers.View
 		}
 
 		/// <summary>
-		/// The radio button's Tag must match a SeriesType member name, for example "HLC".
+		/// The radio button's Tag must match a SeriesType member name, for example "BarChart".
 		/// </summary>
 		private void DiagramTypeRadioButton_Checked(object sender, RoutedEventArgs e)
 		{
@@ -195,11 +194,11 @@ namespace Markers.View
 		}
 
 		/// <summary>
-		/// The Tag must be "ASC" or "DESC" to match a ListingOrder member.
+		/// The Tag must be "Normal" or "Reversed" to match a ListingOrder member.
 		/// </summary>
 		private void TradeOrderRadioButton_Checked(object sender, RoutedEventArgs e)
 		{
-			Markers.Base.ListingOrder order = Markers.Base.ListingOrder.ASC;
+			Markers.Base.ListingOrder order = Markers.Base.ListingOrder.Normal;
 			Enum.TryParse((sender as RadioButton).Tag.ToString(), out order);
 			this.viewModel.TradesOrder = order;
 		}

@@ -29,6 +29,23 @@ namespace Markers.View
             vm = (LoginViewModel)DataContext;
             vm.PropertyChanged += vm_PropertyChanged;
             Browser.Navigating += Browser_Navigating;
+            // A PasswordBox cannot be bound, so the remembered password is filled in here.
+            PasswordBox.Password = vm.Password ?? string.Empty;
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((LoginViewModel)DataContext).Password = PasswordBox.Password;
+        }
+
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            Proceed();
+        }
+
+        private void TrialLogin_Click(object sender, RoutedEventArgs e)
+        {
+            ((LoginViewModel)DataContext).TestLogin();
         }
 
         void Browser_Navigating(object sender, NavigatingCancelEventArgs e)

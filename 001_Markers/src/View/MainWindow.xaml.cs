@@ -21,7 +21,6 @@ using Markers.View.Charting.Core.Trading;
 using Markers.View.Charting.Panels;
 using Markers.View.Charting.UserControls;
 using Markers.View.Charting.UserControls.Windows;
-using Markers.View.Cloud;
 using Markers.View.Charting.Compatibility;
 using Markers.View.Windows;
 using Microsoft.Win32;
@@ -29,11 +28,9 @@ using MarkersModel = Markers.Model.Infrastructure.ModelResources;
 using Markers.ViewModel;
 using Markers.Communication.Infrastructure;
 using Screen = System.Windows.Forms.Screen;
-using Markers.View.Charting.Persistency;
-using Logger = Markers.Model.Logger;
+using Logger = Markers.Logger;
 using PersistencyAdapter = Markers.View.Charting.Core.Trading.Strategy.PersistencyAdapter;
 using Markers.Persistency;
-using Markers.Base.Persistency;
 using Markers.View.Charting.Resources;
 using Markers.ViewModel.Infrastructure.Resources;
 using Markers.Communication.Infrastructure.Resources;
@@ -1206,28 +1203,28 @@ namespace Markers.View
 
           switch (e.Status)
           {
-            case StrategyStatus.LongClose:
+            case StrategyStatus.CloseLong:
               {
                 status = "Long zárás";
                 price = e.SummaryItem.ExitPrice.ToString("F4");
                 imageString = @"/Markers;component/Resources/Long-Close.png";
                 break;
               }
-            case StrategyStatus.ShortClose:
+            case StrategyStatus.CloseShort:
               {
                 status = "Short zárás";
                 price = e.SummaryItem.ExitPrice.ToString("F4");
                 imageString = @"/Markers;component/Resources/Short-Close.png";
                 break;
               }
-            case StrategyStatus.LongOpen:
+            case StrategyStatus.OpenLong:
               {
                 status = "Long nyitás";
                 price = e.SummaryItem.EntryPrice.ToString("F4");
                 imageString = @"/Markers;component/Resources/Long-Open.png";
                 break;
               }
-            case StrategyStatus.ShortOpen:
+            case StrategyStatus.OpenShort:
               {
                 status = "Short nyitás";
                 price = e.SummaryItem.EntryPrice.ToString("F4");
@@ -1415,7 +1412,7 @@ namespace Markers.View
             // than daily.
             foreach (var item in indicatorsMenu.RootItem.Items)
             {
-                if (item is MenuItem && (IndicatorType)(item as MenuItem).Tag == IndicatorType.PivotPoint)
+                if (item is MenuItem && (IndicatorType)(item as MenuItem).Tag == IndicatorType.Pivot)
                 {
                     this.pivotMenu = item as MenuItem;
                     break;
@@ -1467,7 +1464,7 @@ namespace Markers.View
           RefreshPointerTypeListSelection(ActiveChartGroup.PointerType);
           SetDefaultZoomingStatus();
 
-          if (ActiveChartGroup.GetActiveChartAction() == ChartPanelAction.DrawingMode)
+          if (ActiveChartGroup.GetActiveChartAction() == ChartPanelAction.Drawing)
           {
             Markers.Base.DrawingType currentType = ActiveChartGroup.GetActiveDrawingType();
 
@@ -1499,25 +1496,25 @@ namespace Markers.View
 
         private void ChartGroup_CurrentActionChanged(object sender, ChartActionEventArgs e)
         {
-            if (e.Action != ChartPanelAction.DrawingMode)
+            if (e.Action != ChartPanelAction.Drawing)
             {
                 this.drawingsMenu.ResetChoice();
                 this.symbolsMenu.ResetChoice();
             }
 
-            if (e.Action != ChartPanelAction.ZoomingMode && e.Action != ChartPanelAction.Magnifier)
+            if (e.Action != ChartPanelAction.Zooming && e.Action != ChartPanelAction.ZoomingAnimation)
             {
                 this.zoomingToggleBtn.IsChecked = false;
             }
         }
 
         /// <summary>
-        /// Drawing types ordered after Circle count as symbols; this depends on the enum's
-        /// declaration order.
+        /// Drawing types ordered after HVTA (the symbols, from 100 on) count as symbols; this
+        /// depends on the enum's declaration order.
         /// </summary>
         private bool IsSymbol(Markers.Base.DrawingType dt)
         {
-            return dt > Markers.Base.DrawingType.Circle ? true : false;
+            return dt > Markers.Base.DrawingType.HVTA ? true : false;
         }
 
         private void Menu_MenuItemClick(object sender, object tag)
@@ -1543,7 +1540,7 @@ namespace Markers.View
         {
             this.ActiveChartGroup.SetDrawing(type);
 
-            if (type == Markers.Base.DrawingType.Empty)
+            if (type == Markers.Base.DrawingType.Cursor)
             {
                 this.drawingsMenu.ResetChoice();
                 this.symbolsMenu.ResetChoice();
@@ -1625,7 +1622,7 @@ namespace Markers.View
 
         private void ResetDrawings_Click(object sender, RoutedEventArgs e)
         {
-            this.SetDrawing(Markers.Base.DrawingType.Empty);
+            this.SetDrawing(Markers.Base.DrawingType.Cursor);
         }
 
         private void UndoDrawing_Click(object sender, RoutedEventArgs e)

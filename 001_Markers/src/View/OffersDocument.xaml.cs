@@ -7,7 +7,7 @@ namespace Markers.View
    using System.Windows.Media;
     using System.Windows.Controls;
     using Markers.View.Charting.UserControls;
-   using Markers.ViewModel.Charting;
+   using Markers.View.Charting;
    using Markers.Extensions;
 
    public partial class OffersDocument : MarkersDocumentWindow

@@ -6,15 +6,10 @@ namespace Markers.View
     using System.Windows.Controls;
     using System.Windows.Navigation;
     using Markers.Model;
-    using Markers.Model.Objects;
     using Markers.ViewModel;
-    using Markers.Controller;
-    using Markers.View.Commands;
     using System.Windows.Resources;
     using System.Xml.Serialization;
     using System.Threading;
-    using Markers.Res;
-    using Markers.ViewModel.Commands;
 
 
     /// <summary>

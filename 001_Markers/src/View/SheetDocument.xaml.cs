@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Xml;
 
 using Markers.ViewModel;
-using Markers.Base.EventArguments;
 using Markers.Extensions;
 
 using Divelements.SandDock;
@@ -382,6 +381,7 @@ namespace Markers.View
             doc.Loaded += Chart_Loaded;
             doc.StrategySaveRequested += Chart_StrategySaveRequested;
             doc.StrategyTradeAdded += Chart_StrategyTradeAdded;
+            doc.RegisteringEvents();
 
             doc.Open();
             

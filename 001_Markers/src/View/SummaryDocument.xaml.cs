@@ -3,8 +3,6 @@ using Markers.Base;
 using Markers.Compatibility.Charting;
 using Markers.Help;
 using Markers.View.Charting.UserControls;
-using Markers.View.General;
-using Markers.View.WindowSettings;
 using Markers.ViewModel;
 using System;
 using System.Collections;

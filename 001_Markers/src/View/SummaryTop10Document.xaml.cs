@@ -148,13 +148,13 @@ namespace Markers.View
                 {
                     default:
                         return;
-                    case Trend.STAGNATING:
+                    case Trend.Stagnating:
                         e.Row.Foreground = TrendBrushStagnating;
                         return;
-                    case Trend.DECREASING:
+                    case Trend.Decreasing:
                         e.Row.Foreground = TrendBrushDecreasing;
                         return;
-                    case Trend.INCREASING:
+                    case Trend.Increasing:
                         e.Row.Foreground = TrendBrushIncreasing;
                         return;
                 }
@@ -206,7 +206,7 @@ namespace Markers.View
 					return;
 
 				// Trades and offers do not apply to funds, so only the chart entry stays.
-				if (tickerEntity.Type == InstrumentType.FUND)
+				if (tickerEntity.Type == InstrumentType.Investment)
 				{
 					TradesMenuItem.Visibility = Visibility.Collapsed;
 					OffersMenuItem.Visibility = Visibility.Collapsed;

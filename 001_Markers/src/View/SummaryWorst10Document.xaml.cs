@@ -151,13 +151,13 @@ namespace Markers.View
                 {
                     default:
                         return;
-                    case Trend.STAGNATING:
+                    case Trend.Stagnating:
                         e.Row.Foreground = TrendBrushStagnating;
                         return;
-                    case Trend.DECREASING:
+                    case Trend.Decreasing:
                         e.Row.Foreground = TrendBrushDecreasing;
                         return;
-                    case Trend.INCREASING:
+                    case Trend.Increasing:
                         e.Row.Foreground = TrendBrushIncreasing;
                         return;
                 }
@@ -218,7 +218,7 @@ namespace Markers.View
 
                 // Funds offer no trades or offers views, so those entries are collapsed and only
                 // the chart entry remains.
-                if (tickerEntity.Type == InstrumentType.FUND)
+                if (tickerEntity.Type == InstrumentType.Investment)
                 {
                     TradesMenuItem.Visibility = Visibility.Collapsed;
                     OffersMenuItem.Visibility = Visibility.Collapsed;

@@ -94,7 +94,7 @@ namespace Markers.View
             {
                switch (itemToProvideInfoForForeground.Trend)
                {
-                  case Trend.Declining:
+                  case Trend.Decreasing:
                      e.Row.Background = this.viewModel.TrendBrushDecreasing;
                      break;
                   case Trend.Stagnating:
@@ -149,16 +149,16 @@ namespace Markers.View
             var order = DefaultSettings.Instance.TradesOrder;
 
             // if the scroll is in view of the new Trades automatically scroll down.
-            if (order == Base.ListingOrder.Descending ? gridOffset >= this.oldTradesCount - this.tradesGridScrollViewport : gridOffset <= this.tradesGridScrollViewport)
+            if (order == Base.ListingOrder.Normal ? gridOffset >= this.oldTradesCount - this.tradesGridScrollViewport : gridOffset <= this.tradesGridScrollViewport)
             {
-               // Descending puts new trades at the bottom: follow them when the offset is within
-               // one viewport of the old end, e.g. 100 old rows, viewport 20, offset 85 scrolls.
-               // Ascending puts them at the top: follow only when the offset is within one
+               // Normal puts new trades at the bottom: follow them when the offset is within one
+               // viewport of the old end, e.g. 100 old rows, viewport 20, offset 85 scrolls.
+               // Reversed puts them at the top: follow only when the offset is within one
                // viewport of the top.
                this.tradesGrid.UpdateLayout();
-               this.tradesGrid.ScrollIntoView(this.viewModel.Values[order == Base.ListingOrder.Descending ? tradesCount - 1 : 0]);
+               this.tradesGrid.ScrollIntoView(this.viewModel.Values[order == Base.ListingOrder.Normal ? tradesCount - 1 : 0]);
             }
-            else if (order == Base.ListingOrder.Ascending && this.tradesGrid.SelectedItem != null)
+            else if (order == Base.ListingOrder.Reversed && this.tradesGrid.SelectedItem != null)
             {
                // Scroll into view selected item for FIFO.
                this.tradesGrid.UpdateLayout();

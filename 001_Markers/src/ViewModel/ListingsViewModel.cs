@@ -100,11 +100,11 @@ namespace Markers.ViewModel
                 foreach (var item in lg.Children)
                 {
                     bool isAlreadyAdded = false;
-                    // Children in group 2593 are listed only when ETF is requested, whatever their
-                    // own Type, and are never added twice.
+                    // Children in group 2593 (BETa) are listed only when BeTaMarket is requested,
+                    // whatever their own Type, and are never added twice.
                     if (item.Group != null && item.Group.Id == 2593)
                     {
-                        if (instrumentTypeList.Contains(InstrumentType.Investment))
+                        if (instrumentTypeList.Contains(InstrumentType.BeTaMarket))
                             itemList.Add((item as IStockMarketItem).ToViewModelItem());
 
                         isAlreadyAdded = true;

@@ -6,21 +6,14 @@ using System.Windows;
 using System.Reflection;
 
 using Markers.Base;
-using Markers.Charting.Compatibility.Indicator;
-using Markers.Charting.Core;
-using Markers.Charting.Core.Infrastructure;
-using Markers.Charting.Eventing;
-using Markers.Charting.Infrastructure.DataBinding;
 using Markers.Communication;
-using Markers.Communication.MarketConfiguration;
+using static Markers.Communication.MarketConfiguration;
 using Markers.Extensions;
 using Markers.Model;
 using Markers.Model.Infrastructure;
 using Markers.Persistency;
 using Markers.View.Charting.Compatibility;
 using Markers.View.Charting.UserControls;
-using Markers.View.Charting.UserControls.Lines;
-using Markers.View.Charting.UserControls.Volumes;
 
 using MarkersCommunication = Markers.Communication.CommunicationManager;
 using MarkersViewModelResources = Markers.ViewModel.Infrastructure.Resources.UIMessages;

@@ -58,7 +58,7 @@ namespace Markers.View.Controls
 
                     // Only the menu that owns the active drawing type keeps a choice; the other is
                     // cleared. When no drawing is being placed, both menus are cleared.
-                    if (chartGroup.GetActiveChartAction() == ChartPanelAction.SetDrawing)
+                    if (chartGroup.GetActiveChartAction() == ChartPanelAction.Drawing)
                     {
                         var type = chartGroup.GetActiveDrawingType();
                         if (IsSymbol(type))
@@ -100,15 +100,15 @@ namespace Markers.View.Controls
         {
             // Any action other than placing a drawing clears both menu choices, so neither shows a
             // tool as active.
-            if (e.Action != ChartPanelAction.SetDrawing)
+            if (e.Action != ChartPanelAction.Drawing)
             {
                 drawingsMenu.ResetChoice();
                 symbolsMenu.ResetChoice();
             }
             
-            // Zooming and the primary pointer leave the zoom button as it is. Every other action
+            // Zooming and ZoomingAnimation leave the zoom button as it is. Every other action
             // unchecks it.
-            if (e.Action != ChartPanelAction.Zooming && e.Action != ChartPanelAction.PrimaryPointer)
+            if (e.Action != ChartPanelAction.Zooming && e.Action != ChartPanelAction.ZoomingAnimation)
             {
                 zoomingToggleBtn.IsChecked = false;
             }
@@ -140,9 +140,9 @@ namespace Markers.View.Controls
             // Without a group, neither the chart nor the menus change.
             if (ChartGroup == null) return;
             ChartGroup.SetDrawing(type);
-            // DrawingType.None clears both menus. Any other type clears only the menu that does
+            // DrawingType.Cursor clears both menus. Any other type clears only the menu that does
             // not own it, so at most one menu shows a choice.
-            if (type == DrawingType.None)
+            if (type == DrawingType.Cursor)
             {
                 drawingsMenu.ResetChoice();
                 symbolsMenu.ResetChoice();
@@ -217,12 +217,12 @@ namespace Markers.View.Controls
             }
         }
         /// <summary>
-        /// Resetting drawings is the same as choosing DrawingType.None, which also clears both menu
+        /// Resetting drawings is the same as choosing DrawingType.Cursor, which also clears both menu
         /// choices.
         /// </summary>
         private void ResetDrawings_Click(object sender, RoutedEventArgs e)
         {
-            SetDrawing(DrawingType.None);
+            SetDrawing(DrawingType.Cursor);
         }
         private void InitializeDrawingsMenuSource()
         {
@@ -232,36 +232,36 @@ namespace Markers.View.Controls
             gannsMenu.Add(GetMenuItemSource(DrawingType.GannSquare, GraphicsResourcesHelper.GannSquare));
             gannsMenu.Add(GetMenuItemSource(DrawingType.GannFan, GraphicsResourcesHelper.GannFan));
             gannsMenu.Add(GetMenuItemSource(DrawingType.GannCenter, GraphicsResourcesHelper.GannCenter));
-            gannsMenu.Add(GetMenuItemSource(DrawingType.FastTrendLine, GraphicsResourcesHelper.FastTrendLines));
-            gannsMenu.Add(GetMenuItemSource(DrawingType.TrendByAngle, GraphicsResourcesHelper.TrueTrendLine));
-            gannsMenu.Add(GetMenuItemSource(DrawingType.GannSquareFixed, GraphicsResourcesHelper.GannForecaster));
-            gannsMenu.Add(GetMenuItemSource(DrawingType.GannSquareProj, GraphicsResourcesHelper.GannTimer));
-            retracementsMenu.Add(GetMenuItemSource(DrawingType.FiboRetracement, GraphicsResourcesHelper.Fibo));
-            retracementsMenu.Add(GetMenuItemSource(DrawingType.FiboVerticalRetracement, GraphicsResourcesHelper.VertFibo));
-            retracementsMenu.Add(GetMenuItemSource(DrawingType.FiboFan, GraphicsResourcesHelper.FiboFan));
-            retracementsMenu.Add(GetMenuItemSource(DrawingType.FiboArcs, GraphicsResourcesHelper.FiboArcs));
-            retracementsMenu.Add(GetMenuItemSource(DrawingType.FiboExpansion, GraphicsResourcesHelper.FiboExt));
-            retracementsMenu.Add(GetMenuItemSource(DrawingType.FiboTimeZones, GraphicsResourcesHelper.FiboTime));
-            menus.Add(GetMenuItemSource(DrawingType.TrendLine, GraphicsResourcesHelper.Line));
+            gannsMenu.Add(GetMenuItemSource(DrawingType.FastTrendlines, GraphicsResourcesHelper.FastTrendLines));
+            gannsMenu.Add(GetMenuItemSource(DrawingType.TrueTrendline, GraphicsResourcesHelper.TrueTrendLine));
+            gannsMenu.Add(GetMenuItemSource(DrawingType.GannForecaster, GraphicsResourcesHelper.GannForecaster));
+            gannsMenu.Add(GetMenuItemSource(DrawingType.GannTimer, GraphicsResourcesHelper.GannTimer));
+            retracementsMenu.Add(GetMenuItemSource(DrawingType.Fibonacci, GraphicsResourcesHelper.Fibo));
+            retracementsMenu.Add(GetMenuItemSource(DrawingType.FibonacciVertical, GraphicsResourcesHelper.VertFibo));
+            retracementsMenu.Add(GetMenuItemSource(DrawingType.FibonacciFan, GraphicsResourcesHelper.FiboFan));
+            retracementsMenu.Add(GetMenuItemSource(DrawingType.FibonacciArcs, GraphicsResourcesHelper.FiboArcs));
+            retracementsMenu.Add(GetMenuItemSource(DrawingType.FibonacciExtension, GraphicsResourcesHelper.FiboExt));
+            retracementsMenu.Add(GetMenuItemSource(DrawingType.FibonacciTimes, GraphicsResourcesHelper.FiboTime));
+            menus.Add(GetMenuItemSource(DrawingType.Line, GraphicsResourcesHelper.Line));
             menus.Add(GetMenuItemSource(DrawingType.Channel, GraphicsResourcesHelper.Channel));
-            menus.Add(GetMenuItemSource(DrawingType.HorizLine, GraphicsResourcesHelper.HorizLine));
-            menus.Add(GetMenuItemSource(DrawingType.VertLine, GraphicsResourcesHelper.VertLine));
-            menus.Add(GetMenuItemSource(DrawingType.HorizontalChannel, GraphicsResourcesHelper.HorizPar));
-            menus.Add(GetMenuItemSource(DrawingType.VerticalChannel, GraphicsResourcesHelper.VertPar));
-            menus.Add(GetMenuItemSource(DrawingType.Rectangle, GraphicsResourcesHelper.Rect));
+            menus.Add(GetMenuItemSource(DrawingType.HorizontalLine, GraphicsResourcesHelper.HorizLine));
+            menus.Add(GetMenuItemSource(DrawingType.VerticalLine, GraphicsResourcesHelper.VertLine));
+            menus.Add(GetMenuItemSource(DrawingType.HorizontalParallel, GraphicsResourcesHelper.HorizPar));
+            menus.Add(GetMenuItemSource(DrawingType.VerticalParallel, GraphicsResourcesHelper.VertPar));
+            menus.Add(GetMenuItemSource(DrawingType.RectangleM, GraphicsResourcesHelper.Rect));
             menus.Add(GetMenuItemSource(DrawingType.Triangle, GraphicsResourcesHelper.Triangle));
-            menus.Add(GetMenuItemSource(DrawingType.Ellipsis, GraphicsResourcesHelper.Ellipsis));
-            menus.Add(GetMenuItemSource(DrawingType.Brush, GraphicsResourcesHelper.SemiEllipsis));
-            // Retracements is a parent item with no image whose children are the Fibonacci tools.
-            menus.Add(new MarkersMenu.MenuItemSource(DrawingType.Retracements, DrawingType.Retracements.FriendlyName(), null, retracementsMenu));
-            menus.Add(GetMenuItemSource(DrawingType.Pitchfork, GraphicsResourcesHelper.APitchfork));
+            menus.Add(GetMenuItemSource(DrawingType.Ellipse, GraphicsResourcesHelper.Ellipsis));
+            menus.Add(GetMenuItemSource(DrawingType.SemiEllipse, GraphicsResourcesHelper.SemiEllipsis));
+            // FibonacciGroup is a parent item with no image whose children are the Fibonacci tools.
+            menus.Add(new MarkersMenu.MenuItemSource(DrawingType.FibonacciGroup, DrawingType.FibonacciGroup.FriendlyName(), null, retracementsMenu));
+            menus.Add(GetMenuItemSource(DrawingType.APitchfork, GraphicsResourcesHelper.APitchfork));
             menus.Add(GetMenuItemSource(DrawingType.Cycles, GraphicsResourcesHelper.Cycles));
             menus.Add(GetMenuItemSource(DrawingType.TargetPrice, GraphicsResourcesHelper.TargetPrice));
-            menus.Add(GetMenuItemSource(DrawingType.Hvea, GraphicsResourcesHelper.Hvea));
-            menus.Add(GetMenuItemSource(DrawingType.Hvta, GraphicsResourcesHelper.Hvta));
+            menus.Add(GetMenuItemSource(DrawingType.HVEA, GraphicsResourcesHelper.Hvea));
+            menus.Add(GetMenuItemSource(DrawingType.HVTA, GraphicsResourcesHelper.Hvta));
             menus.Add(GetMenuItemSource(DrawingType.HorizontalLines, GraphicsResourcesHelper.HorizontalLines));
-            // Gans is a parent item with no image whose children are the Gann tools.
-            menus.Add(new MarkersMenu.MenuItemSource(DrawingType.Gans, DrawingType.Gans.FriendlyName(), null, gannsMenu));
+            // GannGroup is a parent item with no image whose children are the Gann tools.
+            menus.Add(new MarkersMenu.MenuItemSource(DrawingType.GannGroup, DrawingType.GannGroup.FriendlyName(), null, gannsMenu));
             menus.Add(GetMenuItemSource(DrawingType.Text, GraphicsResourcesHelper.Text));
             drawingsMenu.ItemsSource = menus;
         }
@@ -306,12 +306,12 @@ namespace Markers.View.Controls
             //arrows
             menus.Add(GetMenuItemSource(DrawingType.ArrowLeft, GraphicsResourcesHelper.ArrowLeft, false));
             menus.Add(GetMenuItemSource(DrawingType.ArrowRight, GraphicsResourcesHelper.ArrowRight, false));
-            menus.Add(GetMenuItemSource(DrawingType.ArrowTop, GraphicsResourcesHelper.ArrowUp, false));
-            menus.Add(GetMenuItemSource(DrawingType.ArrowBottom, GraphicsResourcesHelper.ArrowDown, false));
-            menus.Add(GetMenuItemSource(DrawingType.ArrowLeftTop, GraphicsResourcesHelper.ArrowLeftUp, false));
-            menus.Add(GetMenuItemSource(DrawingType.ArrowRightTop, GraphicsResourcesHelper.ArrowRightUp, false));
-            menus.Add(GetMenuItemSource(DrawingType.ArrowRightBottom, GraphicsResourcesHelper.ArrowRightDown, false));
-            menus.Add(GetMenuItemSource(DrawingType.ArrowLeftBottom, GraphicsResourcesHelper.ArrowLeftDown, false));
+            menus.Add(GetMenuItemSource(DrawingType.ArrowUp, GraphicsResourcesHelper.ArrowUp, false));
+            menus.Add(GetMenuItemSource(DrawingType.ArrowDown, GraphicsResourcesHelper.ArrowDown, false));
+            menus.Add(GetMenuItemSource(DrawingType.ArrowLeftUp, GraphicsResourcesHelper.ArrowLeftUp, false));
+            menus.Add(GetMenuItemSource(DrawingType.ArrowRightUp, GraphicsResourcesHelper.ArrowRightUp, false));
+            menus.Add(GetMenuItemSource(DrawingType.ArrowRightDown, GraphicsResourcesHelper.ArrowRightDown, false));
+            menus.Add(GetMenuItemSource(DrawingType.ArrowLeftDown, GraphicsResourcesHelper.ArrowLeftDown, false));
             //bulls and bears
             menus.Add(GetMenuItemSource(DrawingType.Bull, GraphicsResourcesHelper.Bull, false));
             menus.Add(GetMenuItemSource(DrawingType.Bear, GraphicsResourcesHelper.Bear, false));
@@ -337,8 +337,8 @@ namespace Markers.View.Controls
             // matches the combo box's SelectedValuePath of Key and DisplayMemberPath of Value.
             Dictionary<Interval, string> iset = new Dictionary<Interval, string>();
             var inter = ((Interval[]) Enum.GetValues(typeof (Interval))).ToList();
-            // Interval.None is removed, so it can never be chosen.
-            inter.Remove(Interval.None);
+            // Interval.Intraday (the obsolete placeholder) is removed, so it can never be chosen.
+            inter.Remove(Interval.Intraday);
             foreach (var i in inter)
             {
                 iset.Add(i, i.FriendlyName());

@@ -6,7 +6,6 @@ using System.Windows.Data;
 using Markers.Base;
 using Markers.View.Charting.UserControls.Badges;
 using Markers.View.Charting;
-using Markers.View.Infrastructure.ResourceStores;
 
 namespace Markers.View.Controls
 {
@@ -73,7 +72,7 @@ namespace Markers.View.Controls
             // checkbox instead of the helper. The bindings must be set after the assignments
             // above, because assigning a local Visibility value removes an existing OneWay
             // binding. The next SetGUI call therefore replaces them again.
-            if (type == IndicatorType.BollingerBandsPercentBOfMA)
+            if (type == IndicatorType.Volume)
             {
                 PeriodUpDown.SetBinding(UIElement.VisibilityProperty, new Binding("IsChecked") { ElementName = ShowAverageCheckBox.Name, Mode = BindingMode.OneWay, Converter = new BooleanToVisibilityConverter() });
                 BaseLineWidthUpDown.SetBinding(UIElement.VisibilityProperty, new Binding("IsChecked") { ElementName = ShowAverageCheckBox.Name, Mode = BindingMode.OneWay, Converter = new BooleanToVisibilityConverter() });
@@ -88,7 +87,7 @@ namespace Markers.View.Controls
         {
             // All three moving-average based types share the MVASource list, while MACD uses
             // MAType.
-            if (type == IndicatorType.MovingAverage || type == IndicatorType.MovingAverageOnMovingAverage || type == IndicatorType.DerivationFromMovingAverage)
+            if (type == IndicatorType.MVA || type == IndicatorType.EMA || type == IndicatorType.WMA)
             {
                 SubMATypeCombo.ItemsSource = Enum.GetValues(typeof(MVASource));
             }

@@ -47,6 +47,7 @@ namespace Markers.View.Windows
             fileName = "MarkersSetup" + DownloadVersion + ".msi";
             path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), fileName);
             url = (System.Configuration.ConfigurationManager.AppSettings["NewVersionWindow.DownloadPath"] ?? "http://downloads.example/program/") + fileName;
+            downloadLink.NavigateUri = new Uri(url);
         }
 
         private void FreshButton_Click(object sender, RoutedEventArgs e)
