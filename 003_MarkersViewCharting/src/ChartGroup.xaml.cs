@@ -541,6 +541,9 @@ namespace Markers.View.Charting
             // The strategy receives this group. Its indicators and series are created later, in
             // Loaded.
             Strategy = new Strategy(this);
+            // The group starts visible; the axis (which starts hidden and only broadcasts to the
+            // panels while visible) is told so, as IsVisibleChart hands on only changes.
+            mainAxis.IsVisibleChart = isVisibleChart;
         }
 
         private void Panel_ChartDrawingChanged(object sender,

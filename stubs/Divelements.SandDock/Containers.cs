@@ -187,6 +187,18 @@ namespace Divelements.SandDock
         }
     }
 
+    /// <summary>
+    /// The PART_WindowHost of a WindowGroup: shows the group's windows as visual children only, since each
+    /// window already is a logical child (an item) of its group and WPF lets an element have one logical parent.
+    /// </summary>
+    public class WindowHost : Grid
+    {
+        protected override UIElementCollection CreateUIElementCollection(FrameworkElement logicalParent)
+        {
+            return new UIElementCollection(this, null);
+        }
+    }
+
     /// <summary>Lays its Children (WindowGroups and SplitContainers) side by side in equal parts.</summary>
     public class SplitContainer : UniformGrid
     {

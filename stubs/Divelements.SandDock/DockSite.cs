@@ -2,13 +2,13 @@
 // SplitContainers around a document area), its last active window, and its layout as an XML string.
 //
 // Layout string written by GetLayout and read by SetLayout:
-//   <Layout>
+//   <DockLayout>                                                         (not "Layout": the app wraps each layout in one)
 //     <SplitContainer Orientation="Horizontal" Dock="Left" Size="250">     (one per docked container)
 //       <WindowGroup SelectedWindow="{guid}"><Window Guid="{guid}" />...</WindowGroup>
 //       <SplitContainer Orientation="Vertical">...</SplitContainer>        (nested, any depth)
 //     </SplitContainer>
 //     <DocumentContainer><SplitContainer Orientation="Horizontal">...</SplitContainer></DocumentContainer>
-//   </Layout>
+//   </DockLayout>
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -134,7 +134,7 @@ namespace Divelements.SandDock
 
         public string GetLayout(bool includeDocuments)
         {
-            XElement layout = new XElement("Layout");
+            XElement layout = new XElement("DockLayout");
             foreach (SplitContainer docked in DockedRoots)
             {
                 Dock dock = GetDock(docked);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Markers.Base;
 using Markers.Communication;
 using Markers.Communication.Infrastructure.Messages;
@@ -156,7 +157,9 @@ namespace Markers.Tests
         [Fact]
         public void StreamedTradesReachTheInstrumentAndTheTradeList()
         {
-            fixture.Run(() => store.StartStreaming());
+            // connecting the stream clears the trades the store holds, so the trade is handed over once it is connected
+            fixture.Wait<EventArgs>(h => CommunicationManager.Instance.StreamingStatusChanged += h, h => CommunicationManager.Instance.StreamingStatusChanged -= h,
+                () => store.StartStreaming(), e => CommunicationManager.Instance.StreamingStatus == CommunicationManager.StreamingState.Connected);
             string[] parts = null;
             while (parts == null)
             {
@@ -180,14 +183,23 @@ namespace Markers.Tests
             // candle that DataStore builds from trades is keyed by its closing time (the next midnight), so the card's
             // calculation skips the item (first-commit rule, see the closing notes).
             var raise = typeof(CommunicationManager).GetMethod("OnIntradayResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance);
-            // the flat list is raised first; the item's trades and candles follow on the calculator's thread
-            using (var candles = new Events<StockDataUpdatedEventArgs>(h => item.Stocks.DataUpdated += h, h => item.Stocks.DataUpdated -= h, fixture))
+            // the flat list is raised first; the item's trades and candles follow on the calculator's thread, possibly after
+            // candles of the intraday rows that StartStreaming asked for: the trade's are told by the item's trades, read
+            // on that thread as the candles are raised
+            var computed = new ManualResetEventSlim();
+            EventHandler<StockDataUpdatedEventArgs> candles = (s, e) => { if (e.Interval == Interval.Intra1 && item.Trades.Any(t => t.Date == trade.Date)) computed.Set(); };
+            item.Stocks.DataUpdated += candles;
+            try
             {
                 var flat = fixture.Wait<DataUpdatedEventArgs<Trade>>(h => store.FlatTradesUpdated += h, h => store.FlatTradesUpdated -= h,
                     () => raise.Invoke(CommunicationManager.Instance, new object[] { new List<TradeRow> { TradeRow.Deserialize(parts) }, new List<TickerStatusUpdate>() }),
                     e => e.ChangeSet.Any(t => t.StockMarketItem == item && t.Date == trade.Date));
                 Assert.Equal(trade.Price, flat.ChangeSet.Single(t => t.StockMarketItem == item).Price);
-                while (candles.Next(60).Interval != Interval.Intra1) { }
+                Assert.True(computed.Wait(TimeSpan.FromSeconds(60)), "no one-minute candle of the trade");
+            }
+            finally
+            {
+                item.Stocks.DataUpdated -= candles;
             }
 
             Assert.Contains(item.Trades, t => t.Date == trade.Date && t.Price == trade.Price);

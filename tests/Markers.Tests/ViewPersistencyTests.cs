@@ -9,6 +9,7 @@ using Markers.Communication.Infrastructure.Resources;
 using Markers.Model;
 using Markers.Persistency;
 using Markers.View.Charting.Compatibility;
+using Markers.View.Charting.Core.Trading;
 using Markers.View.Charting.Resources;
 using Markers.ViewModel;
 using Xunit;
@@ -66,11 +67,20 @@ namespace Markers.Tests
             [SheetId] = "<?xml version=\"1.0\" encoding=\"utf-16\"?><DockingLayout><Split orientation=\"Vertical\" size=\"0.6\"><Document guid=\"" + ChartId + "\" title=\"ALFA napi\" /></Split></DockingLayout>",
         };
 
+        /// <summary>
+        /// The view model as MainViewModel's backups build it: a worksheet with one document of each kind (charts
+        /// and order books with their ticker, lists with their filtered tickers), and a strategy group holding a
+        /// strategy, its adapter updated as there.
+        /// </summary>
         static ViewConfig View(Dictionary<Guid, string> layouts)
         {
-            var view = new ViewConfig { State = PersistencyState.SavedFromCurrentVersion, ViewContent = new LayoutWrapper(layouts), ActiveWorkbookPersistencyId = "munkalap-1" };
-            view.WorkbookAdapters.Add(new WorksheetViewModel.PersistencyAdapter { PersistencyId = "munkalap-1", Title = "Munkalap 1" });
-            view.StrategyGroups.Add(new StrategyTreeItemGroup.PersistencyAdapter { Name = "Saját stratégiák" });
+            var sheet = SavedValues.Filled<WorksheetViewModel.PersistencyAdapter>();
+            var view = new ViewConfig { State = PersistencyState.SavedFromCurrentVersion, ViewContent = new LayoutWrapper(layouts), ActiveWorkbookPersistencyId = sheet.PersistencyId };
+            view.WorkbookAdapters.Add(sheet);
+            var group = new StrategyTreeItemGroup { Name = "Saját stratégiák" };
+            group.Add(SavedValues.Filled<Strategy.PersistencyAdapter>());
+            group.UpdateAdapter();
+            view.StrategyGroups.Add(group.Adapter);
             return view;
         }
 
@@ -101,8 +111,8 @@ namespace Markers.Tests
         static void AssertView(ViewConfig saved, ViewConfig restored)
         {
             Assert.Equal(saved.ActiveWorkbookPersistencyId, restored.ActiveWorkbookPersistencyId);
-            Assert.Equal(saved.WorkbookAdapters.Select(w => w.PersistencyId + "/" + w.Title), restored.WorkbookAdapters.Select(w => w.PersistencyId + "/" + w.Title));
-            Assert.Equal(saved.StrategyGroups.Select(g => g.Name), restored.StrategyGroups.Select(g => g.Name));
+            SavedValues.AssertEqual(saved.WorkbookAdapters, restored.WorkbookAdapters);
+            SavedValues.AssertEqual(saved.StrategyGroups, restored.StrategyGroups);
         }
 
         static void AssertLayouts(Dictionary<Guid, string> saved, LayoutWrapper restored)
@@ -189,6 +199,11 @@ namespace Markers.Tests
             Assert.False(state.ErrorOccured, state.ToString());
             Assert.Equal(PersistencyState.SavedFromCurrentVersion, restored.ViewConfig.State);
             AssertView(saved, restored.ViewConfig);
+            // as MainViewModel's restore: the strategy tree is rebuilt from the group adapters
+            var group = new StrategyTreeItemGroup { Adapter = restored.ViewConfig.StrategyGroups.Single() };
+            group.RestoreFromAdapter();
+            Assert.Equal("Saját stratégiák", group.Name);
+            SavedValues.AssertEqual(saved.StrategyGroups.Single().SavedStrategyAdapters, group.Children.ToList());
             var view = new LayoutWrapper();
             view.CustomDeserialize(restored.ViewContent);
             AssertLayouts(layouts, view);

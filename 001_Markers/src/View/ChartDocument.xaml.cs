@@ -404,7 +404,7 @@ namespace Markers.View
             {
                 // FX instruments have no trade list or order book, so those items are hidden each
                 // time the menu's visibility changes.
-                if (viewModel.MarketItem.Type == InstrumentType.Currency)
+                if (viewModel.MarketItem != null && viewModel.MarketItem.Type == InstrumentType.Currency)
                 {
                     this.TradesListMenuItem.Visibility = System.Windows.Visibility.Collapsed;
                     this.OffersBookMenuItem.Visibility = System.Windows.Visibility.Collapsed;

@@ -15,7 +15,7 @@ namespace Markers.View
         private static readonly Guid indexShareFinderId = new Guid("1f6208b1-7199-48f6-b6d2-39ecce3de013");
         private static readonly Guid expiredShareFinderId = new Guid("170796b3-2f3e-4096-949e-14fe3cd7e87a");
         private static readonly Guid rawMaterialFinderId = new Guid("60f14bac-4043-4b72-930e-ebf1fff4ddcc");
-        private static readonly Guid strategyFinderId = new Guid("8f512a8c-f524-4738-babe-218ead1a8593");
+        private static readonly Guid strategyFinderId = new Guid("00000005-0000-0000-0000-000000000005");
 
         private Dictionary<Guid, string> layouts = new Dictionary<Guid, string>();
 

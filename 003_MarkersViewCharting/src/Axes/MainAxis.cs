@@ -584,6 +584,13 @@ namespace Markers.View.Charting.Axes
         }
         private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            // The data store fills the source on a worker thread; the axis and its panels are read
+            // and drawn on the axis's own thread, which the worker waits for.
+            if (!CheckAccess())
+            {
+                Dispatcher.Invoke(new Action(() => OnCollectionChanged(sender, e)));
+                return;
+            }
             // An empty source is ignored here, so clearing the collection leaves the last dates
             // and viewport in place.
             if (ChartingSource != null && ChartingSource.Count > 0) ResetValues(ChartingSource);

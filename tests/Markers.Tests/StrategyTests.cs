@@ -1,0 +1,25 @@
+using Markers.View.Charting.Core.Trading;
+using Xunit;
+
+namespace Markers.Tests
+{
+    /// <summary>
+    /// The strategy's saved settings, the one part of the chart work that loads under Mono (the chart, panel and
+    /// drawing classes hold WPF types).
+    /// </summary>
+    public class StrategyTests
+    {
+        /// <summary>
+        /// MainWindow saves a chart's strategy to the strategy tree, and puts a saved one on a chart, through Copy:
+        /// every setting comes over, and no condition, filter or stop line object is shared, so later changes on the
+        /// chart leave the saved strategy alone.
+        /// </summary>
+        [Fact]
+        public void CopyIsADeepCopyOfEverySavedSetting()
+        {
+            var saved = SavedValues.Filled<Strategy.PersistencyAdapter>();
+            var copy = Strategy.PersistencyAdapter.Copy(saved);
+            SavedValues.AssertEqual(saved, copy, distinct: true);
+        }
+    }
+}
