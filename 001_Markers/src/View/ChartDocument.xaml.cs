@@ -117,6 +117,10 @@ namespace Markers.View
             {
                 viewModel.PropertyChanged += viewModel_PropertyChanged;
                 strategyControl.Strategy.TradeAdded += strategyControl_TradeAdded;
+                // A strategy dropped onto the chart, or the empty one that replaces a deleted one, is
+                // handed on the same way.
+                System.ComponentModel.DependencyPropertyDescriptor.FromProperty(Markers.View.Charting.ChartGroup.StrategyProperty, typeof(Markers.View.Charting.ChartGroup))
+                    .AddValueChanged(ChartGroup, (s, e) => ChartGroup.Strategy.TradeAdded += strategyControl_TradeAdded);
             }
         }
 

@@ -74,7 +74,7 @@ namespace Markers.View
         {
           if (old != value)
           {
-            UpdateChartGroupSettings(value);
+            UpdateChartGroupSettings(old, value);
           }
         }
 
@@ -1434,9 +1434,9 @@ namespace Markers.View
         /// drives the toolbar. This is invoked from the property-changed callback; setting the same
         /// value again inside it causes no further change notification.
         /// </summary>
-        private void UpdateChartGroupSettings(ChartGroup newValue)
+        private void UpdateChartGroupSettings(ChartGroup old, ChartGroup newValue)
         {
-          ChartGroup old = this.ActiveChartGroup;
+          // old comes from the callback: ActiveChartGroup already holds the new group here.
           if (old != null)
           {
             old.ChartActionChanged -= ChartGroup_CurrentActionChanged;
