@@ -105,11 +105,12 @@ namespace MarkersServer
             }));
         }
 
-        /// <summary>bettable.php: market code, id, last price and P/E of every priced instrument of a market.</summary>
+        /// <summary>bettable.php: market code, id, previous close (the last close before the played day) and P/E of every
+        /// priced instrument of a market.</summary>
         string Summary()
         {
-            var now = data.Now;
-            return Lines(data.Instruments.Where(i => !i.IsGroup && i.Market != null).Select(i => new { i, p = data.LastPrice(i.Id, now) })
+            var before = data.Day.AddTicks(-1);
+            return Lines(data.Instruments.Where(i => !i.IsGroup && i.Market != null).Select(i => new { i, p = data.LastPrice(i.Id, before) })
                 .Where(x => x.p != null).Select(x => string.Join(";", x.i.Market.Code, x.i.Id, N(x.p.Value),
                     x.i.Eps > 0 ? (x.p.Value / x.i.Eps.Value).ToString("0.00", MarketData.Inv) : "0")));
         }

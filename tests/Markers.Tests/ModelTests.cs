@@ -155,7 +155,7 @@ namespace Markers.Tests
         }
 
         [Fact]
-        public void StreamedTradesReachTheInstrumentAndTheTradeList()
+        public void StreamedTradesReachTheInstrumentTheTradeListAndTheSummaryCard()
         {
             // connecting the stream clears the trades the store holds, so the trade is handed over once it is connected
             fixture.Wait<EventArgs>(h => CommunicationManager.Instance.StreamingStatusChanged += h, h => CommunicationManager.Instance.StreamingStatusChanged -= h,
@@ -179,9 +179,6 @@ namespace Markers.Tests
             Assert.Same(item, trade.StockMarketItem);
             Assert.Equal(TradeRow.Deserialize(parts).Price, trade.Price);
 
-            // The summary card is left alone here: its day values come from the daily candle of today, and the daily
-            // candle that DataStore builds from trades is keyed by its closing time (the next midnight), so the card's
-            // calculation skips the item (first-commit rule, see the closing notes).
             var raise = typeof(CommunicationManager).GetMethod("OnIntradayResponseReceived", BindingFlags.NonPublic | BindingFlags.Instance);
             // the flat list is raised first; the item's trades and candles follow on the calculator's thread, possibly after
             // candles of the intraday rows that StartStreaming asked for: the trade's are told by the item's trades, read
@@ -189,6 +186,8 @@ namespace Markers.Tests
             var computed = new ManualResetEventSlim();
             EventHandler<StockDataUpdatedEventArgs> candles = (s, e) => { if (e.Interval == Interval.Intra1 && item.Trades.Any(t => t.Date == trade.Date)) computed.Set(); };
             item.Stocks.DataUpdated += candles;
+            // then the summary card, from the daily candle of today that the trades built (keyed by its closing time)
+            var summaries = new Events<DataUpdatedEventArgs<SummaryItem>>(h => store.SummaryUpdated += h, h => store.SummaryUpdated -= h, fixture);
             try
             {
                 var flat = fixture.Wait<DataUpdatedEventArgs<Trade>>(h => store.FlatTradesUpdated += h, h => store.FlatTradesUpdated -= h,
@@ -196,15 +195,32 @@ namespace Markers.Tests
                     e => e.ChangeSet.Any(t => t.StockMarketItem == item && t.Date == trade.Date));
                 Assert.Equal(trade.Price, flat.ChangeSet.Single(t => t.StockMarketItem == item).Price);
                 Assert.True(computed.Wait(TimeSpan.FromSeconds(60)), "no one-minute candle of the trade");
+
+                var today = item.Stocks.GetDataCollection(Interval.Intra1).Where(d => d.Date >= DateTime.Today).ToList();
+                while (!summaries.Next(60).ChangeSet.Any(s => s.StockMarketItem == item && s.LastPrice == today.Last().Close && s.Volume == today.Sum(d => d.Volume)))
+                    today = item.Stocks.GetDataCollection(Interval.Intra1).Where(d => d.Date >= DateTime.Today).ToList();
             }
             finally
             {
                 item.Stocks.DataUpdated -= candles;
+                summaries.Dispose();
             }
+            // Top 10 and Worst 10 rank the items that traded today and moved since the previous close
+            Assert.Contains(store.SummaryItems, s => s.Volume != 0M && s.ChangePercent != 0M);
 
             Assert.Contains(item.Trades, t => t.Date == trade.Date && t.Price == trade.Price);
             Assert.Equal(trade.Date, item.LastTrade.Date);
             Assert.Contains(item.Stocks.GetDataCollection(Interval.Intra1), d => d.Date > trade.Date.AddMinutes(-1) && d.Date <= trade.Date.AddMinutes(1));
+        }
+
+        [Fact]
+        public void ATradeTrendsAgainstTheTickersPreviousTrade()
+        {
+            var strategy = new TradeProcessingStrategy();
+            foreach (string price in new[] { "100", "101", "101", "99" })
+                Assert.True(strategy.Process(new[] { "BT", DateTime.Now.ToString(DateFormat), "101", price, "10" }));
+
+            Assert.Equal(new[] { Trend.Increasing, Trend.Stagnating, Trend.Decreasing }, strategy.PendingTrades.Skip(1).Select(t => t.Trend).ToArray());
         }
 
         [Fact]

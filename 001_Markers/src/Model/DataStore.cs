@@ -1840,8 +1840,9 @@ namespace Markers.Model
 
                                     StockData attemptData = daysToTryCollection.Last();
 
-                                    // daily is overflown, skip the item if today dates don't equal
-                                    if (dayToday.Date.Date != attemptData.Date.Date)
+                                    // skip the item unless the last daily candle is today's: keyed by today's date (the
+                                    // server's bars) or by its closing time, the next midnight (the candle that trades build)
+                                    if (dayToday.Date.Date != attemptData.Date.Date && dayToday.Date.Date.AddDays(1) != attemptData.Date)
                                     {
                                         continue;
                                     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Markers.Base;
 using Markers.Communication.Infrastructure.Messages;
 using static Markers.Model.Offers;
 
@@ -51,7 +52,7 @@ namespace Markers.Model
     }
 
     /// <summary>
-    /// Trade lines: PendingTrades holds the trades of known items, in the order read.
+    /// Trade lines: PendingTrades holds the trades of known items, in the order read, each with its trend.
     /// </summary>
     public class TradeProcessingStrategy : ProcessingStrategy
     {
@@ -75,8 +76,15 @@ namespace Markers.Model
         public void Process(TradeRow row)
         {
             IStockMarketItem item = DataStore.Instance.TryGetStockMarketItem(row.ItemId);
-            if (item != null)
-                PendingTrades.Add(new Trade(item, row.Date, row.Price, row.Amount));
+            if (item == null)
+                return;
+
+            // the ticker's previous trade: an earlier one of these lines, else the last one the item holds
+            Trade previous = PendingTrades.LastOrDefault(t => t.StockMarketItem == item) ?? item.LastTrade;
+            PendingTrades.Add(new Trade(item, row.Date, row.Price, row.Amount)
+            {
+                Trend = previous == null || previous.Price == row.Price ? Trend.Stagnating : (row.Price > previous.Price ? Trend.Increasing : Trend.Decreasing)
+            });
         }
     }
 

@@ -1,11 +1,12 @@
 using System;
+using Markers.Base;
 
 namespace Markers.Model
 {
     /// <summary>
-    /// One trade of a market item, as the stream delivered it.
+    /// One trade of a market item, as the stream delivered it; its trend compares it with the item's previous trade.
     /// </summary>
-    public class Trade
+    public class Trade : ITrendProvider
     {
         public Trade(IStockMarketItem stockMarketItem, DateTime date, decimal price, ulong amount)
         {
@@ -22,5 +23,7 @@ namespace Markers.Model
         public decimal Price { get; private set; }
 
         public ulong Amount { get; private set; }
+
+        public Trend Trend { get; set; }
     }
 }

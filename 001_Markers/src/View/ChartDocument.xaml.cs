@@ -145,7 +145,8 @@ namespace Markers.View
                 // string.Empty and so triggers it too.
                 if (viewModel.WarningMessage != string.Empty)
                 {
-                    ChartGroup.Restore();
+                    // raised on the data store's worker, like LastTrade below
+                    Dispatcher.Invoke(new Action(() => ChartGroup.Restore()));
                 }
             }
             else if (e.PropertyName == "LastTrade")

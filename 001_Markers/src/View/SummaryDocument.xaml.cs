@@ -274,6 +274,7 @@ namespace Markers.View
                         // holding its own copy.
                         vm.Filter = new QuickObservableCollection<TickerItem>(filter);
                         vm.StockMarketItems = this.viewModel.StockMarketItems;
+                        vm.Subscribe(viewModel.Broadcaster);
                     }
                 }
                 else if (tag == ContextMenuOption.FilterActualWorksheet)

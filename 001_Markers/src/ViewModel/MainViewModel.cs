@@ -1073,9 +1073,13 @@ namespace Markers.ViewModel
         // SummaryViewModel veszi tudomásul a változásokat
         void DataStore_SummaryUpdated(object sender, DataUpdatedEventArgs<Markers.Model.SummaryItem> e)
         {
-            UpdateSubscribedSummaries(e.ChangeSet.ToViewModelEnum());
-            UpdateSubscribedSummariesTop10(e.ChangeSet.ToViewModelEnum());
-            UpdateSubscribedSummariesWorst10(e.ChangeSet.ToViewModelEnum());
+            // Raised on the store's workers: the lists that the views show change on the UI thread.
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                UpdateSubscribedSummaries(e.ChangeSet.ToViewModelEnum());
+                UpdateSubscribedSummariesTop10(e.ChangeSet.ToViewModelEnum());
+                UpdateSubscribedSummariesWorst10(e.ChangeSet.ToViewModelEnum());
+            }));
         }
 
         private void UpdateSubscribedSummaries(IEnumerable<ChartingSummaryItem> changeSet)
@@ -1106,10 +1110,14 @@ namespace Markers.ViewModel
         void DataStore_FlatTradesUpdated(object sender, DataUpdatedEventArgs<Trade> e)
         {
             List<Trade> updateList = e.ChangeSet.ToList();
-            foreach (TradesViewModel vm in subscribedTradesViewModels)
+            // Raised on the calculator's worker: the trade lists change on the UI thread.
+            Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                vm.UpdateCollection(updateList);
-            }
+                foreach (TradesViewModel vm in subscribedTradesViewModels)
+                {
+                    vm.UpdateCollection(updateList);
+                }
+            }));
         }
 
         void Communication_StreamingStatusChanged(object sender, EventArgs e)

@@ -128,33 +128,36 @@ namespace Markers.ViewModel
                 lock (syncUpdating)
                 {
                     isUpdating = true;
-
-                    // Get all ids which are currently filtered
-                    IEnumerable<int> filteredIds = filter.Select(i => i.Id);
-
-                    // Check if the filter is set or there are no ids
-                    if (Filter.Count > 0)
+                    try
                     {
-                        // Ascending appends new trades at the end; descending inserts them at the
-                        // front so the newest stay on top.
-                        switch (DefaultSettings.Instance.TradesOrder)
+                        // Get all ids which are currently filtered
+                        IEnumerable<int> filteredIds = filter.Select(i => i.Id);
+
+                        // Check if the filter is set or there are no ids
+                        if (Filter.Count > 0)
                         {
-                            case ListingOrder.Normal:
-                                {
-                                    collection.ForceAddRange(list.Where(i => filteredIds.Contains(i.StockMarketItem.Id)));
-                                    break;
-                                }
-                            case ListingOrder.Reversed:
-                                {
-                                    collection.ForceInsertRange(list.Where(i => filteredIds.Contains(i.StockMarketItem.Id)));
-                                    break;
-                                }
+                            // Ascending appends new trades at the end; descending inserts them at the
+                            // front so the newest stay on top.
+                            switch (DefaultSettings.Instance.TradesOrder)
+                            {
+                                case ListingOrder.Normal:
+                                    {
+                                        collection.ForceAddRange(list.Where(i => filteredIds.Contains(i.StockMarketItem.Id)));
+                                        break;
+                                    }
+                                case ListingOrder.Reversed:
+                                    {
+                                        collection.ForceInsertRange(list.Where(i => filteredIds.Contains(i.StockMarketItem.Id)));
+                                        break;
+                                    }
+                            }
                         }
                     }
-
-                    // Not reset if an exception escapes above, which would block all later
-                    // updates.
-                    isUpdating = false;
+                    finally
+                    {
+                        // Cleared however the update ends, so that a failed one does not block the later ones.
+                        isUpdating = false;
+                    }
                 }
         }
     }
