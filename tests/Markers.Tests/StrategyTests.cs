@@ -1,11 +1,12 @@
+using System.Collections.Generic;
 using Markers.View.Charting.Core.Trading;
 using Xunit;
 
 namespace Markers.Tests
 {
     /// <summary>
-    /// The strategy's saved settings, the one part of the chart work that loads under Mono (the chart, panel and
-    /// drawing classes hold WPF types).
+    /// The strategy's saved settings and its conditions' delete, the parts of the chart work that load under Mono
+    /// (the chart, panel and drawing classes hold WPF types).
     /// </summary>
     public class StrategyTests
     {
@@ -20,6 +21,22 @@ namespace Markers.Tests
             var saved = SavedValues.Filled<Strategy.PersistencyAdapter>();
             var copy = Strategy.PersistencyAdapter.Copy(saved);
             SavedValues.AssertEqual(saved, copy, distinct: true);
+        }
+
+        /// <summary>
+        /// A condition row's delete button calls OnDelete; Strategy removes the Deleted event's sender from its
+        /// condition lists, so the event must come once, with the condition itself as sender.
+        /// </summary>
+        [Fact]
+        public void ConditionDeleteReportsTheConditionItself()
+        {
+            var condition = new StrategyShapeItem(null);
+            var senders = new List<object>();
+            condition.Deleted += (sender, e) => senders.Add(sender);
+
+            condition.OnDelete();
+
+            Assert.Same(condition, Assert.Single(senders));
         }
     }
 }

@@ -157,9 +157,9 @@ namespace Markers.View.Charting.Core.Trading
                                        indicatorType == IndicatorType.MACD ||
                                        indicatorType == IndicatorType.PPO ? Visibility.Visible : Visibility.Collapsed;
 
-            result.SubTypeVisibility = indicatorType == IndicatorType.CCI ||
-                                       indicatorType == IndicatorType.LowestLow ||
-                                       indicatorType == IndicatorType.HighestHigh ||
+            // The indicators with a sub-type list in StrategyIndicatorItem.PopulateSubTypeList:
+            // the moving averages (source), MACD, ATR and Stochastic.
+            result.SubTypeVisibility = indicatorType == IndicatorType.MVA ||
                                        indicatorType == IndicatorType.MACD ||
                                        indicatorType == IndicatorType.ATR ||
                                        indicatorType == IndicatorType.Stochastic ? Visibility.Visible : Visibility.Collapsed;
@@ -211,7 +211,7 @@ namespace Markers.View.Charting.Core.Trading
         private static IndicatorType GetIndicatorType(StrategyIndicatorType strategyIndicatorType)
         {
             // Any strategy type with no case below falls back to CCI. It then gets a visible
-            // period, a visible subtype and a maximum of 999.
+            // period and a maximum of 999.
             IndicatorType indicatorType = IndicatorType.CCI;
             switch (strategyIndicatorType)
             {

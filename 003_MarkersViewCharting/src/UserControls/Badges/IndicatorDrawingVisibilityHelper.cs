@@ -157,11 +157,18 @@ namespace Markers.View.Charting.UserControls.Badges
                 indicatorType == IndicatorType.MACD
                 || indicatorType == IndicatorType.Stochastic
                 || indicatorType == IndicatorType.Pivot
+                || indicatorType == IndicatorType.ADX
+                || indicatorType == IndicatorType.PPO
+                || indicatorType == IndicatorType.RSI
+                || indicatorType == IndicatorType.TRIX
+                || indicatorType == IndicatorType.Volume
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             visibility.Color3Visibility =
-                indicatorType == IndicatorType.Stochastic
+                indicatorType == IndicatorType.MACD
                 || indicatorType == IndicatorType.Pivot
+                || indicatorType == IndicatorType.ADX
+                || indicatorType == IndicatorType.Volume
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             // The baseline is shown for everything except AccumlationDistribution, including
@@ -205,10 +212,12 @@ namespace Markers.View.Charting.UserControls.Badges
             || indicatorType == IndicatorType.Stochastic
             || indicatorType == IndicatorType.ZigZag
             || indicatorType == IndicatorType.RSI
+            || indicatorType == IndicatorType.TRIX
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             visibility.Period3Visibility = indicatorType == IndicatorType.Stochastic
                 || indicatorType == IndicatorType.MACD
+                || indicatorType == IndicatorType.PPO
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             visibility.ShowHistogramVisibility = indicatorType == IndicatorType.MACD ? Visibility.Visible : Visibility.Collapsed;
@@ -232,10 +241,10 @@ namespace Markers.View.Charting.UserControls.Badges
 
             visibility.TextSettingsVisibility = drawingType == DrawingType.Text ? Visibility.Visible : Visibility.Collapsed;
 
-            // Text alignment covers both HorizontalLine and Text drawings, while the text settings
-            // above cover only Text.
+            // The price label alignment covers the two drawings that have one, HorizontalLine and
+            // HorizontalParallel.
             visibility.AlignmentSettingsPanelVisibility = drawingType == DrawingType.HorizontalLine
-                || drawingType == DrawingType.Text
+                || drawingType == DrawingType.HorizontalParallel
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 

@@ -265,6 +265,15 @@ namespace Markers.View.Charting.UserControls.Controls
             }
         }
 
+        /// <summary>
+        /// The button sits in the condition's row, so its DataContext is the condition; the
+        /// strategy removes it on the item's Deleted event.
+        /// </summary>
+        private void DeleteCondition_Click(object sender, RoutedEventArgs e)
+        {
+            ((StrategyItem)((FrameworkElement)sender).DataContext).OnDelete();
+        }
+
         private void TabItemContent_Loaded(object sender, RoutedEventArgs e)
         {
             // The event is raised only when the selected tab actually changed since the last
