@@ -7,6 +7,7 @@ using System.Threading;
 using Markers.Base;
 using Markers.Communication;
 using Markers.Communication.Infrastructure.Messages;
+using Markers.Extensions;
 using Markers.Model;
 using Markers.Model.Infrastructure;
 using Xunit;
@@ -106,6 +107,24 @@ namespace Markers.Tests
                 Assert.True(item.PrevClose > 0M);
                 Assert.InRange(item.PPerE, pe * (double)item.PrevClose / close - 0.05, pe * (double)item.PrevClose / close + 0.05);
             }
+        }
+
+        [Fact]
+        public void TheTickerPanesGetCurrenciesIndexSharesExpiredSharesAndRawMaterialsFromTheTreesRoots()
+        {
+            // MainViewModel.DataStore_TickerListConsumed (it cannot load under Mono: WPF fields) converts the tree the same
+            // way and hands its roots to the panes by position: 0 currencies, 1 index shares, 2 expired, 3 raw materials.
+            var panes = store.TickerTree.ToViewModelTree().Children.Take(4)
+                .Select(root => root.Children.Select(c => store.TryGetStockMarketItem(c.Id) as Instrument).ToList()).ToList();
+            DateTime serverDate = CommunicationManager.Instance.ServerDate.Value;
+
+            Assert.Equal(4, panes.Count);
+            Assert.All(panes, pane => { Assert.NotEmpty(pane); Assert.All(pane, Assert.NotNull); });
+            Assert.All(panes[0], t => Assert.Equal(InstrumentType.Currency, t.Type));
+            Assert.All(panes[1], t => { Assert.Equal(InstrumentType.Share, t.Type); Assert.NotNull(t.Market); });
+            Assert.All(panes[2], t => Assert.True(t.ExpirationDate < serverDate));
+            Assert.All(panes[3], t => Assert.Contains(t.Type, new[] { InstrumentType.Energy, InstrumentType.Minerals }));
+            Assert.All(panes.Where((pane, i) => i != 2).SelectMany(pane => pane), t => Assert.False(t.ExpirationDate < serverDate));
         }
 
         [Fact]

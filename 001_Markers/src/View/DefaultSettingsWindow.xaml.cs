@@ -59,13 +59,6 @@ namespace Markers.View
 			this.viewModel.SelectedDefaultIndicatorChanged += SelectedDefaultIndicatorChanged;
 			this.viewModel.SelectedChartDrawingChanged += SelectedChartDrawingChanged;
 			viewModel.SetData();
-
-			// FriendlyName is filled in only after SetData has supplied the list items, and before
-			// OrderByLists runs.
-			foreach (ViewModel.IndicatorDefaultSettingsViewModel item in AllIndicatorsListBox.ItemsSource)
-			{
-				item.FriendlyName = item.Type.FriendlyName();
-			}
 			viewModel.OrderByLists();
 
             // Setting IsChecked raises the Checked handlers, which write the same value back to

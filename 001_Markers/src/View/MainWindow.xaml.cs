@@ -160,6 +160,7 @@ namespace Markers.View
             this.expiredShareTickerTree.TickerTreeMouseDoubleClick += TickerTree_TickerTreeMouseDoubleClick;
             this.rawMaterialTickerTree.TickerTreeMouseDoubleClick += TickerTree_TickerTreeMouseDoubleClick;
             this.workbookDocker.LastActiveWindowChanged += Workbook_LastActiveWindowChanged;
+            this.workbookDocker.LoadWindow += Docker_LoadWindow;
 
             this.SetMainVisibility(false);
 
@@ -601,16 +602,14 @@ namespace Markers.View
 
         /// <summary>
         /// A restore with no view content leaves the current layout unchanged and only logs. The
-        /// LoadWindow handler must be attached before SetLayout, because the docker asks it for
-        /// every window Guid found in the layout.
+        /// LoadWindow handler, attached once in MainWindow_Loaded, is asked by SetLayout for every
+        /// window Guid found in the layout.
         /// </summary>
         private void CloudRestoreCompleted(object sender, CloudRestoreEventArgs e)
         {
           if (e.ViewContent.Count > 0)
           {
             pendingLayoutCache.ResetCache(e.ViewContent);
-
-            this.workbookDocker.LoadWindow += Docker_LoadWindow;
 
             string mainWindowData = pendingLayoutCache.TryGetPendingLayout(pendingLayoutCache.MainWindowId);
             // A layout saved before the strategy window existed has no entry for it, so one is
@@ -790,8 +789,8 @@ namespace Markers.View
       }
 
       /// <summary>
-      /// Unlike the cloud restore, no LoadWindow handler is attached here and the strategy window
-      /// is not added to the layout. Streaming is restarted only when some content was restored.
+      /// Unlike the cloud restore, the strategy window is not added to the layout. Streaming is
+      /// restarted only when some content was restored.
       /// </summary>
       private void LocalRestoreCompleted(object sender, CloudRestoreEventArgs e)
         {
@@ -1249,7 +1248,7 @@ namespace Markers.View
           // An e-mail is sent only when sending is enabled, the address is not empty and it
           // matches the pattern. The ticker has "/" removed, so "EUR/USD" becomes "EURUSD" in the
           // subject.
-          if (DefaultSettings.Instance.IsEnabledSendMarkerToEmail && DefaultSettings.Instance.EmailAddress != string.Empty && GetValidEmail())
+          if (DefaultSettings.Instance.IsEnabledSendMarkerToEmail && !string.IsNullOrEmpty(DefaultSettings.Instance.EmailAddress) && GetValidEmail())
           {
             string ticker = e.TickerName.Replace("/", "");
             string subject = ticker + "(" + e.Interval + ") " + status;

@@ -3,6 +3,7 @@ namespace Markers.ViewModel
     using global::Markers.Base;
     using global::Markers.Communication;
     using global::Markers.View.Charting;
+    using global::Markers.View.Charting.Extensions;
     using global::Markers.View.Charting.UserControls;
     using System;
     using System.Collections.Generic;
@@ -1466,7 +1467,9 @@ namespace Markers.ViewModel
                         IsItalic = item.IsItalic,
                         SquareRootLevel = item.SquareRootLevel,
                         Type = item.Type,
+                        FriendlyName = item.Type.FriendlyName(),
                         IsRightExtension = item.IsRightExtension,
+                        Alignment = item.Alignment,
                     };
 
                     // Copied into a new ObservableCollection, so AddPercent and RemovePercent
@@ -1529,6 +1532,7 @@ namespace Markers.ViewModel
                 Period3 = model.Period3,
                 StochasticType = model.StochasticType,
                 Type = model.Type,
+                FriendlyName = model.Type.FriendlyName(),
             };
             return item;
         }
@@ -1588,7 +1592,8 @@ namespace Markers.ViewModel
                 Period2 = SelectedIndicatorDefaultSettings.Period2,
                 Period3 = SelectedIndicatorDefaultSettings.Period3,
                 StochasticType = SelectedIndicatorDefaultSettings.StochasticType,
-                Type = SelectedIndicatorDefaultSettings.Type
+                Type = SelectedIndicatorDefaultSettings.Type,
+                FriendlyName = SelectedIndicatorDefaultSettings.FriendlyName
             };
 
             DefaultIndicators.Add(newItem);

@@ -164,6 +164,14 @@ namespace Markers.ViewModel
             }
         }
 
+        /// <summary>
+        /// The server's date for the ticker search's expiry filter; raised when the tickers are consumed.
+        /// </summary>
+        public DateTime? ServerDate
+        {
+            get { return CommunicationManager.Instance.ServerDate; }
+        }
+
         public TickerTreeItem TickerTree
         {
             get { return tickerTree; }
@@ -1022,6 +1030,7 @@ namespace Markers.ViewModel
 
         private void DataStore_TickerListConsumed(object sender, EventArgs e)
         {
+            OnPropertyChanged("ServerDate");
             StockMarketItems.AddRange(store.StockMarketItems.ToViewModelItem());
             UpdateSubscribedSummaries(store.SummaryItems.ToViewModelEnum());
             UpdateSubscribedSummariesTop10(store.SummaryItems.ToViewModelEnum());
