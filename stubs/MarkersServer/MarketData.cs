@@ -34,6 +34,8 @@ namespace MarkersServer
         public readonly List<Market> Markets = new List<Market>();
         public readonly List<Instrument> Instruments = new List<Instrument>();
         public readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
+        /// <summary>The day's trading status (suspensions.txt) and indicative price (indicative.txt) lines of the stream, by time.</summary>
+        public readonly List<KeyValuePair<DateTime, string>> Events;
         readonly Dictionary<int, List<Bar>> daily = new Dictionary<int, List<Bar>>(), min1 = new Dictionary<int, List<Bar>>();
         readonly Dictionary<string, List<Bar>> trades = new Dictionary<string, List<Bar>>();
         readonly DateTime startReal = DateTime.UtcNow, startClock;
@@ -67,6 +69,7 @@ namespace MarkersServer
                 b.Date = b.Date.AddDays(Shift);
             foreach (var i in Instruments.Where(i => i.Fields[9] != "NULL"))
                 i.Fields[9] = Date(i.Fields[9]).ToString("yyyy-MM-dd", Inv);
+            Events = ReadEvents("suspensions.txt", "S").Concat(ReadEvents("indicative.txt", "I")).OrderBy(e => e.Key).ToList();
             Day = DateTime.Today;
             startClock = Day + TimeSpan.Parse(Setting("clock", "12:00:00"), Inv);
             speed = double.Parse(Setting("speed", "1"), Inv);
@@ -123,6 +126,11 @@ namespace MarkersServer
             foreach (var l in into.Values)
                 l.Sort((a, b) => a.Date.CompareTo(b.Date));
         }
+
+        /// <summary>A file of id;time;value lines, each the stream line "&lt;code&gt;&lt;type&gt;;date;id;value" at its time.</summary>
+        IEnumerable<KeyValuePair<DateTime, string>> ReadEvents(string name, string type) =>
+            Lines(name).Where(f => Find(int.Parse(f[0]))?.Market != null).Select(f => new KeyValuePair<DateTime, string>(Date(f[1]),
+                Find(int.Parse(f[0])).Market.Code + type + ";" + Date(Date(f[1])) + ";" + f[0] + ";" + f[2]));
 
         public Instrument Find(int id) => Instruments.FirstOrDefault(i => i.Id == id);
 

@@ -209,8 +209,19 @@ namespace MarkersServer
 
         static string Lines(IEnumerable<string> lines) => string.Join("\n", lines);
 
+        /// <summary>One side of the instrument's book ("A" asks above its last price, "B" bids below it), best first: as many
+        /// levels as its market's bestlevel, one price step (its last decimal) apart, with less of the day's volume further off.</summary>
+        string Book(Instrument i, string side, Bar day, DateTime now)
+        {
+            decimal step = (side == "A" ? 1 : -1) * (decimal)Math.Pow(10, -int.Parse(i.Fields[8]));
+            return i.Market.Code + side + ";" + D(now) + ";" + i.Id + string.Concat(Enumerable.Range(1, int.Parse(i.Market.BestLevel))
+                .Select(k => ";" + N(day.Close + k * step) + ";" + Math.Max(1, day.Volume / 100 / k) + ";" + k + ";" + k)) + "\n";
+        }
+
         /// <summary>stream.php: kept open; writes each market's trades after the position the client sent for its
-        /// prefix ("&lt;code&gt;T;date;id;price;volume") as the clock passes them, and "XH;date" every few seconds.
+        /// prefix ("&lt;code&gt;T;date;id;price;volume") and the day's status and indicative price lines (all of them up to
+        /// now at first) as the clock passes them, each tradable instrument's book whenever its last price moves (at
+        /// first too), and "XH;date" every few seconds.
         /// Without a session, or when the session ends, it writes "XC;date;ERR02: ..." and closes. A newer stream of
         /// the same session ends this one.</summary>
         public void Stream(Request req, HttpListenerResponse resp)
@@ -236,7 +247,8 @@ namespace MarkersServer
                 int generation = Interlocked.Increment(ref s.StreamGeneration);
                 var pos = data.Markets.ToDictionary(m => m, m => long.TryParse(req[m.Prefix], out long p) ? p : 0);
                 double beat = double.Parse(data.Setting("heartbeat", "3"), MarketData.Inv);
-                DateTime lastBeat = DateTime.MinValue;
+                DateTime lastBeat = DateTime.MinValue, played = DateTime.MinValue;
+                var booked = new Dictionary<int, decimal>();
                 while (s.StreamGeneration == generation)
                 {
                     var now = data.Now;
@@ -252,6 +264,17 @@ namespace MarkersServer
                         for (long k = pos[m]; k < trades.Count; k++)
                             sb.Append(m.Code + "T;" + D(trades[(int)k].Date) + ";" + trades[(int)k].Id + ";" + N(trades[(int)k].Close) + ";" + trades[(int)k].Volume + "\n");
                         pos[m] = Math.Max(pos[m], trades.Count);
+                    }
+                    foreach (var e in data.Events.Where(e => e.Key > played && e.Key <= now))
+                        sb.Append(e.Value + "\n");
+                    played = now;
+                    foreach (var i in data.Instruments.Where(i => !i.IsGroup && i.Type != "index" && i.Market != null))
+                    {
+                        var day = data.Series(i.Id, 11, now).LastOrDefault();
+                        if (day == null || booked.TryGetValue(i.Id, out decimal last) && last == day.Close)
+                            continue;
+                        booked[i.Id] = day.Close;
+                        sb.Append(Book(i, "A", day, now) + Book(i, "B", day, now));
                     }
                     if ((DateTime.UtcNow - lastBeat).TotalSeconds >= beat)
                     {

@@ -154,12 +154,19 @@ namespace Markers.Tests
             Assert.Empty(item.Stocks.GetDataCollection(Interval.Intra60));
         }
 
+        /// <summary>Starts the stream unless it runs (the stream tests run in any order), and waits until it is connected.</summary>
+        void StreamConnected()
+        {
+            if (fixture.Get(() => CommunicationManager.Instance.StreamingStatus) != CommunicationManager.StreamingState.Connected)
+                fixture.Wait<EventArgs>(h => CommunicationManager.Instance.StreamingStatusChanged += h, h => CommunicationManager.Instance.StreamingStatusChanged -= h,
+                    () => store.StartStreaming(), e => CommunicationManager.Instance.StreamingStatus == CommunicationManager.StreamingState.Connected);
+        }
+
         [Fact]
         public void StreamedTradesReachTheInstrumentAndTheTradeList()
         {
             // connecting the stream clears the trades the store holds, so the trade is handed over once it is connected
-            fixture.Wait<EventArgs>(h => CommunicationManager.Instance.StreamingStatusChanged += h, h => CommunicationManager.Instance.StreamingStatusChanged -= h,
-                () => store.StartStreaming(), e => CommunicationManager.Instance.StreamingStatus == CommunicationManager.StreamingState.Connected);
+            StreamConnected();
             string[] parts = null;
             while (parts == null)
             {
@@ -205,6 +212,72 @@ namespace Markers.Tests
             Assert.Contains(item.Trades, t => t.Date == trade.Date && t.Price == trade.Price);
             Assert.Equal(trade.Date, item.LastTrade.Date);
             Assert.Contains(item.Stocks.GetDataCollection(Interval.Intra1), d => d.Date > trade.Date.AddMinutes(-1) && d.Date <= trade.Date.AddMinutes(1));
+        }
+
+        /// <summary>What find picks from the lines of one type ("&lt;code&gt;&lt;type&gt;" header) of every stream so far, in
+        /// order, waiting until it picks something.</summary>
+        T Streamed<T>(char type, Func<List<string[]>, T> find) where T : class
+        {
+            StreamConnected();
+            T found = null;
+            fixture.WaitUntil(() => (found = find(fixture.Streamed.ToString().Split('\n').Select(l => l.Split(';'))
+                .Where(p => p[0].Length == 2 && p[0][1] == type).ToList())) != null, 120);
+            return found;
+        }
+
+        // DataStore.ProcessLines cannot run under Mono (see above): the stream's lines go through the strategies it uses.
+        [Fact]
+        public void StreamedAsksAndBidsReachTheInstrumentsBookBestFirst()
+        {
+            var ask = Streamed('A', l => l.FirstOrDefault(p => OffersRow.Deserialize(p) != null));
+            var bid = Streamed('B', l => l.FirstOrDefault(p => p[1] == ask[1] && p[2] == ask[2]));
+            var item = store.TryGetStockMarketItem(int.Parse(ask[2]));
+            Assert.True(new AskProcessingStrategy().Process(ask));
+            Assert.True(new BidProcessingStrategy().Process(bid));
+
+            Assert.Equal(OffersRow.Deserialize(ask).Offers.Select(o => (o.Price, o.Amount, o.Offerers, o.AvailableOffers)),
+                item.Asks.BestOffers.Select(o => (o.Price, o.Amount, o.Offerers, o.AvailableOffers)));
+            var asks = item.Asks.BestOffers.Select(o => o.Price).ToList();
+            var bids = item.Bids.BestOffers.Select(o => o.Price).ToList();
+            Assert.Equal(asks.OrderBy(p => p), asks);
+            Assert.Equal(bids.OrderByDescending(p => p), bids);
+            Assert.True(bids[0] < asks[0]);
+        }
+
+        [Fact]
+        public void AStreamedSuspensionMarksTheInstrumentSuspendedAndALaterStatusClearsIt()
+        {
+            Func<string[], bool?> suspends = p => TickerStatusUpdate.Deserialize(p)?.IsSuspended;
+            var on = Streamed('S', l => l.FirstOrDefault(p => suspends(p) == true));
+            var off = Streamed('S', l => l.Skip(l.FindIndex(p => p.SequenceEqual(on))).FirstOrDefault(p => p[2] == on[2] && suspends(p) == false));
+            var item = (Instrument)store.TryGetStockMarketItem(int.Parse(on[2]));
+            var strategy = new TickerStatusProcessingStrategy();
+
+            Assert.True(strategy.Process(on));
+            Assert.True(item.IsSuspended);
+            Assert.True(strategy.Process(off));
+            Assert.False(item.IsSuspended);
+            Assert.Equal(new IStockMarketItem[] { item }, strategy.ChangeSet);
+        }
+
+        [Fact]
+        public void AStreamedIndicativePriceReachesTheItem()
+        {
+            var line = Streamed('I', l => l.FirstOrDefault(p => IndicativePriceRow.Deserialize(p) != null));
+            var item = store.TryGetStockMarketItem(int.Parse(line[2]));
+            int raised = 0;
+            EventHandler<EventArgs> count = (s, e) => raised++;
+            item.IndicativePriceUpdated += count;
+            try
+            {
+                Assert.True(new IndicativePriceProcessingStrategy().Process(line));
+            }
+            finally
+            {
+                item.IndicativePriceUpdated -= count;
+            }
+            Assert.Equal(1, raised);
+            Assert.Equal(IndicativePriceRow.Deserialize(line).IndicativePrice, item.IndicativePriceRow.IndicativePrice);
         }
 
         [Fact]

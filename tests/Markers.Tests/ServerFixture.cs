@@ -37,6 +37,8 @@ namespace Markers.Tests
         public readonly ConcurrentQueue<Exception> Errors = new ConcurrentQueue<Exception>();
         /// <summary>Every stream chunk, taken before the store's handler (which cannot run under Mono) sees it.</summary>
         public readonly BlockingCollection<string> Chunks = new BlockingCollection<string>();
+        /// <summary>Every stream chunk so far, joined (added and read on the dispatcher thread).</summary>
+        public readonly System.Text.StringBuilder Streamed = new System.Text.StringBuilder();
         readonly AutoResetEvent handled = new AutoResetEvent(false);
         readonly Process server;
         Dispatcher dispatcher;
@@ -108,7 +110,7 @@ namespace Markers.Tests
             // address is the server itself, which would keep the default of 2 connections (one held by the stream).
             ServicePointManager.DefaultConnectionLimit = 8;
 
-            Run(() => CommunicationManager.Instance.StreamedResponseChunkReceived += (s, e) => Chunks.Add(e.Chunk));
+            Run(() => CommunicationManager.Instance.StreamedResponseChunkReceived += (s, e) => { Chunks.Add(e.Chunk); Streamed.Append(e.Chunk); });
             // The first Instance is made on the dispatcher thread; nothing is sent before its connectivity check succeeds.
             using (var network = new Events<EventArgs>(h => CommunicationManager.Instance.NetworkStatusChanged += h, h => CommunicationManager.Instance.NetworkStatusChanged -= h, this))
                 while (CommunicationManager.Instance.NetworkStatus != ConnectivityStatus.Connected)

@@ -35,9 +35,6 @@ namespace Markers.View
          this.Guid = vm.PersistencyId;
          this.DataContext = vm;
          this.viewModel = vm;
-
-         // Changes are the only trigger for recolouring the tab label after it has loaded.
-         this.viewModel.PropertyChanged += this.viewModel_PropertyChanged;
       }
 
       #endregion
@@ -92,6 +89,10 @@ namespace Markers.View
          // would become the restore colour.
          if (this.isFirstLoad)
          {
+            // Hooked here once, for a new book (whose view model the XAML made) and a restored one alike: changes are
+            // the only trigger for recolouring the tab label after it has loaded.
+            this.viewModel.PropertyChanged += this.viewModel_PropertyChanged;
+
             this.tbSelected = this.Parent.TryFindChild<TextBlock>("PART_LabelSelected", this.TabText);
             this.tb = this.Parent.TryFindChild<TextBlock>("Label", this.TabText);
 
