@@ -381,17 +381,17 @@ namespace Markers.Communication
         /// </summary>
         private void General_PostFailed(object sender, ExceptionEventArgs e)
         {
+            // Turn back old status if the authorization is was working.
+            if (this.Status == AuthorizationStatus.Authorizing || this.Status == AuthorizationStatus.Terminating)
+            {
+                // A failure during sign-in or sign-out rolls the status back to what it was
+                // before that transition. Failures in other states leave it as is.
+                this.Status = oldStatus;
+            }
+
             // Session connection fails
             if (e.ExceptionInfo.InnerException != null && e.ExceptionInfo.InnerException is System.TimeoutException)
             {
-                // Turn back old status if the authorization is was working.
-                if (this.Status == AuthorizationStatus.Authorizing || this.Status == AuthorizationStatus.Terminating)
-                {
-                    // A timeout during sign-in or sign-out rolls the status back to what it was
-                    // before that transition. Timeouts in other states leave it as is.
-                    this.Status = oldStatus;
-                }
-
                 // Modify the connectivity state and notify the relevant parties.
                 if (this.NetworkStatus == ConnectivityStatus.Connected)
                 {
@@ -1241,6 +1241,16 @@ namespace Markers.Communication
                         {
                             streamingStarted = true;
                             this.GetIntradayData();
+                        }
+                        else if (request is IssueReportMessage)
+                        {
+                            var message = request as IssueReportMessage;
+                            this.ReportIssue(message.Data, message.Subject);
+                        }
+                        else if (request is MarkerMailMessage)
+                        {
+                            var message = request as MarkerMailMessage;
+                            this.MarkerMailSend(message.Address, message.Subject, message.Body);
                         }
                         else if (request is CloudRequest)
                         {
