@@ -54,6 +54,11 @@ namespace Markers.Communication.Infrastructure
             WebClient client = new WebClient();
             client.OpenReadCompleted += new OpenReadCompletedEventHandler(delegate(object sender, OpenReadCompletedEventArgs e) {
                 IsConnected = e.Error == null;
+                if (e.Error == null && !e.Cancelled)
+                {
+                    e.Result.Close();
+                }
+                client.Dispose();
                 if (ConnectivityChanged != null)
                 {
                     // Passes null rather than EventArgs.Empty, so handlers must not dereference
