@@ -98,9 +98,9 @@ namespace Markers.Communication.Infrastructure
                 }
                 catch (Exception ex)
                 {
-                    // Failures while writing the body are only logged; neither PostFailed nor
-                    // ResponseReceived fires, so a caller waiting on either one is never told.
+                    // Failures while writing the body are logged and reported through PostFailed.
                     Logger.Instance.Log("Hiba: " + ex.Message);
+                    syncContext.Post(new SendOrPostCallback(OnRaiseException), new Exception(String.Format(LegacyErrors.GenericLegacyCommunicationException, ex.Message), ex));
                 }
             }
         }
