@@ -95,9 +95,18 @@ namespace Markers.Communication.Infrastructure
 
             if (request != null)
             {
-                using (var stream = new StreamWriter(request.EndGetRequestStream(ar)))
+                try
                 {
-                    stream.Write(Message.Serialize());
+                    using (var stream = new StreamWriter(request.EndGetRequestStream(ar)))
+                    {
+                        stream.Write(Message.Serialize());
+                    }
+                }
+                catch (Exception ex)
+                {
+                    IsStreamingEnabled = false;
+                    syncContext.Post(new SendOrPostCallback(OnRaiseException), new Exception(String.Format(LegacyErrors.StreamingError, ex.Message), ex));
+                    return;
                 }
             }
 
