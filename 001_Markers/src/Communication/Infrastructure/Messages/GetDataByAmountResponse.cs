@@ -35,12 +35,11 @@ namespace Markers.Communication.Infrastructure.Messages
                         DateTime date = ParseDateTime(cols[0]);
 
                         decimal open = ParseDecimal(cols[1]);
-                        // Index 5 is read before the column count is checked, so a line with fewer
-                        // than six columns throws here and is skipped. That means the three-column
-                        // branch below is never reached.
+                        // A three-column line has its last column at index 2 instead of index 5,
+                        // so it reaches the three-column branch below.
                         StockDataRow row = new StockDataRow(
                             date,
-                            ParseDecimal(cols[5]),
+                            ParseDecimal(cols[cols.Length != 3 ? 5 : 2]),
                             open,
                             0,
                             0,
