@@ -36,12 +36,10 @@ namespace Markers.Communication.Infrastructure.Messages
 
                         DateTime date = ParseDateTime(cols[0]);
                         decimal open = ParseDecimal(cols[1]);
-                        // Column 5 is read before the length check, so a line needs at least six
-                        // columns. With three columns the line throws, and because of the shared
-                        // try that fails the whole reply.
+                        // A three-column line has its last column at index 2 instead of index 5.
                         StockDataRow row = new StockDataRow(
                             date,
-                            ParseDecimal(cols[5]),
+                            ParseDecimal(cols[cols.Length != 3 ? 5 : 2]),
                             open,
                             0,
                             0,
@@ -55,8 +53,7 @@ namespace Markers.Communication.Infrastructure.Messages
                         }
                         else
                         {
-                            // Reached only when there are exactly three columns, which index 5
-                            // above already rules out.
+                            // Reached only when there are exactly three columns.
                             row.High = row.Low = row.Close = row.Open;
                         }
 
