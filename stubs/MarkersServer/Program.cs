@@ -99,13 +99,14 @@ namespace MarkersServer
                     Fields[k] = r.QueryString[k];
         }
 
+        /// <summary>The fields of a form post, decoded as a form post is ("%26" for '&amp;', '+' for a space).</summary>
         public static IEnumerable<KeyValuePair<string, string>> Split(string body)
         {
             foreach (string part in body.Split('&'))
             {
                 int eq = part.IndexOf('=');
                 if (eq > 0)
-                    yield return new KeyValuePair<string, string>(part.Substring(0, eq), part.Substring(eq + 1));
+                    yield return new KeyValuePair<string, string>(part.Substring(0, eq), Uri.UnescapeDataString(part.Substring(eq + 1).Replace('+', ' ')));
             }
         }
 

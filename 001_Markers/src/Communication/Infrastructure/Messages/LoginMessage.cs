@@ -31,13 +31,13 @@ namespace Markers.Communication.Infrastructure.Messages
         {
             var version = Assembly.GetExecutingAssembly().FullName.Split(',')[1].Split('=')[1].Trim();
 
-            // The user name and password are placed into the query string without encoding.
+            // The user name and password are escaped before being placed into the query string.
             return string.Format(
                 ParamsPattern,
                 this.UserId,
                 PROG_NAME,
-                this.UserName,
-                this.Password,
+                Uri.EscapeDataString(this.UserName ?? string.Empty),
+                Uri.EscapeDataString(this.Password ?? string.Empty),
                 version,
                 this.PartnerCode);
         }
