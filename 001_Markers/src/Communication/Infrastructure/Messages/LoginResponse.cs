@@ -83,11 +83,11 @@ namespace Markers.Communication.Infrastructure.Messages
                             Currency = mk.Attribute("currency").Value,
                             Name = mk.Attribute("name").Value,
                             Prefix = mk.Attribute("prefix").Value,
-                            Status = mk.Attribute("marketstatus").Value.Length > 5
+                            Status = mk.Attribute("marketstatus").Value.Length >= 4
                                          ? mk.Attribute("marketstatus").Value == "open"
                                                ? MarketStatus.Open
                                                : MarketStatus.Unknown
-                                         : MarketStatus.Open
+                                         : MarketStatus.Unknown
                         });
                     }
 
