@@ -20,8 +20,8 @@ namespace Markers.Communication.Infrastructure.Messages
         {
             get
             {
-                // Data goes into slot {2} without URL encoding, so '&' or '=' in the user's text
-                // would break the query.
+                // Data goes into slot {2} escaped, so '&' or '=' in the user's text keeps the
+                // query whole.
                 return "data={2}&type={3}&" + base.ParamsPattern;
             }
         }
@@ -30,7 +30,7 @@ namespace Markers.Communication.Infrastructure.Messages
         {
             // The subject is sent as the enum's integer value, so reordering ReportSubject changes
             // what the server receives.
-            return string.Format(ParamsPattern, this.UserId, PROG_NAME, this.Data, (int)this.Subject);
+            return string.Format(ParamsPattern, this.UserId, PROG_NAME, System.Uri.EscapeDataString(this.Data ?? string.Empty), (int)this.Subject);
         }
     }
 }

@@ -28,7 +28,10 @@ namespace Markers.Communication.Infrastructure.Messages
 
         protected override string GetSerializedContent()
         {
-            return string.Format(ParamsPattern, UserId, PROG_NAME, Address, Subject, Body);
+            return string.Format(ParamsPattern, UserId, PROG_NAME,
+                System.Uri.EscapeDataString(Address ?? string.Empty),
+                System.Uri.EscapeDataString(Subject ?? string.Empty),
+                System.Uri.EscapeDataString(Body ?? string.Empty));
         }
     }
 }
