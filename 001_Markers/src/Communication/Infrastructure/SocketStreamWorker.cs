@@ -42,6 +42,9 @@ namespace Markers.Communication.Infrastructure
         // check for multi packets    
         private Boolean isPacketOpened;
 
+        // set while the response header is being skipped
+        private Boolean isHeaderPending;
+
         // set when the connection is closed by the client
         public Boolean isTerminated;
 
@@ -99,6 +102,7 @@ namespace Markers.Communication.Infrastructure
         {
             // constraints used by socket data sending and receiving
             isPacketOpened = false;
+            isHeaderPending = false;
             receivedDataFragment = String.Empty;
             socketEventArg = new SocketAsyncEventArgs();
             isTerminated = false;
@@ -126,24 +130,26 @@ namespace Markers.Communication.Infrastructure
         }
 
         /// <summary>
-        /// The validation checks only report through ConnectionChanged and do not return; execution
-        /// continues, so a null request or empty uri fails further down instead.
+        /// The validation checks report through ConnectionChanged and return without connecting.
         /// </summary>
         public void Connect(string serverUri, StreamMessage request, int port = 80)
         {
             if (this.IsStreaming)
             {
                 OnConnectionChanged(CommunicationActor.Client, new Exception(LegacyErrors.StreamingAlreadyRunning));
+                return;
             }
 
             if (String.IsNullOrEmpty(serverUri))
             {
                 OnConnectionChanged(CommunicationActor.Client, new Exception(LegacyErrors.InvalidUri));
+                return;
             }
             
             if (request == null)
             {
                 OnConnectionChanged(CommunicationActor.Client, new Exception(LegacyErrors.UnspecifiedMessage));
+                return;
             }
 
             ResetInternalValues();
@@ -275,17 +281,42 @@ namespace Markers.Communication.Infrastructure
             // check if the remote host closed the connection
             if (e.SocketError == SocketError.Success)
             {
-                // Zero bytes with Success means the peer closed, yet another receive is still
-                // issued below.
+                // Zero bytes with Success means the peer closed; no further receive is issued.
+                if (e.BytesTransferred == 0)
+                {
+                    if (!isTerminated)
+                    {
+                        Dispose();
+                        OnConnectionChanged(CommunicationActor.Server);
+                    }
+                    return;
+                }
                 if (e.BytesTransferred > 0)
                 {
                     Int32 currentReadBytes = e.BytesTransferred;
 
                     // convert data from bytes into a readable string format to decode and deserialize
                     var currentString = this.Encoding.GetString(e.Buffer, e.Offset, currentReadBytes);
-                    // The check covers only the start of each buffer; a header that shares a
-                    // buffer with data causes the whole buffer to be skipped.
-                    if (!currentString.StartsWith(LegacyConstants.StreamerServiceMessageHeader)) // ignore response header
+                    // The response header may span several buffers or share one with data;
+                    // only the part after the blank line ending the header is processed.
+                    if (currentString.StartsWith(LegacyConstants.StreamerServiceMessageHeader))
+                    {
+                        isHeaderPending = true;
+                    }
+                    if (isHeaderPending)
+                    {
+                        var headerEnd = currentString.IndexOf(LegacyConstants.CRLF + LegacyConstants.CRLF);
+                        if (headerEnd == -1)
+                        {
+                            currentString = String.Empty;
+                        }
+                        else
+                        {
+                            isHeaderPending = false;
+                            currentString = currentString.Substring(headerEnd + LegacyConstants.CRLF.Length * 2);
+                        }
+                    }
+                    if (currentString.Length > 0) // ignore response header
                     {
                         // The lookbehind splits after each line feed and keeps it in the pieces,
                         // so "a\r\nb" becomes "a\r\n" and "b".
