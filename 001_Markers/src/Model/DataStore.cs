@@ -271,10 +271,16 @@ namespace Markers.Model
             {
                 lock (syncComputing)
                 {
-                    isCalculatorBusy = true;
+                    if (!calculatorWorker.IsBusy)
+                    {
+                        isCalculatorBusy = true;
 
-                    calculatorWorker.RunWorkerAsync(pendingTrades);
-
+                        calculatorWorker.RunWorkerAsync(pendingTrades);
+                    }
+                    else
+                    {
+                        this.pendingTrades.AddRange(pendingTrades);
+                    }
                 }
             }
             else
@@ -307,6 +313,10 @@ namespace Markers.Model
                         // be started while a trade batch has only been marked busy. The recheck of
                         // IsBusy inside the lock is the only guard here.
                         calculatorWorker.RunWorkerAsync(pendingRows);
+                    }
+                    else
+                    {
+                        this.pendingRows.AddRange(pendingRows);
                     }
                 }
             }
@@ -1514,9 +1524,13 @@ namespace Markers.Model
                     // cut across two chunks is joined before it is parsed.
                     workingChunk = workingChunk.Remove(lastDelimiter);
                 }
+                else
+                {
+                    workingChunk = String.Empty;
+                }
 
                 // The working chunk is split into complete lines. If no delimiter was found, the
-                // whole chunk becomes one element here as well as being kept in unresolvedChunk.
+                // chunk is only kept in unresolvedChunk and no line is split here.
                 string[] pendingLines_local = workingChunk.Split(new char[] { DELIMITER });
 
                 pendingLines.AddRange(pendingLines_local);
@@ -1579,9 +1593,9 @@ namespace Markers.Model
                             ModelResources.Logger_Group_Stream, pendingLine),
                             Logger.LogType.Warning);
 
-                        // The first line that the matching processor rejects ends the whole batch;
-                        // the lines after it are still cleared below without being processed.
-                        break;
+                        // A line that the matching processor rejects is skipped; the lines after
+                        // it are still processed.
+                        continue;
                     }
                     else
                     {
