@@ -38,9 +38,9 @@ namespace Markers.Model
             {
                 lock (locker)
                 {
-                    // Returns the list itself, so enumeration outside the lock can overlap with
+                    // Returns a copy, so enumeration outside the lock does not overlap with
                     // Update.
-                    return offers;
+                    return new List<Offer>(offers);
                 }
             }
         }
