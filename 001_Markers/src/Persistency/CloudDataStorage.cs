@@ -148,8 +148,8 @@ namespace Markers.Persistency
         }
         private void SendCloudBackupRequest()
         {
-            // Handlers are attached on every request and each removes only itself when it fires,
-            // so the other handler stays attached.
+            // Handlers are attached on every request; a save notice detaches both, while an error
+            // detaches only the error handler.
             CommunicationManager.Instance.CommunicationError += new EventHandler<CommunicationErrorEventArgs>(Backup_CommunicationError);
             CommunicationManager.Instance.Saved += new EventHandler<CloudDataUpdateEventArgs>(DataSaved);
 
@@ -159,6 +159,7 @@ namespace Markers.Persistency
         {
             // Detaches first so one save notice is handled once per request.
             CommunicationManager.Instance.Saved -= new EventHandler<CloudDataUpdateEventArgs>(DataSaved);
+            CommunicationManager.Instance.CommunicationError -= new EventHandler<CommunicationErrorEventArgs>(Backup_CommunicationError);
             primaryActionResult.Clear();
             DataStorageActionState res;
             foreach (var obj in e.DataUpdateStatus)
@@ -207,8 +208,12 @@ namespace Markers.Persistency
             if(isLocalCopyAvailable)
             {
                 T dataObject;
-                // The restored object and state are not passed to restoreCallback on this path.
+                // The restored object and state are passed to restoreCallback like a cloud result.
                 state = (DataStorageActionState)SecondaryStorageRestore(token, out dataObject);
+                var localResult = new Dictionary<string, IDataStorageActionState>();
+                localResult.Add(token, state);
+                if (restoreCallback != null)
+                    restoreCallback(new AsyncRestoreResult<T> { ErrorState = localResult, DataObject = dataObject });
             }
             else
             {
@@ -225,6 +230,7 @@ namespace Markers.Persistency
         private void DataLoaded(object sender, CloudDataRetrieveEventArgs e)
         {
             CommunicationManager.Instance.Loaded -= new EventHandler<CloudDataRetrieveEventArgs>(DataLoaded);
+            CommunicationManager.Instance.CommunicationError -= new EventHandler<CommunicationErrorEventArgs>(Restore_CommunicationError);
             int cntElements = e.DataUpdateStatus.Count;
             primaryActionResult.Clear();
             T dataObject = new T();
@@ -277,6 +283,7 @@ namespace Markers.Persistency
         }
         internal void Restore_CommunicationError(object sender, CommunicationErrorEventArgs e)
         {
+            CommunicationManager.Instance.CommunicationError -= new EventHandler<CommunicationErrorEventArgs>(Restore_CommunicationError);
             primaryActionResult.Clear();
             var failedKVP = new Dictionary<string, IDataStorageActionState>();
             // The error is filed under the empty key, since no single data key can be blamed.
@@ -293,13 +300,14 @@ namespace Markers.Persistency
             {
                 try
                 {
+                    string localPath = Path.Combine(this.token, String.Format(PersistencyStrings.LocalCopyStorageToken, token));
                     if (dataObject.UseCustomSerializer)
                     {
-                        ret = dataObject.CustomDeserializeFromPath(token);
+                        ret = dataObject.CustomDeserializeFromPath(localPath);
                     }
                     else
                     {
-                        ret = (DataStorageActionState)secondaryStorage.Restore(token, out dataObject);
+                        ret = (DataStorageActionState)secondaryStorage.Restore(localPath, out dataObject);
                     }
                     dataObject.State = PersistencyState.SavedFromCurrentVersion;
                 }
