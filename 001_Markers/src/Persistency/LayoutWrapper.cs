@@ -147,9 +147,10 @@ namespace Markers.Persistency
             foreach (int i in indexCollection)
             {
                 int st = i;
-                // Expects a space after the attribute; if none follows, IndexOf returns -1 and
-                // Substring throws.
+                // Expects a space after the attribute; if none follows, the match runs to the end
+                // of the text.
                 int lim = ret.IndexOf(space, i + patternLength + 1);
+                if (lim < 0) lim = ret.Length;
                 string matched = ret.Substring(st, lim - st);
                 string[] parts = matched.Split('=');
                 if (parts.Length > 1)
