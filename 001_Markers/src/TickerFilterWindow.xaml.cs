@@ -56,6 +56,10 @@ namespace Markers
             window.filteredTickersListView.Items.Clear();
             // Replaces the list contents with the new value. The foreach needs a non-null
             // collection.
+            if (items == null)
+            {
+                return;
+            }
             foreach (var item in items)
             {
                 window.filteredTickersListView.Items.Add(item);
