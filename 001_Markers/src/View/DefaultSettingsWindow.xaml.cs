@@ -132,11 +132,11 @@ namespace Markers.View
 			// previous drawing's settings.
 			if (e.Type == null)
 			{
-				indicatorSettings.Visibility = Visibility.Collapsed;
+				drawingSettings.Visibility = Visibility.Collapsed;
 			}
 			else
 			{
-				indicatorSettings.Visibility = Visibility.Visible;
+				drawingSettings.Visibility = Visibility.Visible;
 				SetChartDrawingControls(e.Type);
 			}
 		}
