@@ -89,7 +89,7 @@ namespace Markers.View
 
         private void proxyExpander_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            Height = Height + proxyExpander.ActualHeight;
+            Height = Height + (e.NewSize.Height - e.PreviousSize.Height);
         }
 
         public void Proceed()
