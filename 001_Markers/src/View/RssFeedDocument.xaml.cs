@@ -56,11 +56,16 @@ namespace Markers.View
 
         /// <summary>
         /// A new polling thread is started on each Loaded event. Loaded can fire more than once for
-        /// a docked window, while only the latest thread is kept in the field.
+        /// a docked window, so the thread an earlier Loaded started is aborted first.
         /// </summary>
         void RssDocument_Loaded(object sender, RoutedEventArgs e)
         {
             viewModel = this.DataContext as RssReaderViewModel;
+            if (thread != null)
+            {
+                thread.Abort();
+                thread.Interrupt();
+            }
             thread = new System.Threading.Thread(ThreadFunction);
 
             thread.IsBackground = true;
