@@ -62,8 +62,8 @@ namespace Markers.View
             viewModel.FontSize = (int)this.settingsSource.summaryGrid.FontSize;
             viewModel.IsVisibleGridLine = settingsSource.IsGridlineVisible;
 
-            // Columns are appended without clearing, so a second SetupCache call would list every
-            // column twice.
+            // Columns are cleared and rebuilt from the grid on every SetupCache call.
+            viewModel.Columns.Clear();
             GetColums();
         }
 
