@@ -37,8 +37,8 @@ namespace Markers.ViewModel
         {
             Adapter = new PersistencyAdapter();
             IntervalShortName = interval.FriendlyNameShort();
-            // These handlers are attached to the DataStore singleton and are never detached in
-            // this class, so the singleton keeps every chart alive.
+            // These handlers are attached to the DataStore singleton and are detached in
+            // Cleanup.
             DataStore.Instance.GetDataAborted += Instance_GetDataAborted;
             DataStore.Instance.GetDataCompleted += Instance_GetDataCompleted;
             DataStore.Instance.BeginGetData += Instance_BeginGetData;
@@ -363,7 +363,7 @@ namespace Markers.ViewModel
             // Data counts as historical when its last bar is more than one interval older than the
             // server time. On a 5-minute chart with a server time of 10:00, a last bar at 9:54 is
             // historical and one at 9:56 is live.
-            if (values.Count() > 0 && values.LastOrDefault().Date.Ticks < CommunicationManager.Instance.ServerDate.Value.Ticks - GetIntervalInTicks(Interval))
+            if (values.Count() > 0 && values.LastOrDefault().Date.Ticks < (CommunicationManager.Instance.ServerDate ?? DateTime.Now).Ticks - GetIntervalInTicks(Interval))
             {
                 StockDataCollection.LastUpdateHistorical = true;
             }
@@ -387,7 +387,7 @@ namespace Markers.ViewModel
             {
                 StockDataCollection.IsSuspended = DisableUI = false;
             }
-            if (values.Count() > 0 && values.LastOrDefault().Date.Ticks < CommunicationManager.Instance.ServerDate.Value.Ticks - GetIntervalInTicks(Interval))
+            if (values.Count() > 0 && values.LastOrDefault().Date.Ticks < (CommunicationManager.Instance.ServerDate ?? DateTime.Now).Ticks - GetIntervalInTicks(Interval))
             {
                 StockDataCollection.LastUpdateHistorical = true;
             }
@@ -424,7 +424,7 @@ namespace Markers.ViewModel
                 // finalized. Before that, more data may still arrive through DataUpdated.
                 if (valuesCount > 0 || marketItem.Stocks.IsHistoricalDataFinalized(interval))
                 {
-                    if (valuesCount > 0 && values.LastOrDefault().Date.Ticks < CommunicationManager.Instance.ServerDate.Value.Ticks - GetIntervalInTicks(Interval)) // Add some margin time (1 interval) to avoid side effects of timezones subtleties between client and server 
+                    if (valuesCount > 0 && values.LastOrDefault().Date.Ticks < (CommunicationManager.Instance.ServerDate ?? DateTime.Now).Ticks - GetIntervalInTicks(Interval)) // Add some margin time (1 interval) to avoid side effects of timezones subtleties between client and server 
                     {
                         StockDataCollection.LastUpdateHistorical = true;
                     }
@@ -520,11 +520,14 @@ namespace Markers.ViewModel
         }
 
         /// <summary>
-        /// Detaches only the market item's events. The DataStore subscriptions made in the
-        /// constructor stay in place.
+        /// Detaches the market item's events and the DataStore subscriptions made in the
+        /// constructor.
         /// </summary>
         public void Cleanup()
         {
+            DataStore.Instance.GetDataAborted -= Instance_GetDataAborted;
+            DataStore.Instance.GetDataCompleted -= Instance_GetDataCompleted;
+            DataStore.Instance.BeginGetData -= Instance_BeginGetData;
             if (marketItem != null)
             {
                 marketItem.Stocks.DataUpdated -= Stocks_DataUpdated;
