@@ -110,10 +110,12 @@ namespace Markers.ViewModel
         void Reconnecting_Tick(object sender, EventArgs e)
         {
             // The count is decremented before the test, so Proceed runs on the 30th one-second
-            // tick after the last reset. The timer keeps running until TriggerClose or an
-            // authorized status stops it.
+            // tick after the last reset. The timer stops when the retry runs, or earlier when
+            // TriggerClose or an authorized status stops it.
             if (--autoReconnectCountdown  == 0)
             {
+                reConnectWorker.Stop();
+                reConnectWorker.Tick -= Reconnecting_Tick;
                 Proceed();
             }
             else
