@@ -154,9 +154,9 @@ namespace Markers.ViewModel
             // marketItem is read without a null check, so the event handlers must be detached
             // before the item is cleared.
             var lastTrade = marketItem.Trades.LastOrDefault();
-            // Starts from the current visibility, so the flag is kept when no indicative row
+            // Starts from the current visibility, but the flag is cleared when no indicative row
             // exists.
-            var needVisibleIndicativePrice = IsVisibleIndicativePrice;
+            var needVisibleIndicativePrice = IsVisibleIndicativePrice && marketItem.IndicativePriceRow != null;
             if (marketItem.IndicativePriceRow != null)
             {
                 if (marketItem.IndicativePriceRow.IndicativePrice != decimal.Zero)
