@@ -98,7 +98,7 @@ namespace Markers.ViewModel
                 }
 
                 // Several items have changed place or there are too much items in the collection Values; clear the Collection and renew
-                if ((Values.Count > 10) || changed)
+                if ((Values.Count > 10) || (Values.Count > j) || changed)
                 {
                     // Rebuilding keeps the list at ten in order, e.g. after an eleventh item was
                     // appended above.
