@@ -13,6 +13,7 @@ namespace Markers.Base.Extensions
         public static IEnumerable IndexOfAll(this string input, string searched)
         {
             var searchedLength = searched.Length;
+            if (searchedLength == 0) yield break;
             var nextId = 0;
 
             int index;
