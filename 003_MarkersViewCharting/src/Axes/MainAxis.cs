@@ -98,8 +98,10 @@ namespace Markers.View.Charting.Axes
                 foreach (IControllerAxisConsumer panel in subscribedPanels)
                 {
                     if (panel is ComplexChartPanel)
+                    {
                         ((ComplexChartPanel)panel).UpdateStrategy(isHistoricalUpdate);
-                    break;
+                        break;
+                    }
                 }
 
             if (IsVisibleChart)
@@ -1212,9 +1214,9 @@ namespace Markers.View.Charting.Axes
         public DateTime? GetViewportStartDate()
         {
             // Returns null when the view starts left of the data. The index is rounded, so an edge
-            // above Count - 0.5 would index past the list.
+            // above Count - 0.5 also gives null.
             int idx = (int)Math.Round(ViewportMin);
-            if (values == null || values.Count == 0 || idx < 0) return null;
+            if (values == null || values.Count == 0 || idx < 0 || idx >= values.Count) return null;
             return values[idx];
         }
 
