@@ -515,7 +515,7 @@ namespace Markers.View.Charting.Axes
 
                 // Narrowing is allowed only while the range stays above 0.0002 after shrinking by
                 // dy on both sides; widening is always allowed.
-                if (this.ViewportMax - dy - (this.ViewportMin + dy) > 0.0002 || dy > 0)
+                if (this.ViewportMax + dy - (this.ViewportMin - dy) > 0.0002 || dy > 0)
                 {
                     // A manual zoom turns off auto-fit so the next redraw keeps the user's range.
                     IsAutoFocusEnabled = false;
