@@ -1047,6 +1047,7 @@ namespace Markers.View.Charting
 
         private void OnRestoreFromAdapter(bool isSave = false)
         {
+            var suspendedByRestore = false;
             try
             {
                 // Without an instrument there is nothing to restore. isRestored stays false, so
@@ -1067,9 +1068,10 @@ namespace Markers.View.Charting
                 }
 
                 // Drawing stays suspended while the axis, the charts and the grid are replaced
-                // piece by piece. This stops each setter from triggering its own redraw. An
-                // exception leaves it suspended, because the catch block does not reset it.
+                // piece by piece. This stops each setter from triggering its own redraw. If an
+                // exception occurs, the catch block resets it.
                 IsDrawingSuspended = true;
+                suspendedByRestore = true;
 
                 if (Adapter.BackgroundColorString != null)
                 {
@@ -1154,6 +1156,10 @@ namespace Markers.View.Charting
             catch (Exception e)
             {
                 isRestoreError = true; 
+                if (suspendedByRestore)
+                {
+                    IsDrawingSuspended = false;
+                }
                 if (!isSave && AdapterRestoreError != null)
                 {
                     AdapterRestoreError(this, new ChartGroupAdapterRestoreErrorEventArgs(e));
