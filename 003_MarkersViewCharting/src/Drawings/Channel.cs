@@ -299,7 +299,7 @@ namespace Markers.View.Charting.Drawings
                         for(int j = 0; j < index; j++)
                         {
                             PointF pointF = Host.Adjust(points[j]);
-                            AnchorPoint anchorPoint = Host.Adjust(new PointF(pointF.X - deltaX - pendingDeltaX, pointF.Y - deltaY));
+                            AnchorPoint anchorPoint = Host.Adjust(new PointF(dayum ? pointF.X - deltaX - pendingDeltaX : pointF.X, pointF.Y - deltaY));
                             points[j] = anchorPoint;
                         }
                         break;
