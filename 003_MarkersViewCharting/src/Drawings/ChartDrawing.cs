@@ -229,7 +229,7 @@ namespace Markers.View.Charting.Drawings
                             for (int o = 0; o < pos; o++)
                             {
                                 var w = this.Host.Adjust(this.points[o]);
-                                var recoil = this.Host.Adjust(new PointF(w.X - deltaX - this.pendingDeltaX, w.Y - deltaY));
+                                var recoil = this.Host.Adjust(new PointF(move ? w.X - deltaX - this.pendingDeltaX : w.X, w.Y - deltaY));
                                 this.points[o] = recoil;
                             }
 
