@@ -58,6 +58,7 @@ namespace Markers.View.Charting.Drawings {
         foreach (float percent in PercentList)
           adapter.PercentList.Add(percent);
 
+        adapter.IsRightExtension = IsRightExtension;
         return adapter;
       }
     }
@@ -239,6 +240,9 @@ namespace Markers.View.Charting.Drawings {
           }
         }
       }
+
+      if (dashedPen != null)
+        dashedPen.Dispose();
     }
 
     protected virtual void DrawPercent(Graphics g, double percent, PointF point, bool isvisible) {
@@ -249,12 +253,13 @@ namespace Markers.View.Charting.Drawings {
       // pixel Y at two decimals. It is right-aligned 5 px before RightX and placed 2 px above the
       // line.
       string text = string.Format("{0} ({1})", percent.ToString("P"), Host.Adjust(point).Y.ToString("F2"));
-      Font font = new Font("Verdana", 11, GraphicsUnit.Pixel);
-      var size = g.MeasureString(text, font);
-      var width = size.Width;
-      var height = size.Height;
-      PointF pointf = new PointF(RightX - width - 5, point.Y - height - 2);
-      g.DrawString(text, font, Pen.Brush, pointf);
+      using (Font font = new Font("Verdana", 11, GraphicsUnit.Pixel)) {
+        var size = g.MeasureString(text, font);
+        var width = size.Width;
+        var height = size.Height;
+        PointF pointf = new PointF(RightX - width - 5, point.Y - height - 2);
+        g.DrawString(text, font, Pen.Brush, pointf);
+      }
     }
 
     protected override void AddDrawElement() {
