@@ -192,8 +192,8 @@ namespace Markers.View.Charting.Drawings
 		public Text(ChartPanel host, AnchorPoint startPoint)
 			: base(host, startPoint, ChartCursors.Text)
 		{
-			// Defaults are applied only when a matching entry exists; otherwise FontFamily stays
-			// null until it is set or restored.
+			// Defaults are applied when a matching entry exists; otherwise the font comes from
+			// the application resources.
 			Adapter = new PersistencyAdapter();
 			var config = DefaultSettings.Instance.ChartDrawingsDefaultSettings
 				.FirstOrDefault(c => c.Type == this.ToDrawingType());
@@ -204,6 +204,10 @@ namespace Markers.View.Charting.Drawings
 				BaseLineWidth = config.BaseLineWidth;
 				IsBold = config.IsBold;
 				IsItalic = config.IsItalic;
+			}
+			else
+			{
+				SetFont();
 			}
 		}
 
