@@ -827,7 +827,8 @@ namespace Markers.View.Charting
                 else
                 {
                     // Update new height
-                    newIndicatorOneHeight -= e.VerticalChange;
+                    newIndicatorOneHeight = indicatorOneHeight - e.VerticalChange;
+                    newIndicatorTwoHeight = indicatorTwoHeight + e.VerticalChange;
                     // Each side is raised to the minimum by taking the difference from the other,
                     // so the pair's total stays unchanged.
                     if (newIndicatorTwoHeight < indicatorRowMinHeight)
