@@ -233,8 +233,8 @@ namespace Markers.View.Charting.Indicators
             for (var i = start; i < osd.Count; i++)
             {
                 var highLow = osd[i].High - osd[i].Low;
-                var highClosePre = Math.Abs(osd[i].High - osd[i - 1].Close);
-                var lowClosePre = Math.Abs(osd[i].Low - osd[i - 1].Close);
+                var highClosePre = i > 0 ? Math.Abs(osd[i].High - osd[i - 1].Close) : 0m;
+                var lowClosePre = i > 0 ? Math.Abs(osd[i].Low - osd[i - 1].Close) : 0m;
 
                 tr = 0;
 
