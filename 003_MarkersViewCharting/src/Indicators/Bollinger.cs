@@ -136,7 +136,7 @@ namespace Markers.View.Charting.Indicators
                 // excluded.
                 if (indicatorData != null)
                 {
-                    if (indicatorData.DateTime == values[values.Count - 1].DateTime)
+                    if (values.Count > 0 && indicatorData.DateTime == values[values.Count - 1].DateTime)
                     {
                         values[values.Count - 1] = indicatorData;
                     }
@@ -220,11 +220,11 @@ namespace Markers.View.Charting.Indicators
         {
             var datas = new decimal?[osd.Count];
             var i = osd.Count - 1;
-            // Values are filled only when the bars reach back 2*(period+1) before the last bar;
-            // otherwise every slot stays null and CalcBollDevLast yields null bands.
-            if (i - 2*(period + 1) > -1)
+            // Values are filled only when a full window ends at the last bar, reaching back at most
+            // 2*(period+1) before it; otherwise every slot stays null and CalcBollDevLast yields null bands.
+            if (i - period + 1 > -1)
             {
-                for (var i2 = (int) (i - 2*(period + 1)); i2 < osd.Count; i2++)
+                for (var i2 = (int) Math.Max(0m, i - 2*(period + 1)); i2 < osd.Count; i2++)
                 {
                     decimal? val = null;
 
