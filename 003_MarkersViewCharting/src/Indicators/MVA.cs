@@ -49,9 +49,8 @@ namespace Markers.View.Charting.Indicators
                 if (newIndicatorValue != null)
                 {
                     // When a new value shares the date of the last point, it replaces that point;
-                    // otherwise it is appended. This path assumes values already holds at least
-                    // one point.
-                    if (newIndicatorValue.DateTime == values[values.Count - 1].DateTime)
+                    // otherwise, or when values holds no point yet, it is appended.
+                    if (values.Count > 0 && newIndicatorValue.DateTime == values[values.Count - 1].DateTime)
                         values[values.Count - 1] = newIndicatorValue;
                     else
                         values.Add(newIndicatorValue);
