@@ -142,7 +142,7 @@ namespace Markers.View.Charting.Indicators
                 {
                     // The newest bar may still be forming; a matching date replaces the last
                     // entry, and a new date appends one.
-                    if (lastValue.DateTime == values[values.Count - 1].DateTime)
+                    if (values.Count > 0 && lastValue.DateTime == values[values.Count - 1].DateTime)
                     {
                         values[values.Count - 1] = lastValue;
                     }
@@ -309,12 +309,13 @@ namespace Markers.View.Charting.Indicators
             var lastItem = 0m;
             // A simple average of the last period2 RSI values; the cast truncates, so with 10
             // items and period2 2.5 the loop starts at index 7 yet still divides by 2.5.
-            for (int i = (int)(((decimal)items.Count) - period2); i < items.Count; i++)
+            for (int i = Math.Max(0, (int)(((decimal)items.Count) - period2)); i < items.Count; i++)
             {
                 lastItem += items[i];
             }
             // The result holds RSI and signal in the same order that CalculateAll produces.
-            var values = new List<decimal?> { items[items.Count - 1], lastItem / period2 };
+            // With fewer than period2 RSI values the signal stays null, as in CalculateAll.
+            var values = new List<decimal?> { items[items.Count - 1], items.Count < period2 ? (decimal?)null : lastItem / period2 };
             return new IndicatorData(osd[osd.Count - 1].Date, values);
 		}
         #region PersistencyAdapter
