@@ -91,7 +91,7 @@ namespace Markers.View.Charting.Indicators
             {
                 return;
             }
-            if (isHistoricalUpdate)
+            if (isHistoricalUpdate || values.Count == 0)
             {
                 values = CalculateAll(localItemsSource, Period, Period2);
             }
