@@ -116,7 +116,7 @@ namespace Markers.View.Charting.Indicators {
         IndicatorData ida = CalculateLast(ItemsSource, Period, Period2, Period3, StochasticType, 
           minMinTmp, maxMaxTmp, kList);
         if (ida != null) {
-          if (ida.DateTime == values[values.Count - 1].DateTime) {
+          if (values.Count > 0 && ida.DateTime == values[values.Count - 1].DateTime) {
             values[values.Count - 1] = ida;
           } else {
             values.Add(ida);
@@ -182,11 +182,11 @@ namespace Markers.View.Charting.Indicators {
         for (int i = 0; i < osd.Count; i++) {
           decimal delta = 0;
           decimal? k2 = null;
-          // This is the same start test used for %K when kPeriod is 1, so every kList entry summed
-          // here is non-null.
+          // This is the same start test used for %K when kPeriod is 1. A kList entry that is still
+          // null after a flat range adds nothing.
           if (i > period - 1 + (period2 - 1)) {
             for (int j = (int) (i - period2 + 1); j < i + 1; j++) {
-              delta += kList[j].Value;
+              delta += kList[j] ?? 0;
             }
             k2 = delta / period2;
           }
@@ -239,6 +239,8 @@ namespace Markers.View.Charting.Indicators {
       }
       if (deltaMax != 0)
         k = 100 * (delta / deltaMax);
+      else if (osd.Count > 1 && kList.Count >= osd.Count - 1)
+        k = kList[osd.Count - 2];
       // The list is the same length as the series, so it either overwrites the last bar or grows
       // by exactly one.
       if (osd.Count == kList.Count)
@@ -250,12 +252,16 @@ namespace Markers.View.Charting.Indicators {
         if (osd.Count - period3 < 0)
           return null;
         // Rebuilds the Period2 average of %K for the last Period3 bars, because the signal line
-        // needs all of them. Earlier kList entries are read with .Value, so they must be non-null
-        // here.
+        // needs all of them. Bars before the first full window give null, and a null %K entry adds
+        // nothing.
         for (int i = (int) (osd.Count - period3); i < osd.Count; i++) {
           decimal buff = 0;
+          if (i < period + period2 - 1) {
+            kList2.Add(null);
+            continue;
+          }
           for (int j = (int) (i - period2 + 1); j < i + 1; j++) {
-            buff += kList[j].Value;
+            buff += kList[j] ?? 0;
           }
           kList2.Add(buff / period2);
         }
