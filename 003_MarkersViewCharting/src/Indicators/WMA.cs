@@ -47,9 +47,9 @@ namespace Markers.View.Charting.Indicators
 				if (item != null)
 				{
 					// A live update for the same date replaces the last value (the bar is still
-					// forming); a new date appends one. This assumes values already holds at least
-					// one item.
-					if (item.DateTime == values[values.Count - 1].DateTime)
+					// forming); a new date appends one, as does any item when values is still
+					// empty.
+					if (values.Count > 0 && item.DateTime == values[values.Count - 1].DateTime)
 					{
 						values[values.Count - 1] = item;
 					}
