@@ -161,7 +161,7 @@ namespace Markers.View.Charting
 
         void DeleteBitmap()
         {
-            DeleteObject(bitmap.GetHbitmap());
+            bitmap.Dispose();
         }
     }
 }
