@@ -124,7 +124,7 @@ namespace Markers.View.Charting
             {
                 // A new pen is built on each draw, with the selection width when the line is
                 // selected and the normal width otherwise.
-                var pen = new Pen(Pen.Brush, IsSelected ? SelectionPen.Width : defaultPen.Width);
+                var pen = new Pen(Pen.Brush, IsSelected ? SelectionPen.Width : defaultPen.Width) { DashStyle = Pen.DashStyle };
                 g.DrawLine(pen, new PointF(0, posValue), new PointF(Host.PlotRect.Width, posValue));
             }
         }
