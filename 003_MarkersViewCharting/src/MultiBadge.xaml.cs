@@ -353,7 +353,7 @@ namespace Markers.View.Charting
         protected void AddPercentItem()
         {
             float value;
-            if (float.TryParse(ValueTextBox.Text, out value))
+            if (float.TryParse(ValueTextBox.Text.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, NumberFormatInfo.InvariantInfo.NumberDecimalSeparator), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 if (PercentListBox.ItemsSource != null)
                 {

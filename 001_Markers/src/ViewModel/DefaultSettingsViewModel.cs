@@ -9,6 +9,7 @@ namespace Markers.ViewModel
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
+    using System.Globalization;
     using System.Linq;
     using System.Windows;
     using System.Windows.Media;
@@ -1617,7 +1618,7 @@ namespace Markers.ViewModel
         internal void AddPercent(string p)
         {
             float num = 0;
-            if (SelectedChartDrawingDefaultSettings != null && float.TryParse(p, out num))
+            if (SelectedChartDrawingDefaultSettings != null && float.TryParse(p.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, NumberFormatInfo.InvariantInfo.NumberDecimalSeparator), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out num))
             {
                 if (SelectedChartDrawingDefaultSettings.PercentList == null) SelectedChartDrawingDefaultSettings.PercentList = new ObservableCollection<float>();
 
