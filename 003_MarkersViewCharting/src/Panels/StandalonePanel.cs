@@ -92,9 +92,8 @@ namespace Markers.View.Charting.Panels
 		/// <param name="reason">The update reason.</param>
 		protected override void DrawContent(Graphics g, UpdateReason reason)
 		{
-            // The indicator is drawn before the other elements so they appear on top of it. A null
-            // Indicator throws here.
-            Indicator.Draw(g, reason);
+            // The indicator is drawn before the other elements so they appear on top of it.
+            Indicator?.Draw(g, reason);
 
             foreach (var chartElement in ChartElements)
 			{
@@ -140,7 +139,7 @@ namespace Markers.View.Charting.Panels
 			// pointer type ranks above Hidden.
 			if (MainAxis.CurrentPointerType > PointerType.Hidden)
 			{
-				Indicator.UpdateLegend(pos);
+				Indicator?.UpdateLegend(pos);
 
                 if (Legend != null)
 				{
@@ -325,11 +324,11 @@ namespace Markers.View.Charting.Panels
 			else if (Indicator is Volume)
 				Adapter.VolumeAdapter = ((Volume)Indicator).Adapter;
 			else
-				Adapter.Indicator = Indicator.Adapter;
+				Adapter.Indicator = Indicator?.Adapter;
 
 			// Runs after the adapter reference has been stored. The stored object is the
 			// indicator's live adapter, so it is refreshed in place.
-			Indicator.UpdateAdapter();
+			Indicator?.UpdateAdapter();
 
 			#endregion
 		}
