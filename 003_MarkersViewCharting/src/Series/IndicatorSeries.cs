@@ -507,7 +507,7 @@ namespace Markers.View.Charting.Series
 		protected IEnumerable<IndicatorData> GetVisibleItems()
 		{
 			int index = Math.Max((int)Host.MainAxis.ViewportMin, 0);
-			int count = Math.Min((int)Host.MainAxis.ViewportSize, values.Count - index - 1);
+			int count = Math.Min((int)Host.MainAxis.ViewportSize, values.Count - index);
 			if (count <= 0)
 				return new List<IndicatorData>();
 			return values.ToList().GetRange(index, count);
