@@ -38,11 +38,11 @@ namespace Markers.View.Charting
         }
 
         /// <summary>
-        /// Registered as DateTime while the wrapper exposes DateTime?; reads come back boxed and
-        /// cast to the nullable form.
+        /// Registered as DateTime? to match the wrapper; reads come back boxed and cast to the
+        /// nullable form.
         /// </summary>
         public static readonly DependencyProperty ServerDateProperty =
-            DependencyProperty.Register("ServerDate", typeof(DateTime), typeof(TickerFinder));
+            DependencyProperty.Register("ServerDate", typeof(DateTime?), typeof(TickerFinder));
 
         public DateTime? ServerDate
         {
@@ -185,6 +185,10 @@ namespace Markers.View.Charting
         /// </summary>
         private object Search(AutoCompleteFilterPredicate<object> filter, string searchText)
         {
+            if (TickerACB.ItemsSource == null)
+            {
+                return null;
+            }
             foreach (var o in TickerACB.ItemsSource)
             {
                 if(filter(searchText, o))
