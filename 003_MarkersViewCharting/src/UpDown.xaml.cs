@@ -123,7 +123,7 @@ namespace Markers.View.Charting
 
 				// An emptied box falls back to Min with Digits decimals; for example, Min 1 and
 				// Digits 2 give "1.00".
-				ValueBox.Text = Min.ToString("F" + Digits);
+				ValueBox.Text = Min.ToString("F" + Digits, NumberFormatInfo.InvariantInfo);
 			}
 		}
 
@@ -218,7 +218,7 @@ namespace Markers.View.Charting
 				if (!negativeHandled) {
 					text = text.Substring(0, caretIndex) +
 								  e.Text +
-								  (caretIndex < ValueBox.Text.Length ?
+								  (caretIndex < text.Length ?
 								  text.Substring(caretIndex) : string.Empty);
 					caretIndex++;
 				}
