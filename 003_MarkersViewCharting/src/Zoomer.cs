@@ -54,12 +54,12 @@ namespace Markers.View.Charting
 
 		public Rectangle ZoomingRect {
 			get {
-				// The origin is always Point1, so the rectangle is only correct when Point1 is the
-				// top-left corner; the coordinates are truncated to whole pixels, so 10.7 becomes
+				// The origin is the smaller coordinate of the two points, so the rectangle is correct
+				// whichever way the drag went; the coordinates are truncated to whole pixels, so 10.7 becomes
 				// 10.
 				return new Rectangle(
-						(int)Point1.X,
-						(int)Point1.Y,
+						(int)System.Math.Min(Point1.X, Point2.X),
+						(int)System.Math.Min(Point1.Y, Point2.Y),
 						(int)System.Math.Abs(Point2.X - Point1.X),
 						(int)System.Math.Abs(Point2.Y - Point1.Y));
 			}
