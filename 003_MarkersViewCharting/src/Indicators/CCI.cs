@@ -59,7 +59,7 @@ namespace Markers.View.Charting.Indicators
                 IndicatorData indicatorData = CalculateLast(ItemsSource, Period);
                 if (indicatorData != null)
                 {
-                    if (indicatorData.DateTime == values[values.Count - 1].DateTime)
+                    if (values.Count > 0 && indicatorData.DateTime == values[values.Count - 1].DateTime)
                     {
                         values[values.Count - 1] = indicatorData;
                     }

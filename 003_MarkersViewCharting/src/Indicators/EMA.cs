@@ -52,9 +52,8 @@ namespace Markers.View.Charting.Indicators
                 {
                     // When a new value shares the date of the last point, the newest bar is still
                     // forming and its point is replaced. Any other date means a new bar, so the
-                    // point is appended. This path assumes values already holds at least one
-                    // point.
-                    if (newIndicatorValue.DateTime == values[values.Count - 1].DateTime)
+                    // point is appended, as it is when values holds no point yet.
+                    if (values.Count > 0 && newIndicatorValue.DateTime == values[values.Count - 1].DateTime)
                         values[values.Count - 1] = newIndicatorValue;
                     else
                         values.Add(newIndicatorValue);

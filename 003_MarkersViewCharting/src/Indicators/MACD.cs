@@ -224,9 +224,8 @@ namespace Markers.View.Charting.Indicators
             } else {
                 IndicatorData last = CalculateLast(ItemsSource, Period, Period2, Period3, MACDType);
                 if (last != null) {
-                    // A partial update assumes values already holds at least one bar from an
-                    // earlier full update.
-                    if (last.DateTime == values[values.Count - 1].DateTime)
+                    // A partial update on an empty values list appends its bar.
+                    if (values.Count > 0 && last.DateTime == values[values.Count - 1].DateTime)
                         values[values.Count - 1] = last;
                     else
                         values.Add(last);

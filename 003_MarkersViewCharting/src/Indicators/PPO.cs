@@ -141,9 +141,8 @@ namespace Markers.View.Charting.Indicators
                 if (v != null)
                 {
                     // A live tick on the same bar as the last entry replaces that entry, while a
-                    // new bar appends one. This assumes values is not empty after a historical
-                    // load.
-                    if (v.DateTime == values[values.Count - 1].DateTime)
+                    // new bar, or any tick while values is empty, appends one.
+                    if (values.Count > 0 && v.DateTime == values[values.Count - 1].DateTime)
                     {
                         values[values.Count - 1] = v;
                     }

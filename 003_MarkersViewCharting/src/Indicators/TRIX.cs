@@ -88,7 +88,7 @@ namespace Markers.View.Charting.Indicators {
       } else {
         IndicatorData ida = CalculateLast(osd, Period, Period2);
         if (ida != null) {
-          if (ida.DateTime == values[values.Count - 1].DateTime) {
+          if (values.Count > 0 && ida.DateTime == values[values.Count - 1].DateTime) {
             values[values.Count - 1] = ida;
           } else {
             values.Add(ida);
