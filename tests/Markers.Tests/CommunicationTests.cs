@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Markers.Base;
 using Markers.Communication;
@@ -307,6 +308,42 @@ namespace Markers.Tests
                 Assert.Contains(LegacyErrors.AccountAlreadyInUse, errors.Next().ExceptionInfo.Message);
             }
             Assert.Equal(AuthorizationStatus.NotAuthorized, CM.Status);
+        }
+
+        [Fact]
+        public void ASignInNoServerAnswersIsReportedAndLeavesTheClientSignedOut()
+        {
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            f.Run(() => CM.HttpServerUri = "http://127.0.0.1:" + port + "/");
+            try
+            {
+                using (var errors = CommunicationErrors())
+                {
+                    LogIn(ServerFixture.User, ServerFixture.Password);
+                    errors.Next();
+                }
+                Assert.Equal(AuthorizationStatus.NotAuthorized, f.Get(() => CM.Status));
+            }
+            finally
+            {
+                f.Run(() => CM.HttpServerUri = f.Uri);
+            }
+        }
+
+        [Fact]
+        public void APasswordWithFormCharactersSignsIn()
+        {
+            File.AppendAllText(Path.Combine(f.DataFolder, "accounts.txt"), "jelek;a&b=c+d%;no;2099-12-31\n");
+            using (var status = StatusChanges())
+            {
+                LogIn("jelek", "a&b=c+d%");
+                Assert.Equal(AuthorizationStatus.Authorized, status.Next().NewStatus);
+                f.Run(() => CM.TerminateCommunication());
+                Assert.Equal(AuthorizationStatus.NotAuthorized, status.Next().NewStatus);
+            }
         }
     }
 }
