@@ -190,7 +190,7 @@ namespace Markers.View.Charting.Drawings
 						for (int j = 0; j < index; ++j)
 						{
 							PointF pOld = this.Host.Adjust(this.points[j]);
-							AnchorPoint pNew = this.Host.Adjust(new PointF(pOld.X - deltaX - this.pendingDeltaX, pOld.Y - deltaY));
+							AnchorPoint pNew = this.Host.Adjust(new PointF((trim) ? pOld.X - deltaX - this.pendingDeltaX : pOld.X, pOld.Y - deltaY));
 							this.points[j] = pNew;
 						}
 						break;
