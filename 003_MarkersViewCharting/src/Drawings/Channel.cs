@@ -273,22 +273,22 @@ namespace Markers.View.Charting.Drawings
                     return;
                 }
 
-                float damn1 = axis.ConvertToValue(deltaX);
-                float damn2 = axis.ConvertToValue(pendingDeltaX);
+                float secondValue = axis.ConvertToValue(deltaX);
+                float firstValue = axis.ConvertToValue(pendingDeltaX);
                 // Horizontal moves are applied only once the accumulated drag covers more than one
                 // axis unit; smaller drags are stored in pendingDeltaX so anchors snap by whole
                 // steps rather than drifting.
-                bool dayum = (damn1 > 1 || 
-                             damn1 < -1 || 
-                             damn2 > 1 || 
-                             damn2 < -1);
+                bool move = (secondValue > 1 || 
+                             secondValue < -1 || 
+                             firstValue > 1 || 
+                             firstValue < -1);
 
                 for (int i = 0; i < points.Count; i++)
                 {
                     AnchorPoint point = points[i];
                     PointF newPt = Host.Adjust(point);
 
-                    AnchorPoint newAnchorPoint = Host.Adjust(new PointF(dayum ? newPt.X + deltaX + pendingDeltaX : newPt.X, newPt.Y + deltaY));
+                    AnchorPoint newAnchorPoint = Host.Adjust(new PointF(move ? newPt.X + deltaX + pendingDeltaX : newPt.X, newPt.Y + deltaY));
 
                     // If an anchor would move to or before the first bar, the anchors already
                     // moved in this pass are shifted back and the loop stops, leaving the channel
@@ -299,7 +299,7 @@ namespace Markers.View.Charting.Drawings
                         for(int j = 0; j < index; j++)
                         {
                             PointF pointF = Host.Adjust(points[j]);
-                            AnchorPoint anchorPoint = Host.Adjust(new PointF(dayum ? pointF.X - deltaX - pendingDeltaX : pointF.X, pointF.Y - deltaY));
+                            AnchorPoint anchorPoint = Host.Adjust(new PointF(move ? pointF.X - deltaX - pendingDeltaX : pointF.X, pointF.Y - deltaY));
                             points[j] = anchorPoint;
                         }
                         break;
@@ -310,7 +310,7 @@ namespace Markers.View.Charting.Drawings
 
                 // The pending horizontal drag is cleared once applied, otherwise it keeps
                 // accumulating toward the one-unit threshold.
-                pendingDeltaX = dayum ? 0 : pendingDeltaX + deltaX;
+                pendingDeltaX = move ? 0 : pendingDeltaX + deltaX;
             }
 
             SetTmpPoint();
