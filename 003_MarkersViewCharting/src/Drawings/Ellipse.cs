@@ -25,8 +25,8 @@ namespace Markers.View.Charting.Drawings
             {
                 // Width and height can come out negative when the corners are reversed; the same
                 // rectangle is used for drawing, hover and the clickable path so they match.
-                RectangleF gpuPointsRect = new RectangleF(point3.X, point3.Y, point.X - point3.X, point.Y - point3.Y);
-                g.DrawEllipse(Pen, gpuPointsRect);
+                RectangleF bounds = new RectangleF(point3.X, point3.Y, point.X - point3.X, point.Y - point3.Y);
+                g.DrawEllipse(Pen, bounds);
 
                 DrawGripElement(g);
             });
@@ -36,10 +36,10 @@ namespace Markers.View.Charting.Drawings
         {
             DrawBase((point, point2, point3, point4) =>
             {
-                RectangleF gpuPointsRect = new RectangleF(point3.X, point3.Y, point.X - point3.X, point.Y - point3.Y);
+                RectangleF bounds = new RectangleF(point3.X, point3.Y, point.X - point3.X, point.Y - point3.Y);
                 if (IsHitTested)
                 {
-                    g.DrawEllipse(hitTestPen, gpuPointsRect);
+                    g.DrawEllipse(hitTestPen, bounds);
                 }
 
                 DrawGripElementHitTest(g);
@@ -50,8 +50,8 @@ namespace Markers.View.Charting.Drawings
         {
             DrawBase((point, point2, point3, point4) =>
             {
-                RectangleF gpuPointsRect = new RectangleF(point3.X, point3.Y, point.X - point3.X, point.Y - point3.Y);
-                g.DrawEllipse(GroupSelectionPen, gpuPointsRect);
+                RectangleF bounds = new RectangleF(point3.X, point3.Y, point.X - point3.X, point.Y - point3.Y);
+                g.DrawEllipse(GroupSelectionPen, bounds);
 
                 DrawGripElementGroupSelection(g);
             });
@@ -65,8 +65,8 @@ namespace Markers.View.Charting.Drawings
                 // the drawing stays grabbable.
                 if (ContainsDistinctPoints(new List<PointF>() { point, point2, point3, point4 }))
                 {
-                    RectangleF gpuPointsRect = new RectangleF(point3.X, point3.Y, point.X - point3.X, point.Y - point3.Y);
-                    AreaPath.AddEllipse(gpuPointsRect);
+                    RectangleF bounds = new RectangleF(point3.X, point3.Y, point.X - point3.X, point.Y - point3.Y);
+                    AreaPath.AddEllipse(bounds);
                 }
 
                 AddGripElement();
