@@ -128,21 +128,21 @@ namespace Markers.View.Charting.Drawings {
     /// </summary>
     void PercentList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
       if (CurrentStatus != ChartDrawing.DrawingStatus.Setup) {
-        List<float> govTest = new List<float>();
+        List<float> previousPercents = new List<float>();
 
         foreach (float f in PercentList)
-          govTest.Add(f);
+          previousPercents.Add(f);
 
         // Undoes the change on the copy: an added value is removed once, and a removed value is
         // appended, since ordering happens afterwards.
         if (e.Action == NotifyCollectionChangedAction.Add)
           foreach (object item in e.NewItems)
-            govTest.Remove((float)item);
+            previousPercents.Remove((float)item);
         else if (e.Action == NotifyCollectionChangedAction.Remove)
           foreach (object item in e.OldItems)
-            govTest.Add((float)item);
+            previousPercents.Add((float)item);
 
-        Host.FibonacciPercentListChanged(this, govTest.OrderBy(p => p).ToList());
+        Host.FibonacciPercentListChanged(this, previousPercents.OrderBy(p => p).ToList());
       }
 
       Host.DrawAll(UpdateReason.PlotAreaInvalidated);
