@@ -313,22 +313,22 @@ namespace Markers.View.Charting.Indicators
             DrawBase((candleWidth, i) =>
                 {
                     var px = Host.GetScreenPoint(values[i].DateTime, (float)values[i].Values[0].Value);
-                    var device = 0f;
+                    var radius = 0f;
                     // The hit-test pen draws dots at double radius so they are easier to click.
                     if (pen == HitTestPen)
                     {
-                        device = candleWidth;
+                        radius = candleWidth;
                     }
                     else
                     {
-                        device = candleWidth / 2;
+                        radius = candleWidth / 2;
                         if (IsSelected)
                         {
                             // Selected dots grow by half a pixel.
-                            device += 0.5f;
+                            radius += 0.5f;
                         }
                     }
-                    g.FillEllipse(pen.Brush, px.X - device, px.Y - device, device * 2, device * 2);
+                    g.FillEllipse(pen.Brush, px.X - radius, px.Y - radius, radius * 2, radius * 2);
                 });
         }
         /// <summary>
