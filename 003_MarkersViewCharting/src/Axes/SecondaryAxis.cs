@@ -394,10 +394,10 @@ namespace Markers.View.Charting.Axes
 
                     g.FillRectangle(Brushes.White, drawRect);
 
-                    Pen selFont = new Pen(new SolidBrush(((ComplexChartPanel)Host).LastPriceLevel.Color), 1F);
+                    Pen lastPricePen = new Pen(new SolidBrush(((ComplexChartPanel)Host).LastPriceLevel.Color), 1F);
                     
-                    g.DrawRectangle(selFont, drawRect.Left, drawRect.Top, drawRect.Width, drawRect.Height);
-                    g.DrawString(lastPrice, labelFont, selFont.Brush, drawRect.Left + 2, drawRect.Top + 2);
+                    g.DrawRectangle(lastPricePen, drawRect.Left, drawRect.Top, drawRect.Width, drawRect.Height);
+                    g.DrawString(lastPrice, labelFont, lastPricePen.Brush, drawRect.Left + 2, drawRect.Top + 2);
                 }
             }
         }
