@@ -43,8 +43,8 @@ namespace Markers.View.Charting.Series
 		/// </summary>
 		protected static void OnPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
 		{
-			var list = source as IndicatorSeries;
-			list.OnInvalidated();
+			var series = source as IndicatorSeries;
+			series.OnInvalidated();
 		}
 
 		private void OnInvalidated()
