@@ -78,9 +78,9 @@ namespace Markers.Communication.Infrastructure.Messages
                                 }
                                 else
                                 {
-                                    var suspensions = new List<IndicativePriceRow>();
-                                    suspensions.Add(indicativePrice);
-                                    response.IndicatorPriceRows.Add(marketPrefix, suspensions);
+                                    var indicativePrices = new List<IndicativePriceRow>();
+                                    indicativePrices.Add(indicativePrice);
+                                    response.IndicatorPriceRows.Add(marketPrefix, indicativePrices);
                                 }
                             }
                         }
