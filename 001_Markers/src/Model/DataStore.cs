@@ -343,14 +343,14 @@ namespace Markers.Model
 
             Dictionary<IStockMarketItem, List<Trade>> changeSetMap = new Dictionary<IStockMarketItem, List<Trade>>();
 
-            foreach (Trade testc in trades)
+            foreach (Trade trade in trades)
             {
-                if (!changeSetMap.ContainsKey(testc.StockMarketItem))
+                if (!changeSetMap.ContainsKey(trade.StockMarketItem))
                 {
-                    changeSetMap.Add(testc.StockMarketItem, new List<Trade>());
+                    changeSetMap.Add(trade.StockMarketItem, new List<Trade>());
                 }
 
-                changeSetMap[testc.StockMarketItem].Add(testc);
+                changeSetMap[trade.StockMarketItem].Add(trade);
             }
 
             // The flat trade lists and the trade-added event are updated before the per-item
@@ -368,7 +368,7 @@ namespace Markers.Model
                 var newTrades = changeSetMap[item];
 
                 // date that needs to be cleared out if existing
-                DateTime invalidatedFrom = item.Trades.Min(testc => testc.Date);
+                DateTime invalidatedFrom = item.Trades.Min(trade => trade.Date);
 
                 ComputeIntra1(item, invalidatedFrom);
 
