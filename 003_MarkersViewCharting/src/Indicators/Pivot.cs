@@ -173,31 +173,31 @@ namespace Markers.View.Charting.Indicators
             {
                 // Index 1 and 2 are the first two levels after the pivot (r1 and r3), drawn in
                 // Color2.
-                var testPen = new System.Drawing.Pen(Color2.Color.ToDrawingColor(), IsSelected ? SelectionPen.Width : defaultPen.Width);
+                var levelPen = new System.Drawing.Pen(Color2.Color.ToDrawingColor(), IsSelected ? SelectionPen.Width : defaultPen.Width);
                 //Draw r1 and r2
-                g.DrawLine(testPen, r1_start, r1_end);
-                DrawString((float)values[i].Values[1].Value, r1_start, g, testPen);
+                g.DrawLine(levelPen, r1_start, r1_end);
+                DrawString((float)values[i].Values[1].Value, r1_start, g, levelPen);
 
-                g.DrawLine(testPen, r2_start, r2_end);
-                DrawString((float)values[i].Values[2].Value, r2_start, g, testPen);
+                g.DrawLine(levelPen, r2_start, r2_end);
+                DrawString((float)values[i].Values[2].Value, r2_start, g, levelPen);
 
                 //Draw s1 and s2
-                testPen = new System.Drawing.Pen(Color3.Color.ToDrawingColor(), IsSelected ? SelectionPen.Width : defaultPen.Width);
+                levelPen = new System.Drawing.Pen(Color3.Color.ToDrawingColor(), IsSelected ? SelectionPen.Width : defaultPen.Width);
 
-                g.DrawLine(testPen, s1_start, s1_end);
-                DrawString((float)values[i].Values[3].Value, s1_start, g, testPen);
+                g.DrawLine(levelPen, s1_start, s1_end);
+                DrawString((float)values[i].Values[3].Value, s1_start, g, levelPen);
 
-                g.DrawLine(testPen, s2_start, s2_end);
-                DrawString((float)values[i].Values[4].Value, s2_start, g, testPen);
+                g.DrawLine(levelPen, s2_start, s2_end);
+                DrawString((float)values[i].Values[4].Value, s2_start, g, levelPen);
 
                 //Draw Main ones last to make them look cleaner
-                testPen = new System.Drawing.Pen(Pen.Brush, IsSelected ? SelectionPen.Width : defaultPen.Width);
+                levelPen = new System.Drawing.Pen(Pen.Brush, IsSelected ? SelectionPen.Width : defaultPen.Width);
 
                 //Draw draw point line
-                g.DrawLine(testPen, b, t);
+                g.DrawLine(levelPen, b, t);
 
-                g.DrawLine(testPen, pp_start, pp_end);
-                DrawString((float)values[i].Values[0].Value, pp_start, g, testPen);
+                g.DrawLine(levelPen, pp_start, pp_end);
+                DrawString((float)values[i].Values[0].Value, pp_start, g, levelPen);
             });
         }
 
