@@ -541,8 +541,8 @@ namespace Markers.View.Charting.Axes
                         }
                         if (lessSize < 1)
                         {
-                            int magicNumber = (tMin + previousCount) - tMax;
-                            value -= (float)(magicNumber * dOverS);
+                            int shortfall = (tMin + previousCount) - tMax;
+                            value -= (float)(shortfall * dOverS);
                         }
 
                         ResizeViewport(0, value);
