@@ -459,8 +459,8 @@ namespace Markers.View.Charting.Indicators
                         {
                             decimal res = 0;
                             sum = res;
-                            decimal test = iStart + period;
-                            for (int j = (int)test; j < iStart1 + decimal.One; j++)
+                            decimal firstIndex = iStart + period;
+                            for (int j = (int)firstIndex; j < iStart1 + decimal.One; j++)
                             {
                                 res = CalcAdx(DIp[j], DIm[j]);
                                 sum += res;
