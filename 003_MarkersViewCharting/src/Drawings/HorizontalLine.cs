@@ -87,13 +87,13 @@ namespace Markers.View.Charting.Drawings
 
             // Applies the saved default alignment for this drawing type when one exists. Otherwise
             // the property default applies.
-            var txtalignmnet = DefaultSettings.Instance.ChartDrawingsDefaultSettings
+            var defaults = DefaultSettings.Instance.ChartDrawingsDefaultSettings
                                         .Where(c => c.Type == DrawingTypeExtensions.ToDrawingType(this))
                                         .FirstOrDefault();
 
-            if (txtalignmnet != null)
+            if (defaults != null)
             {
-                Alignment = txtalignmnet.Alignment;
+                Alignment = defaults.Alignment;
             }
 
         }
