@@ -110,36 +110,36 @@ namespace Markers.View.Charting.Drawings
             // Y, so either end gives the same price.
             string tVal = this.Host.Adjust(left).Y.PricingFormat(isTickerCurrency);
             Font font = new System.Drawing.Font("Verdana", 11.0f, GraphicsUnit.Pixel);
-            SizeF fontSize = g.MeasureString(tVal, font);
-            float docLenght = fontSize.Width;
+            SizeF size = g.MeasureString(tVal, font);
+            float labelWidth = size.Width;
 
 			//right aligned
-			float hRight = right.X - docLenght - 5;
+			float hRight = right.X - labelWidth - 5;
             // The text sits 2 px above the line, so its top is at Y minus the text height minus 2.
-            float vTop = left.Y - fontSize.Height - 2;
-            PointF strW = new PointF();
+            float vTop = left.Y - size.Height - 2;
+            PointF point = new PointF();
             switch (this.Alignment)
             {
                 case DrawElementTextHorizontalAlignment.Left:
-                    strW = new PointF(left.X + 5, vTop);
+                    point = new PointF(left.X + 5, vTop);
                     break;
                 case DrawElementTextHorizontalAlignment.Center:
                     {
                         // Worked example: left 100, right 300, text width 40 gives 100 + (100 -
                         // 20) = 180.
-                        float hCenter = left.X + (((right.X - left.X) / 2) - (docLenght / 2));
-                        strW = new PointF(hCenter, vTop);
+                        float hCenter = left.X + (((right.X - left.X) / 2) - (labelWidth / 2));
+                        point = new PointF(hCenter, vTop);
 
                         break;
                     }
                 case DrawElementTextHorizontalAlignment.Right:
                     {
                         //right aligned
-                        strW = new PointF(hRight, vTop);
+                        point = new PointF(hRight, vTop);
                         break;
                     }
             }
-            g.DrawString(tVal, font, this.Pen.Brush, strW);
+            g.DrawString(tVal, font, this.Pen.Brush, point);
         }
         public override void DrawHitTest(Graphics g)
         {
