@@ -155,12 +155,12 @@ namespace Markers.Persistency
                 string[] parts = matched.Split('=');
                 if (parts.Length > 1)
                 {
-                    string test = parts[1];
-                    long doubleValue;
+                    string quotedValue = parts[1];
+                    long lastFocused;
                     // The quotes around the value are stripped; a value that does not parse as an
                     // integer gives 0 and is kept.
-                    long.TryParse(test.Substring(1, test.Length - 2), out doubleValue);
-                    if (doubleValue < 0)
+                    long.TryParse(quotedValue.Substring(1, quotedValue.Length - 2), out lastFocused);
+                    if (lastFocused < 0)
                     {
                         ts_attributes.Add(matched);
                     }
