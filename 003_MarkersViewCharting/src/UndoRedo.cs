@@ -43,8 +43,7 @@ namespace Markers.View.Charting
             // the list, so the list acts as a stack.
             if (ChartDrawingUndoList.Count > 0)
             {
-                var undo = ChartDrawingUndoList[ChartDrawingUndoList.Count - 1];
-                ChartDrawingUndoRedo item = undo;
+                ChartDrawingUndoRedo item = ChartDrawingUndoList[ChartDrawingUndoList.Count - 1];
                 if (item.Operation != ChartDrawingOperationType.Create)
                 {
                     // For any operation other than Create, the drawing's current state is
@@ -52,17 +51,17 @@ namespace Markers.View.Charting
                     // can return to the state being left. If the panel no longer has a drawing
                     // with this id, no redo entry is pushed, yet the undo entry is still consumed
                     // below.
-                    var create = item.Host.GetChartDarwing(item.ChartDrawingUndoId);
-                    if (create != null)
+                    var current = item.Host.GetChartDarwing(item.ChartDrawingUndoId);
+                    if (current != null)
                     {
                         // Each concrete type is checked before the final else, which falls back to
                         // the base adapter (FibonacciVertical's own adapter, which hides the base
                         // one, is cloned there). A new drawing subtype whose adapter needs a typed
                         // clone has to be added to every one of these chains, in undo, redo and
                         // both add methods.
-                        if (create is Fibonacci)
+                        if (current is Fibonacci)
                         {
-                            var chartDrawing = create as Fibonacci;
+                            var chartDrawing = current as Fibonacci;
                             // The adapter is refreshed from the live drawing before cloning, so
                             // the snapshot holds the current state rather than whatever was last
                             // persisted.
@@ -71,58 +70,58 @@ namespace Markers.View.Charting
                             ChartDrawingRedoList.Add(new ChartDrawingUndoRedo()
                             {
                                 Adapter = (Fibonacci.PersistencyAdapter)chartDrawing.Adapter.Clone(),
-                                ChartDrawingUndoId = create.UndoId,
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
                         }
-                        else if (create is Text)
+                        else if (current is Text)
                         {
-                            var chartDrawing = create as Text;
+                            var chartDrawing = current as Text;
                             chartDrawing.UpdateAdapter();
 
                             ChartDrawingRedoList.Add(new ChartDrawingUndoRedo()
                             {
                                 Adapter = (Text.PersistencyAdapter)chartDrawing.Adapter.Clone(),
-                                ChartDrawingUndoId = create.UndoId,
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
                         }
-                        else if (create is HorizontalLine)
+                        else if (current is HorizontalLine)
                         {
-                            var chartDrawing = create as HorizontalLine;
+                            var chartDrawing = current as HorizontalLine;
                             chartDrawing.UpdateAdapter();
 
                             ChartDrawingRedoList.Add(new ChartDrawingUndoRedo()
                             {
                                 Adapter = (HorizontalLine.PersistencyAdapter)chartDrawing.Adapter.Clone(),
-                                ChartDrawingUndoId = create.UndoId,
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
                         }
-                        else if (create is HorizontalParallel)
+                        else if (current is HorizontalParallel)
                         {
-                            var chartDrawing = create as HorizontalParallel;
+                            var chartDrawing = current as HorizontalParallel;
                             chartDrawing.UpdateAdapter();
 
                             ChartDrawingRedoList.Add(new ChartDrawingUndoRedo()
                             {
                                 Adapter = (HorizontalParallel.PersistencyAdapter)chartDrawing.Adapter.Clone(),
-                                ChartDrawingUndoId = create.UndoId,
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
                         }
                         else
                         {
-                            create.UpdateAdapter();
+                            current.UpdateAdapter();
 
                             ChartDrawingRedoList.Add(new ChartDrawingUndoRedo()
                             {
-                                Adapter = (ChartDrawing.PersistencyAdapter)(create is FibonacciVertical ? ((FibonacciVertical)create).Adapter.Clone() : create.Adapter.Clone()),
-                                ChartDrawingUndoId = create.UndoId,
+                                Adapter = (ChartDrawing.PersistencyAdapter)(current is FibonacciVertical ? ((FibonacciVertical)current).Adapter.Clone() : current.Adapter.Clone()),
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
@@ -223,77 +222,76 @@ namespace Markers.View.Charting
         {
             if (ChartDrawingRedoList.Count > 0)
             {
-                var redo = ChartDrawingRedoList[ChartDrawingRedoList.Count - 1];
-                ChartDrawingUndoRedo item = redo;
+                ChartDrawingUndoRedo item = ChartDrawingRedoList[ChartDrawingRedoList.Count - 1];
 
                 if (item.Operation != ChartDrawingOperationType.Create)
                 {
                     // This mirrors ChartDrawingUndo with the stacks swapped. The current state is
                     // pushed onto the undo stack before the panel reapplies the redo snapshot.
                     // Entries pushed here bypass the 100-entry cap applied in AddChartDrawingUndo.
-                    var delete = item.Host.GetChartDarwing(item.ChartDrawingUndoId);
-                    if (delete != null)
+                    var current = item.Host.GetChartDarwing(item.ChartDrawingUndoId);
+                    if (current != null)
                     {
-                        if (delete is Fibonacci)
+                        if (current is Fibonacci)
                         {
-                            var chartDrawing = delete as Fibonacci;
+                            var chartDrawing = current as Fibonacci;
                             chartDrawing.UpdateAdapter();
 
                             ChartDrawingUndoList.Add(new ChartDrawingUndoRedo()
                             {
                                 Adapter = (Fibonacci.PersistencyAdapter)chartDrawing.Adapter.Clone(),
-                                ChartDrawingUndoId = delete.UndoId,
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
                         }
-                        else if (delete is Text)
+                        else if (current is Text)
                         {
-                            var chartDrawing = delete as Text;
+                            var chartDrawing = current as Text;
                             chartDrawing.UpdateAdapter();
 
                             ChartDrawingUndoList.Add(new ChartDrawingUndoRedo()
                             {
                                 Adapter = (Text.PersistencyAdapter)chartDrawing.Adapter.Clone(),
-                                ChartDrawingUndoId = delete.UndoId,
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
                         }
-                        else if (delete is HorizontalLine)
+                        else if (current is HorizontalLine)
                         {
-                            var chartDrawing = delete as HorizontalLine;
+                            var chartDrawing = current as HorizontalLine;
                             chartDrawing.UpdateAdapter();
 
                             ChartDrawingUndoList.Add(new ChartDrawingUndoRedo()
                             {
                                 Adapter = (HorizontalLine.PersistencyAdapter)chartDrawing.Adapter.Clone(),
-                                ChartDrawingUndoId = delete.UndoId,
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
                         }
-                        else if (delete is HorizontalParallel)
+                        else if (current is HorizontalParallel)
                         {
-                            var chartDrawing = delete as HorizontalParallel;
+                            var chartDrawing = current as HorizontalParallel;
                             chartDrawing.UpdateAdapter();
 
                             ChartDrawingUndoList.Add(new ChartDrawingUndoRedo()
                             {
                                 Adapter = (HorizontalParallel.PersistencyAdapter)chartDrawing.Adapter.Clone(),
-                                ChartDrawingUndoId = delete.UndoId,
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
                         }
                         else
                         {
-                            delete.UpdateAdapter();
+                            current.UpdateAdapter();
 
                             ChartDrawingUndoList.Add(new ChartDrawingUndoRedo()
                             {
-                                Adapter = (ChartDrawing.PersistencyAdapter)(delete is FibonacciVertical ? ((FibonacciVertical)delete).Adapter.Clone() : delete.Adapter.Clone()),
-                                ChartDrawingUndoId = delete.UndoId,
+                                Adapter = (ChartDrawing.PersistencyAdapter)(current is FibonacciVertical ? ((FibonacciVertical)current).Adapter.Clone() : current.Adapter.Clone()),
+                                ChartDrawingUndoId = current.UndoId,
                                 Operation = item.Operation,
                                 Host = item.Host
                             });
