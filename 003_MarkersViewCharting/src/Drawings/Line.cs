@@ -173,14 +173,14 @@ namespace Markers.View.Charting.Drawings
 
 				// Moves along X smaller than one axis unit build up in pendingDeltaX until
 				// together they pass one unit, so slow drags are not lost.
-				bool trim = ((shift > 1f) || (shift < -1f) || (pendingShift > 1f) || (pendingShift < -1f));
+				bool move = ((shift > 1f) || (shift < -1f) || (pendingShift > 1f) || (pendingShift < -1f));
 
 				for (int i = 0; i < this.points.Count; i++)
 				{
 					AnchorPoint ap = this.points[i];
 					//Need to move actual value on main axis instead of just index, therefore +deltaX is added. 
 					PointF localPoint = this.Host.Adjust(ap);
-					AnchorPoint p = this.Host.Adjust(new PointF((trim) ? localPoint.X + deltaX + this.pendingDeltaX : localPoint.X, localPoint.Y + deltaY));
+					AnchorPoint p = this.Host.Adjust(new PointF((move) ? localPoint.X + deltaX + this.pendingDeltaX : localPoint.X, localPoint.Y + deltaY));
 					// If a point would land at or before the first index, the points already moved
 					// are shifted back and the loop stops, which keeps the whole drawing inside
 					// the data.
@@ -190,15 +190,15 @@ namespace Markers.View.Charting.Drawings
 						for (int j = 0; j < index; ++j)
 						{
 							PointF pOld = this.Host.Adjust(this.points[j]);
-							AnchorPoint pNew = this.Host.Adjust(new PointF((trim) ? pOld.X - deltaX - this.pendingDeltaX : pOld.X, pOld.Y - deltaY));
+							AnchorPoint pNew = this.Host.Adjust(new PointF((move) ? pOld.X - deltaX - this.pendingDeltaX : pOld.X, pOld.Y - deltaY));
 							this.points[j] = pNew;
 						}
 						break;
 					}
 					this.points[i] = p;
 				}
-				// X is applied only when trimmed, while deltaY is always applied.
-				this.pendingDeltaX = (trim) ? 0 : this.pendingDeltaX + deltaX;
+				// X is applied only on a move step, while deltaY is always applied.
+				this.pendingDeltaX = (move) ? 0 : this.pendingDeltaX + deltaX;
 			}
 		}
 
