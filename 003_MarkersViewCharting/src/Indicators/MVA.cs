@@ -76,7 +76,7 @@ namespace Markers.View.Charting.Indicators
             for (int i = 0; i < osd.Count; i++)
             {
                 decimal Sum = 0;
-                decimal? mvagot = null;
+                decimal? average = null;
 
                 // Bars before the first full window get null. For example, with period 21, bars 0
                 // to 19 get null.
@@ -103,10 +103,10 @@ namespace Markers.View.Charting.Indicators
                     }
                     // Divides by period, not by the number of bars summed, so a zero period throws
                     // DivideByZeroException.
-                    mvagot = Sum / period;
+                    average = Sum / period;
                 }
 
-                AddValue(osd[i].Date, mvagot, list);
+                AddValue(osd[i].Date, average, list);
             }
             return list;
         }
@@ -147,8 +147,8 @@ namespace Markers.View.Charting.Indicators
                             break;
                     }
                 }
-                decimal? mvagot = Sum / period;
-                return new IndicatorData(osd[osd.Count - 1].Date, new List<decimal?>() { mvagot });
+                decimal? average = Sum / period;
+                return new IndicatorData(osd[osd.Count - 1].Date, new List<decimal?>() { average });
             }
             return null;
         }
