@@ -38,7 +38,7 @@ namespace Markers.Tests
         Events<CommunicationErrorEventArgs> CommunicationErrors() =>
             new Events<CommunicationErrorEventArgs>(h => CM.CommunicationError += h, h => CM.CommunicationError -= h, f);
 
-        /// <summary>What User.Login (issue 5) does: credentials on the manager, then InitializeCommunication.</summary>
+        /// <summary>What User.Login does: credentials on the manager, then InitializeCommunication.</summary>
         void LogIn(string user, string password) => f.Run(() =>
         {
             CM.Credentials = new Credentials(user, password, 0);
