@@ -461,7 +461,7 @@ namespace Markers.View.Charting.Axes
                 if (previousCount == newCount && ViewportMin < 0)
                 {
                     float size = ViewportSize;
-                    double width = (double)newCount * PlanningAreaSize;
+                    double width = newCount * PlanningAreaSize;
 
                     ResizeViewport(0, size > width ? (float)width : size);
                 }
@@ -542,7 +542,7 @@ namespace Markers.View.Charting.Axes
                         if (lessSize < 1)
                         {
                             int shortfall = (tMin + previousCount) - tMax;
-                            value -= (float)(shortfall * dOverS);
+                            value -= shortfall * dOverS;
                         }
 
                         ResizeViewport(0, value);
@@ -682,7 +682,7 @@ namespace Markers.View.Charting.Axes
         {
             // Rejects moves that would put the left edge within ViewportThreshold bars of the end
             // of the data. Subscribers are still notified either way.
-            int maxViewport = (int)MaxViewPortDistance - ViewportThreshold;
+            int maxViewport = MaxViewPortDistance - ViewportThreshold;
             if (ViewportMin + difference < maxViewport)
             {
                 ViewportMin += difference;
@@ -710,7 +710,7 @@ namespace Markers.View.Charting.Axes
 
         public void ResizeViewport(float min, float max, bool isSilent)
         {
-            int maxViewport = (int)MaxViewPortDistance - ViewportThreshold;
+            int maxViewport = MaxViewPortDistance - ViewportThreshold;
             // Applies only if the left edge stays more than ViewportThreshold bars from the end,
             // with 0.5 of slack, or if there are fewer than 3 bars. Otherwise only the redraw and
             // notify run.

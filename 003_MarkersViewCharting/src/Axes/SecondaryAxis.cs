@@ -301,9 +301,9 @@ namespace Markers.View.Charting.Axes
             base.Draw(g, reason);
 
             // The axis strip sits just right of the plot and is 55 pixels wide.
-            var leftBorderPosition = (float)Host.PlotRect.Width + 1;
+            var leftBorderPosition = Host.PlotRect.Width + 1;
             const int axisWidth = 55;
-            plotArea = new RectangleF(leftBorderPosition, 0, axisWidth, (float)Host.PlotRect.Height);
+            plotArea = new RectangleF(leftBorderPosition, 0, axisWidth, Host.PlotRect.Height);
 
             
             Brush fillBrush = new SolidBrush(Host.bgColor);

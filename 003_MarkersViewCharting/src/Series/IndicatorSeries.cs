@@ -393,7 +393,7 @@ namespace Markers.View.Charting.Series
 							var value = values[itemIdx].Values[lineIdx];
 							if (value.HasValue)
 							{
-								var point = Host.GetScreenPoint(values[itemIdx].DateTime, (float)(decimal)value.Value);
+								var point = Host.GetScreenPoint(values[itemIdx].DateTime, (float)value.Value);
 								matrix[lineIdx].Add(point);
 							}
 						}
