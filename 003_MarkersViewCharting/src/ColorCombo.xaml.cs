@@ -117,9 +117,7 @@ namespace Markers.View.Charting
 
 		private SolidColorBrush GenerateBrush(Color color)
 		{
-			var brush = new SolidColorBrush(color);			
-
-			return brush;
+			return new SolidColorBrush(color);
 		}
 
 		private void PART_Popup_PreviewMouseUp(object sender, MouseButtonEventArgs e)

@@ -146,12 +146,11 @@ namespace Markers.Persistency
             var indexCollection = ret.IndexOfAll(pattern);
             foreach (int i in indexCollection)
             {
-                int st = i;
                 // Expects a space after the attribute; if none follows, the match runs to the end
                 // of the text.
                 int lim = ret.IndexOf(space, i + patternLength + 1);
                 if (lim < 0) lim = ret.Length;
-                string matched = ret.Substring(st, lim - st);
+                string matched = ret.Substring(i, lim - i);
                 string[] parts = matched.Split('=');
                 if (parts.Length > 1)
                 {

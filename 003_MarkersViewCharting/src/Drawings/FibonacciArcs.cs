@@ -112,8 +112,7 @@ namespace Markers.View.Charting.Drawings {
           break;
       }
 
-      RectangleF rectangle = new RectangleF(point2.X - h, point2.Y - h, 2 * h, 2 * h);
-      return rectangle;
+      return new RectangleF(point2.X - h, point2.Y - h, 2 * h, 2 * h);
     }
 
     protected override void AddDrawElement() {

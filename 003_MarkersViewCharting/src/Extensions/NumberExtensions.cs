@@ -120,8 +120,7 @@ namespace Markers.View.Charting.Extensions
             // The cast truncates toward zero, so negative values move up, not down; it also
             // overflows when the quotient is outside the int range.
             var n = (int) (o/min);
-            double res = n * min / power;
-            return res;
+            return n * min / power;
         }
     }
 }

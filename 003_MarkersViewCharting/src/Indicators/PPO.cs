@@ -293,8 +293,7 @@ namespace Markers.View.Charting.Indicators
 
             List<decimal?> values = new List<decimal?>() { temp[temp.Count - 1], val };
 
-            IndicatorData data = new IndicatorData(osd[osd.Count - 1].Date, values);
-            return data;
+            return new IndicatorData(osd[osd.Count - 1].Date, values);
         }
 
         /// <summary>

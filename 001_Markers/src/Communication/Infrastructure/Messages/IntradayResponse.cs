@@ -107,8 +107,7 @@ namespace Markers.Communication.Infrastructure.Messages
                     // RemoveAt never gets -1. A market with one trade ends up with an empty list.
                     foreach (var tl in response.Trades.Values)
                     {
-                        int count = tl.Count;
-                        tl.RemoveAt(count - 1);
+                        tl.RemoveAt(tl.Count - 1);
                     }
                     
                     return response;
