@@ -157,10 +157,10 @@ namespace Markers.View.Charting.Indicators
                 return;
             }
 
-            if (isHistoricalUpdate)
+            if (isHistoricalUpdate || tmpTr.Count == 0)
             {
                 // The temp lists are refilled here and reused by later incremental calls to
-                // CalculateLast.
+                // CalculateLast; until a calculation has filled them, every update is a full one.
                 values = CalculateAll(osd, Period, tmpTr, tmpDmUp, tmpDmDown);
             }
             else
@@ -168,7 +168,7 @@ namespace Markers.View.Charting.Indicators
                 List<IndicatorData> calcLast = CalculateLast(osd, Period, tmpTr, tmpDmUp, tmpDmDown);
                 foreach (IndicatorData data in calcLast)
                 {
-                    // Assumes values is not empty, which holds once a historical update has
+                    // Assumes values is not empty, which holds once a full calculation has
                     // produced results.
                     if (values[values.Count - 1].DateTime == data.DateTime)
                     {
@@ -261,10 +261,10 @@ namespace Markers.View.Charting.Indicators
                         diPlus1 = diPlus1 - diPlus1 / period + tmpDmUp[i];
                         diMinus1 = diMinus1 - diMinus1 / period + tmpDmDown[i];
                     }
-                    // A zero smoothed true range (every bar flat with an unchanged close) makes
-                    // this a division by zero.
-                    DIp[i] = 100 * (diPlus1 / a);
-                    DIm[i] = 100 * (diMinus1 / a);
+                    // A zero smoothed true range (every bar flat with an unchanged close) gives
+                    // zero, as CalcAdx does for a zero sum.
+                    DIp[i] = a == 0 ? 0 : 100 * (diPlus1 / a);
+                    DIm[i] = a == 0 ? 0 : 100 * (diMinus1 / a);
 
                 }
 
@@ -432,8 +432,8 @@ namespace Markers.View.Charting.Indicators
                         diMinus1 = diMinus1 - diMinus1 / period + tmpDmDown[i];
                     }
 
-                    DIp[i] = 100 * (diPlus1 / a);
-                    DIm[i] = 100 * (diMinus1 / a);
+                    DIp[i] = a == 0 ? 0 : 100 * (diPlus1 / a);
+                    DIm[i] = a == 0 ? 0 : 100 * (diMinus1 / a);
 
                 }
 
