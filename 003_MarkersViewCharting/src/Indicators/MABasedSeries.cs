@@ -43,9 +43,9 @@ namespace Markers.View.Charting.Indicators {
             List<decimal?> result = new List<decimal?>();
             // The first output is a fixed 0, and each later output blends the next price into the
             // running value, so the output has as many entries as the source.
-            result.Add(0);
             if (source == null || source.Count == 0)
                 return result;
+            result.Add(0);
 
             decimal currentValue = 0;
             // Smoothing factor 2/(period+1), e.g. period 9 gives 0.2.
