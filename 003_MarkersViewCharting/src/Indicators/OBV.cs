@@ -50,10 +50,10 @@ namespace Markers.View.Charting.Indicators
 
             for (int i = 1; i < osd.Count; i++)
             {
-                // An unchanged close counts as a fall and subtracts the volume.
+                // An unchanged close leaves the total as it is.
                 if (osd[i].Close > osd[i - 1].Close)
                     sum += osd[i].Volume;
-                else
+                else if (osd[i].Close < osd[i - 1].Close)
                     sum -= osd[i].Volume;
 
                 AddValue(osd[i].Date, sum, values);
