@@ -491,6 +491,7 @@ namespace Markers.View.Charting.Indicators
         public override void UpdateAdapter() {
             Adapter.Type = this.ToIndicatorType();
             Adapter.ColorString = Color.Color.ToSerializableString();
+            Adapter.ColorString2 = Color2.Color.ToSerializableString();
             Adapter.BaseLineWidth = BaseLineWidth;
             Adapter.Period = Period;
             Adapter.Period2 = Period2;
@@ -502,6 +503,7 @@ namespace Markers.View.Charting.Indicators
             return new PersistencyAdapter() {
                 Type = this.ToIndicatorType(),
                 ColorString = Color.Color.ToSerializableString(),
+                ColorString2 = Color2.Color.ToSerializableString(),
                 BaseLineWidth = BaseLineWidth,
                 Period = Period,
                 Period2 = Period2,
@@ -513,6 +515,8 @@ namespace Markers.View.Charting.Indicators
 
         public override void RestoreFromAdapter() {
             Color = new SolidColorBrush(Adapter.ColorString.ToColor());
+            if (Adapter.ColorString2 != null)
+                Color2 = new SolidColorBrush(Adapter.ColorString2.ToColor());
             BaseLineWidth = Adapter.BaseLineWidth;
             Period = Adapter.Period;
             Period2 = Adapter.Period2;

@@ -317,6 +317,7 @@ namespace Markers.View.Charting.Indicators
         {
             Adapter.Type = this.ToIndicatorType();
             Adapter.ColorString = Color.Color.ToSerializableString();
+            Adapter.ColorString2 = Color2.Color.ToSerializableString();
             Adapter.BaseLineWidth = BaseLineWidth;
             Adapter.Period = Period;
             Adapter.Period2 = Period2;
@@ -329,6 +330,7 @@ namespace Markers.View.Charting.Indicators
             {
                 Type = this.ToIndicatorType(),
                 ColorString = Color.Color.ToSerializableString(),
+                ColorString2 = Color2.Color.ToSerializableString(),
                 BaseLineWidth = BaseLineWidth,
                 Period = Period,
                 Period2 = Period2,
@@ -339,6 +341,8 @@ namespace Markers.View.Charting.Indicators
         public override void RestoreFromAdapter()
         {
             Color = new SolidColorBrush(Adapter.ColorString.ToColor());
+            if (Adapter.ColorString2 != null)
+                Color2 = new SolidColorBrush(Adapter.ColorString2.ToColor());
             BaseLineWidth = Adapter.BaseLineWidth;
             Period = Adapter.Period;
             Period2 = Adapter.Period2;

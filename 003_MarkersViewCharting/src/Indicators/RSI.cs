@@ -326,9 +326,8 @@ namespace Markers.View.Charting.Indicators
         public override void UpdateAdapter()
         {
             Adapter.Type = this.ToIndicatorType();
-            // Color2 and Period2 are handled asymmetrically: Period2 is saved but Color2 is not,
-            // so it comes only from user defaults.
             Adapter.ColorString = Color.Color.ToSerializableString();
+            Adapter.ColorString2 = Color2.Color.ToSerializableString();
             Adapter.BaseLineWidth = BaseLineWidth;
             Adapter.Period = Period;
             Adapter.Period2 = Period2;
@@ -339,6 +338,7 @@ namespace Markers.View.Charting.Indicators
             var adapter = new PersistencyAdapter2Period();
             adapter.Type = this.ToIndicatorType();
             adapter.ColorString = Color.Color.ToSerializableString();
+            adapter.ColorString2 = Color2.Color.ToSerializableString();
             adapter.BaseLineWidth = BaseLineWidth;
             adapter.Period = Period;
             adapter.Period2 = Period2;
@@ -351,6 +351,8 @@ namespace Markers.View.Charting.Indicators
         public override void RestoreFromAdapter()
         {
             Color = new SolidColorBrush(Adapter.ColorString.ToColor());
+            if (Adapter.ColorString2 != null)
+                Color2 = new SolidColorBrush(Adapter.ColorString2.ToColor());
             BaseLineWidth = Adapter.BaseLineWidth;
             Period = Adapter.Period;
             Period2 = Adapter.Period2;

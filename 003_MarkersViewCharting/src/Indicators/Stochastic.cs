@@ -304,6 +304,7 @@ namespace Markers.View.Charting.Indicators {
     public override void UpdateAdapter() {
       Adapter.Type = this.ToIndicatorType();
       Adapter.ColorString = Color.Color.ToSerializableString();
+      Adapter.ColorString2 = Color2.Color.ToSerializableString();
       Adapter.BaseLineWidth = BaseLineWidth;
       Adapter.Period = Period;
       Adapter.Period2 = Period2;
@@ -315,6 +316,7 @@ namespace Markers.View.Charting.Indicators {
       return new PersistencyAdapter() {
         Type = this.ToIndicatorType(),
         ColorString = Color.Color.ToSerializableString(),
+        ColorString2 = Color2.Color.ToSerializableString(),
         BaseLineWidth = BaseLineWidth,
         Period = Period,
         Period2 = Period2,
@@ -324,10 +326,12 @@ namespace Markers.View.Charting.Indicators {
     }
 
     /// <summary>
-    /// Color2 is not written by UpdateAdapter or CreateAdapter, so it is not restored here either.
+    /// Saves written before the signal colour was kept have no Color2; it then stays as it is.
     /// </summary>
     public override void RestoreFromAdapter() {
       Color = new SolidColorBrush(Adapter.ColorString.ToColor());
+      if (Adapter.ColorString2 != null)
+        Color2 = new SolidColorBrush(Adapter.ColorString2.ToColor());
       BaseLineWidth = Adapter.BaseLineWidth;
       Period = Adapter.Period;
       Period2 = Adapter.Period2;

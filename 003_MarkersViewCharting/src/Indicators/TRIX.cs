@@ -176,6 +176,7 @@ namespace Markers.View.Charting.Indicators {
     public override void UpdateAdapter() {
       Adapter.Type = this.ToIndicatorType();
       Adapter.ColorString = Color.Color.ToSerializableString();
+      Adapter.ColorString2 = Color2.Color.ToSerializableString();
       Adapter.BaseLineWidth = BaseLineWidth;
       Adapter.Period = Period;
       Adapter.Period2 = Period2;
@@ -185,6 +186,7 @@ namespace Markers.View.Charting.Indicators {
       return new PersistencyAdapter2Period() {
         Type = this.ToIndicatorType(),
         ColorString = Color.Color.ToSerializableString(),
+        ColorString2 = Color2.Color.ToSerializableString(),
         BaseLineWidth = BaseLineWidth,
         Period = Period,
         Period2 = Period2
@@ -192,10 +194,12 @@ namespace Markers.View.Charting.Indicators {
     }
 
     /// <summary>
-    /// Color2 is not persisted by this adapter, so only the main color is restored.
+    /// Saves written before the signal colour was kept have no Color2; it then stays as it is.
     /// </summary>
     public override void RestoreFromAdapter() {
       Color = new SolidColorBrush(Adapter.ColorString.ToColor());
+      if (Adapter.ColorString2 != null)
+        Color2 = new SolidColorBrush(Adapter.ColorString2.ToColor());
       BaseLineWidth = Adapter.BaseLineWidth;
       Period = Adapter.Period;
       Period2 = Adapter.Period2;

@@ -11,5 +11,11 @@ namespace Markers.Persistency.Adapters
     {
         [SerializationTarget]
         public decimal Period2 { get; set; }
+
+        /// <summary>
+        /// The signal line's colour; saves written before it was kept have none.
+        /// </summary>
+        [SerializationTarget]
+        public string ColorString2 { get; set; }
     }
 }

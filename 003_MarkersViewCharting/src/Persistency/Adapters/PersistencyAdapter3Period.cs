@@ -12,6 +12,12 @@ namespace Markers.Persistency.Adapters
         [SerializationTarget]
         public decimal Period2 { get; set; }
 
+        /// <summary>
+        /// The signal line's colour; saves written before it was kept have none.
+        /// </summary>
+        [SerializationTarget]
+        public string ColorString2 { get; set; }
+
         [SerializationTarget]
         public decimal Period3 { get; set; }
     }
