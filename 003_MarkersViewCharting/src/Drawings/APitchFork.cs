@@ -61,7 +61,7 @@ namespace Markers.View.Charting.Drawings
                     }
                 });
                 
-            this.DrawGripElementGroupSelection(g);
+            this.DrawGripElementHitTest(g);
         }
 
         public override void DrawGroupSelection(Graphics g)
@@ -75,7 +75,7 @@ namespace Markers.View.Charting.Drawings
                     g.DrawLine(GroupSelectionPen, points[2], points[5]);
                 });
 
-            this.DrawGripElementHitTest(g);
+            this.DrawGripElementGroupSelection(g);
         }
 
         protected override void AddDrawElement()

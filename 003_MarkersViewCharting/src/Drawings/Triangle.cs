@@ -86,7 +86,7 @@ namespace Markers.View.Charting.Drawings
 				{
 					DrawPolyLine(g, HitTestPen, pointList);
 				}
-				DrawGripElementGroupSelection(g);
+				DrawGripElementHitTest(g);
 			});
 		}
 
