@@ -160,10 +160,8 @@ namespace Markers.View
                         {
                             if (ChartGroup.MainChart.Panel.LastTrade != null)
                             {
-                                // Both date and price must differ to replace the last trade. A new
-                                // trade at the same price, or at the same time, leaves the shown
-                                // trade unchanged.
-                                if (ChartGroup.MainChart.Panel.LastTrade.Date != viewModel.LastTrade.Date && ChartGroup.MainChart.Panel.LastTrade.Price != viewModel.LastTrade.Price)
+                                // A trade that differs in date or in price replaces the shown one.
+                                if (ChartGroup.MainChart.Panel.LastTrade.Date != viewModel.LastTrade.Date || ChartGroup.MainChart.Panel.LastTrade.Price != viewModel.LastTrade.Price)
                                 {
                                     ChartGroup.MainChart.Panel.LastTrade = new StockTrade(viewModel.LastTrade.Price, viewModel.LastTrade.Date);
                                 }
