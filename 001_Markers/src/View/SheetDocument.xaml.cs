@@ -576,6 +576,10 @@ namespace Markers.View
             {
                 viewModel.RemoveSummaryWorst10(docWin.Guid);
             }
+            else if (docWin is RssFeedDocument)
+            {
+                viewModel.RemoveRSS(docWin.Guid);
+            }
             
         }
         
