@@ -106,7 +106,7 @@ namespace Markers.ViewModel
         internal override void ResetCollection()
         {
             IEnumerable<Trade> temp = DataStore.Instance.Trades;
-            Values.Clear();
+            ClearCollection();
 
             UpdateCollection(temp);
         }
