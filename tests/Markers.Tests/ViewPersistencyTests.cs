@@ -41,6 +41,12 @@ namespace Markers.Tests
             public string LocalCopy(string key) => Path.Combine(token, string.Format(PersistencyStrings.LocalCopyStorageToken, key));
         }
 
+        /// <summary>The layouts alone, with their custom serializer, in the cloud storage.</summary>
+        sealed class LayoutStorage : CloudDataStorage<LayoutWrapper>
+        {
+            public LayoutStorage(string folder) { token = folder; }
+        }
+
         static CommunicationManager CM => CommunicationManager.Instance;
 
         void SignIn(bool signedIn)
@@ -90,7 +96,7 @@ namespace Markers.Tests
             [CloudTokens.VersionToken] = version, [CloudTokens.ViewTokenWPF] = view.ViewContent, [CloudTokens.ViewModelToken] = view
         };
 
-        Dictionary<string, IDataStorageActionState> Backup(CloudStorage storage, Dictionary<string, IDataObject> items)
+        Dictionary<string, IDataStorageActionState> Backup<T>(CloudDataStorage<T> storage, Dictionary<string, IDataObject> items) where T : IDataObject, new()
         {
             var done = new TaskCompletionSource<Dictionary<string, IDataStorageActionState>>();
             f.Run(() => storage.AsyncBackup(items, states => done.TrySetResult(new Dictionary<string, IDataStorageActionState>(states))));
@@ -139,6 +145,22 @@ namespace Markers.Tests
             Assert.Equal(PersistencyState.SavedFromCurrentVersion, restored.DataObject.State);
             AssertView(saved, restored.DataObject);
             AssertLayouts(TwoWindowLayouts(), restored.DataObject.ViewContent);
+        }
+
+        [Fact]
+        public void LayoutsBackedUpAloneAreRestoredByTheirKey()
+        {
+            SignIn(true);
+            var storage = new LayoutStorage(folder);
+            var states = Backup(storage, new Dictionary<string, IDataObject> { [CloudTokens.ViewTokenWPF] = new LayoutWrapper(TwoWindowLayouts()) });
+            Assert.False(Assert.Single(states).Value.ErrorOccured);
+
+            var done = new TaskCompletionSource<AsyncRestoreResult<LayoutWrapper>>();
+            f.Run(() => storage.AsyncRestore(CloudTokens.ViewTokenWPF, result => done.TrySetResult(result)));
+            var restored = f.Wait(done.Task);
+            f.Run(() => CM.CommunicationError -= storage.Restore_CommunicationError);
+            Assert.All(restored.ErrorState.Values, s => Assert.False(s.ErrorOccured, s.ToString()));
+            AssertLayouts(TwoWindowLayouts(), restored.DataObject);
         }
 
         [Fact]

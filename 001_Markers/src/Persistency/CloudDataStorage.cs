@@ -266,8 +266,9 @@ namespace Markers.Persistency
                 DecompressString(ref content);
 				serializableRawObjects.Add(interKey, content);
 				// A single element is still deserialized with the empty token, so with a built-in
-				// serializer it must contain the view model and view keys.
-				Deserialize(String.Empty, ref dataObject);
+				// serializer it must contain the view model and view keys; a custom serializer reads
+				// it under its own key.
+				Deserialize(dataObject.UseCustomSerializer ? interKey : String.Empty, ref dataObject);
                 if (restoreCallback != null)
                     restoreCallback(new AsyncRestoreResult<T> { ErrorState = primaryActionResult, DataObject = dataObject });
             }
@@ -331,8 +332,7 @@ namespace Markers.Persistency
         /// </summary>
         protected override void Deserialize(string token, ref T dataObject)
         {
-            // An empty token with a custom serializer looks up the empty key in
-            // serializableRawObjects.
+            // A custom serializer reads the element stored under the token.
             primaryActionResult.Clear();
             if (dataObject.UseCustomSerializer)
             {
