@@ -119,10 +119,11 @@ namespace Markers.View.Charting
 
 		private void ValueBox_LostFocus(object sender, RoutedEventArgs e)
 		{
-			if (ValueBox.Text == string.Empty) {
+			double typed;
+			if (ValueBox.Text == string.Empty || Double.TryParse(ValueBox.Text, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out typed) && typed < Min) {
 
-				// An emptied box falls back to Min with Digits decimals; for example, Min 1 and
-				// Digits 2 give "1.00".
+				// An emptied box, or a number left below Min, falls back to Min with Digits
+				// decimals; for example, Min 1 and Digits 2 give "1.00".
 				ValueBox.Text = Min.ToString("F" + Digits, NumberFormatInfo.InvariantInfo);
 			}
 		}
@@ -222,10 +223,12 @@ namespace Markers.View.Charting
 								  text.Substring(caretIndex) : string.Empty);
 					caretIndex++;
 				}
-				// Text that parses is clamped to Min and Max and reformatted. Decimal masks use
-				// "F"+Digits; for example, 2.5 with Digits 1 gives "2.5".
+				// Text that parses is clamped to Min and Max and reformatted; a positive number that
+				// more digits can still bring up to Min is left for now, so with Min 6 and Max 36
+				// "12" can be typed. Decimal masks use "F"+Digits; for example, 2.5 with Digits 1
+				// gives "2.5".
 				if (Double.TryParse(text, NumberStyles.Number, NumberFormatInfo.InvariantInfo, out tmp)) {
-					tmp = ValidateLimits(Min, Max, tmp);
+					tmp = ValidateLimits(tmp > 0 && tmp * 10 <= Max ? Double.NaN : Min, Max, tmp);
 
 					if (ValueMaskType == MaskType.Decimal) {
 						string format = "F" + Digits;
